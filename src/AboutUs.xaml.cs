@@ -1,4 +1,3 @@
-using ElnoLin.Common;
 using Microsoft.Maui.Devices;
 
 namespace ElnoLin;

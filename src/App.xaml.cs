@@ -61,7 +61,7 @@ public partial class App : Microsoft.Maui.Controls.Application
         }
     }
 
-    void OpenPage(string type1, string patientid)
+    public void OpenPage(string type1, string patientid)
     {
         if (Preferences.ContainsKey("loginStatus"))
         {
@@ -98,7 +98,7 @@ public partial class App : Microsoft.Maui.Controls.Application
     {
     }
 
-    void showalert(Dictionary<object, object> aps, string fullmsg1)
+    public void showalert(Dictionary<object, object> aps, string fullmsg1)
     {
         try
         {

@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Web;
-using CommunityToolkit.Maui.Views;
 using ImageCropper.Maui;
 using InputKit.Shared.Controls;
 using Microsoft.Maui.ApplicationModel;
@@ -12,10 +11,7 @@ using Microsoft.Maui.Networking;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Plugin.Media.Abstractions;
-using Plugin.Permissions.Abstractions;
 using Plugin.Settings;
-using ShortcutBadger;
-using Sentry;
 
 namespace ElnoLin;
 
@@ -122,7 +118,7 @@ public partial class ChangePassword : ContentPage
             _client = new HttpClient();
             // changePswdURL holds no format placeholder, so Format returns it unchanged.
             Uri uri = new Uri(string.Format(changePswdURL, string.Empty));
-            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("AccessToken").ToString(), string.Empty));
+            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken").ToString(), string.Empty));
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", checkAccessToken);
             var json = JsonConvert.SerializeObject(new Dictionary<string, string>
             {

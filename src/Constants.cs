@@ -1,5 +1,4 @@
 using Amazon;
-using Android.Content;
 
 namespace ElnoLin
 {

@@ -2,21 +2,11 @@
 using System.Runtime.InteropServices.JavaScript;
 using System.Runtime.Serialization.Json;
 using System.Timers;
-using ElnoLin.Views;
-using ElnoLin.ViewModels;
-using ElnoLin.Item;
-using ElnoLin.Models;
-using ElnoLin.Context;
-using ElnoLin.Connect.Services;
-using ElnoLin.Connect.Dto;
 
-using Javax.Security.Auth;
 #if MALL_STORE
 using Google.Android.Vending.Licensing;
 using Org.Json;
 #else
-using Org.Json;
-using ElnoLin.Services;
 #endif
 namespace ElnoLin;
 public partial class DoseLog : ContentPage

@@ -60,7 +60,7 @@ public partial class DoseLog : ContentPage
 		}
 
 		dtPicker.Time = DateTime.Now.TimeOfDay;
-		dosetimespan = dtPicker.Time;
+		dosetimespan = dtPicker.Time.Value;
 		calender.MaxSelectedDate = DateTime.Now;
 		calender.SelectedDate = DateTime.Now;
 		BindProtocolList();
@@ -75,6 +75,10 @@ public partial class DoseLog : ContentPage
 		{
 			Console.WriteLine(question.ruledescription);
 		}
+	}
+
+	private void Page_SizeChanged(object sender, EventArgs e)
+	{
 	}
 
 	/// <summary>

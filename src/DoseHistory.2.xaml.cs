@@ -16,34 +16,6 @@ namespace ElnoLin;
 
 public partial class DoseHistory : ContentPage
 {
-    private HttpClient _client;
-
-    public String reason;
-    public String date;
-    public String time;
-
-    public string doseDate;
-    public string doseTime;
-    public string dose;
-    public string reaction;
-    public ListView ListView;
-
-    String nxtpage;
-    string practiceId;
-    string UpdateComment;
-    String patientId;
-
-    Patient patientSelected;
-    PatientDoseHistory doseHistorySelected;
-
-    public List<PatientDoseHistory> DoseHistoryList;
-    public List<DoseReaction> reactionList;
-    public PatientDoseHistory doseHistory;
-    public List<PatientDoseHistory> selectedDoseHistoryList;
-
-    private List<Patient> AllPatientList;
-    CancellationTokenSource cancellationTokenSource;
-
     private async Task<object> UpdateCommentApi(int id, string text)
     {
         stk_Loader.IsVisible = true;
@@ -605,8 +577,6 @@ public partial class DoseHistory : ContentPage
             var item = viewCell.BindingContext;
            }
     }
-
-    DateTime lastTappedTime;
 
     private async void ListViewHistory_ItemTapped(object sender, ItemTappedEventArgs e)
     {

@@ -1,5 +1,4 @@
 #nullable disable
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls;
 
 #if ANDROID

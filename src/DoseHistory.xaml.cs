@@ -11,7 +11,6 @@ using Microsoft.Maui.Controls.Compatibility;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Plugin.InAppBilling;
 using Plugin.Settings;
 using System.Collections.Generic;
 using Microsoft.Maui.Controls.Shapes;
@@ -22,10 +21,8 @@ using Plugin.Fingerprint;
 using System.Numerics;
 using MOPS = Mopups.Services.MopupService;
 using Mopups.Services;
-using Sentry;
 using Label = Microsoft.Maui.Controls.Label;
 using CalendarView.MAUI;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Windows.Input;
 using Device = Microsoft.Maui.Controls.Device;
 using Microsoft.Maui.ApplicationModel;

@@ -17,7 +17,6 @@ using Plugin.Settings.Abstractions;
 using Device = Microsoft.Maui.Controls.Device;
 using RadioButton = InputKit.Shared.Controls.RadioButton;
 using Newtonsoft.Json;
-using CommunityToolkit.Maui.Extensions;
 using System.Net.NetworkInformation;
 
 namespace ElnoLin;

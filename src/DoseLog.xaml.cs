@@ -1,7 +1,5 @@
 using CalendarView.MAUI;
 using ElnoLin.LocalStorage;
-using ElnoLin.Models;
-using ElnoLin.Resources.Value;
 using ElnoLin.StateManagement;
 using Microsoft.Maui.Handlers;
 using Newtonsoft.Json;
@@ -117,7 +115,7 @@ public partial class DoseLog : ContentPage
         {
             // Example: calendar today, picker 11:00 and now 10:15 gives 11:00 today, which is not
             // in the past, so the picker is reset to 10:15. A past calendar day accepts any time.
-            DateTime SelectedDateTimeEpoch = new DateTime(changedDateTime.Value.Year, changedDateTime.Value.Month, changedDateTime.Value.Day).Add(dtPicker.Time);
+            DateTime SelectedDateTimeEpoch = new DateTime(changedDateTime.Value.Year, changedDateTime.Value.Month, changedDateTime.Value.Day).Add(dtPicker.Time.Value);
             if (timePickerSelectedDate > SelectedDateTimeEpoch)
             {
                 // The format is 12-hour with AM/PM and carries a leading space from the format
@@ -139,8 +137,10 @@ public partial class DoseLog : ContentPage
     {
         // Opens the native picker directly through the platform view. This assumes the handler is
         // already attached, so the page must be loaded first.
+#if ANDROID
         var timePickerHandler = dtPicker.Handler as ITimePickerHandler;
         timePickerHandler.PlatformView.PerformClick();
+#endif
     }
     #endregion
 

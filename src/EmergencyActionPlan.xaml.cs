@@ -7,8 +7,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
-using Android.Content;
-using Sentry;
 using CalendarView;
 using Microsoft.Maui.Storage;
 #if IOS
@@ -339,7 +337,7 @@ public partial class EmergencyActionPlan : ContentPage
                 if (timerFlag)
                 {
                     var dtO = new DateTime(dateObjFrmCalendar.Year, dateObjFrmCalendar.Month, dateObjFrmCalendar.Day);
-                    var dtObj = dtO.Add(dtPicker.Time);
+                    var dtObj = dtO.Add(dtPicker.Time ?? TimeSpan.Zero);
 
                     DateTime dt = dtObj;
                     var ts = new DateTimeOffset(dt);
@@ -359,7 +357,7 @@ public partial class EmergencyActionPlan : ContentPage
             if (string.IsNullOrEmpty(st))
             {
                 var dtO = new DateTime(dateObjFrmCalendar.Year, dateObjFrmCalendar.Month, dateObjFrmCalendar.Day);
-                var f = dtO.Add(dtPicker.Time);
+                var f = dtO.Add(dtPicker.Time ?? TimeSpan.Zero);
 
                 var ss = System.DateTime.Now - f;
                 if (ss.TotalHours < 12)
@@ -531,7 +529,7 @@ public partial class EmergencyActionPlan : ContentPage
     private void calender_SelectionChanged(object sender, EventArgs e)
     {
         var txtDate = (sender as CalendarView.MAUI.CalendarView).SelectedDate.Value;
-        dateObjFrmCalendar = txtDate.Add(dtPicker.Time);
+        dateObjFrmCalendar = txtDate.Add(dtPicker.Time ?? TimeSpan.Zero);
       
     }
 
@@ -577,8 +575,10 @@ public partial class EmergencyActionPlan : ContentPage
     bool timerFlag;
     private async void TimePicker_Clicked(object sender, EventArgs e)
     {
+#if ANDROID
         var element = (dtPicker.Handler as Microsoft.Maui.Handlers.ITimePickerHandler).PlatformView;
         element.PerformClick();
+#endif
         timePickerfocusFlag = true;
     }
 
@@ -589,7 +589,7 @@ public partial class EmergencyActionPlan : ContentPage
         if (calenderDate != null)
         {
             var dtO = new DateTime(calenderDate.Value.Year, calenderDate.Value.Month, calenderDate.Value.Day);
-            var dtObj1 = dtO.Add(dtPicker.Time);
+            var dtObj1 = dtO.Add(dtPicker.Time ?? TimeSpan.Zero);
             var formattedDate = string.Format("{0: hh:mm tt}", dtObj1);
             timePickerLbl.Text = formattedDate + " ";
 
@@ -600,7 +600,7 @@ public partial class EmergencyActionPlan : ContentPage
                 {
                     formattedDate = string.Format("{0: hh:mm tt}", dtObj1);
                     timePickerLbl.Text = formattedDate + " ";
-                    dateObjFrmCalendar = new DateTime(dateObjFrmCalendar.Year, dateObjFrmCalendar.Month, dateObjFrmCalendar.Day).Add(dtPicker.Time);
+                    dateObjFrmCalendar = new DateTime(dateObjFrmCalendar.Year, dateObjFrmCalendar.Month, dateObjFrmCalendar.Day).Add(dtPicker.Time ?? TimeSpan.Zero);
                     if (dateObjFrmCalendar < classReacTime)
                     {
                         DisplayAlert(GlobalVariables.ElnoLin, "Treatment time cannot be before\u00A0Reaction\u00A0time.", "OK");

@@ -1,5 +1,3 @@
-using ElnoLin.BaseView;
-using ElnoLin.Utility;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;

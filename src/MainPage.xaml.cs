@@ -1,8 +1,6 @@
 using Microsoft.Maui.Controls;
 using Dallanex;
 using Microsoft.Maui.Graphics;
-using ElnoLin.ViewModels;
-using ElnoLin.Services;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;

@@ -1,6 +1,3 @@
-using CalendarView.Maui;
-using ElnoLin.CustomControl;
-using ElnoLin.DataStorage;
 using Microsoft.Maui.Dispatching;
 using Mopups.Pages;
 using Plugin.Media;

@@ -8,6 +8,13 @@ namespace ElnoLin
     {
         private sealed partial class fn
         {
+            readonly PatientDashboard root;
+
+            public fn(PatientDashboard root)
+            {
+                this.root = root;
+            }
+
             /// <summary>
             /// Builds a new cell on every call, so no views are shared between entries.
             /// </summary>

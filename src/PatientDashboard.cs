@@ -1,4 +1,3 @@
-using ElnoLin.CustomViews;
 using Mopups.Services;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
@@ -28,10 +27,17 @@ public partial class PatientDashboard : ContentPage
     private string dosingTime = "";
     private string observationTime = "";
     string osType = ""; string versionNumber = "";
+    bool openauth;
+    string type1;
+    string patientid;
+    bool isAnyDePatient;
+    HttpClient _client;
+    Stopwatch stopWatch;
     public PatientDashboard(bool openauth, string type1, string patientid)
     {
         
         InitializeComponent();
+        lstView.ItemTemplate = new DataTemplate(new fn(this).LoadDataTemplate);
         this.openauth = openauth;
         this.type1 = type1;
         this.patientid = patientid;

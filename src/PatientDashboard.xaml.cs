@@ -1,10 +1,8 @@
-using CommunityToolkit.Maui.Converters;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Plugin.InAppBilling;
 using System.Collections;
 using System.Net.Http.Headers;
 

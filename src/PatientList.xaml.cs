@@ -2,6 +2,7 @@ using System.Text;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Microsoft.Maui.Controls.Shapes;
 
 namespace ElnoLin;
 

@@ -1,6 +1,3 @@
-using Android.Database;
-using Android.Provider;
-using ElnoLin.Resources.Strings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -145,7 +142,7 @@ namespace ElnoLin
         }
         private void txtDOB1_DateSelected(object sender, DateChangedEventArgs e)
         {
-            txtDOBedit.Text = e.NewDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            txtDOBedit.Text = e.NewDate.Value.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             txtDOBedit.TextColor = Colors.Black;
             // Keeps the read-only label in step with the edited date, so the new value shows once
             // the page returns to read-only mode.

@@ -6,6 +6,8 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using InputKit.Shared.Controls;
+using RadioButton = InputKit.Shared.Controls.RadioButton;
 
 public partial class ProtocolsPage : ContentPage
 {

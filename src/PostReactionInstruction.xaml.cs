@@ -8,31 +8,8 @@ using Microsoft.Maui.Graphics;
 
 
 namespace ElnoLin {
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Views\\PostReactionInstruction.xaml")]
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilation(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
     public partial class PostReactionInstruction : global::Microsoft.Maui.Controls.ContentPage {
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.ColumnDefinition midcol1;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.ColumnDefinition midcol2;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.ColumnDefinition midcol3;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.BoxView BoxFirst;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.StackLayout toolbarPostActionReaction;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.Image backImage;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.Label LblPatientName;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.VerticalStackLayout postReactionInstructionList;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.Label lblemergencyNo;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.Label lblemergencyNo2;
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-        private global::Microsoft.Maui.Controls.Button backbtnDashboard;
 
         List<EmergencyActionPlanModel> PostInstructions = new List<EmergencyActionPlanModel>();
         Patient patientSelected = new Patient();

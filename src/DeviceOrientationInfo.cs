@@ -1,17 +1,17 @@
 namespace ElnoLin
 {
-    public class DeviceInfo
+    public class DeviceOrientationInfo
     {
-        protected static DeviceInfo _instance;
+        protected static DeviceOrientationInfo _instance;
 
         private double width;
         private double height;
 
-        static DeviceInfo()
+        static DeviceOrientationInfo()
         {
-            _instance = new DeviceInfo();
+            _instance = new DeviceOrientationInfo();
         }
-        protected DeviceInfo()
+        protected DeviceOrientationInfo()
         {
         }
 

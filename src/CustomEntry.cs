@@ -1,0 +1,6 @@
+namespace ElnoLin
+{
+    public class CustomEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElnoLin
+{
+    public partial class DoseScreen : ContentPage
+    {
+        public DoseScreen(Patient patient)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElnoLin
+{
+    public partial class Reaction : ContentPage
+    {
+        public Reaction(Patient patient)
+        {
+        }
+    }
+}
