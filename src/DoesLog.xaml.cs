@@ -40,6 +40,7 @@ public partial class DoseLog : ContentPage
 	public DoseLog(Patient patientSelect)
 	{
 		InitializeComponent();
+		lstView.ItemTemplate = CreateNameItemTemplate();
 		patientSelected = patientSelect;
 		LblPatientName.Text = "For " + patientSelected.Name;
 		RecentDoseNo = 0;

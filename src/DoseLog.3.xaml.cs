@@ -11,6 +11,10 @@ namespace ElnoLin
 {
     public partial class DoseLog : ContentPage
     {
+        private void BtnStartLogdoseTimer_Clicked(object sender, EventArgs e)
+        {
+            GetLastDoseProtocolAPI();
+        }
 
         /// <summary>
         /// Fetches the last logged dose for the selected patient and protocol, asks for

@@ -25,7 +25,7 @@ public partial class DoseLog : ContentPage
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             var Dict = new Dictionary<string, string>()
             {
-                { "refreshToken",Preferences.Get("refreshToken",null).ToString() }
+                { "refreshToken",Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"),null).ToString()) }
             };
             var jsonString = JsonConvert.SerializeObject(Dict);
             var content = new StringContent(jsonString, Encoding.UTF8, "application/json");

@@ -470,7 +470,7 @@ public partial class EmergencyActionPlan : ContentPage
 
             var httpContent = new StringContent(JsonConvert.SerializeObject(new Dictionary<string, string>
                                                                 {
-                                                                     {"refreshToken" , Preferences.Get("refreshToken", null).ToString() }
+                                                                     {"refreshToken" , Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"), null).ToString()) }
                                                                 }), Encoding.UTF8, "application/json");
 
             var response = await _client.PostAsync(uri, httpContent);

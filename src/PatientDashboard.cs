@@ -340,7 +340,7 @@ public partial class PatientDashboard : ContentPage
                 {
                     // A response without "updateRequired" or with a non-boolean value throws here
                     // and is reported through the catch as a general error.
-                    if (jsonResponse["updateRequired"])
+                    if ((bool)jsonResponse["updateRequired"])
                     {
                         
                         stk_Loader.IsVisible = false;

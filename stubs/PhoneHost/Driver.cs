@@ -60,6 +60,7 @@ public sealed class Driver : IDisposable
         ElnoLin.GlobalVariables.basicURL = ApiUrl + "/dev/api/v1/";
         ElnoLin.GlobalVariables.imgBasicURL = ApiUrl;
         DependencyService.RegisterSingleton<ElnoLin.MainPage.IAndroidMethods>(new AndroidMethods(this));
+        DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontSizes());
         loop.Invoke(() =>
         {
             var mauiApp = ElnoLin.MauiProgram.CreateMauiApp();
@@ -79,12 +80,17 @@ public sealed class Driver : IDisposable
         WaitIdle();
     }
 
+    // Pages and scroll views get their platform side as they join the window.
     void Attach(Element e)
     {
-        if (e is not Page p || p.Handler != null) return;
-        var h = new PageHandler();
-        h.SetMauiContext(context);
-        p.Handler = h;
+        if (e == null) return;
+        foreach (var x in ((IVisualTreeElement)e).GetVisualTreeDescendants().Prepend(e).OfType<VisualElement>())
+        {
+            if (x.Handler != null || x is not (Page or ScrollView)) continue;
+            IViewHandler h = x is Page ? new PageHandler() : new ScrollHandler();
+            h.SetMauiContext(context);
+            x.Handler = h;
+        }
     }
 
     public void Close(string why) { Closed = true; Show(why); }
@@ -104,7 +110,8 @@ public sealed class Driver : IDisposable
     public T Run<T>(Func<T> f) { var r = loop.Invoke(f); WaitIdle(); return r; }
     public void Run(Action a) => Run(() => { a(); return 0; });
 
-    /// <summary>Waits until no work is posted, no HTTP call is open, no animation runs, for 150 ms.</summary>
+    /// <summary>Waits until, for 150 ms, no work is posted, no async handler is unfinished, no HTTP call is open and no
+    /// animation runs; returns at once on an open alert (a test without a queued answer fails with its text).</summary>
     public void WaitIdle(int timeoutMs = 30000)
     {
         var sw = Stopwatch.StartNew();
@@ -114,8 +121,12 @@ public sealed class Driver : IDisposable
         {
             if (loop.Crash is { } crash) { loop.Crash = null; throw new InvalidOperationException("the app crashed: " + crash.Message, crash); }
             if (wrongAnswer is { } wrong) { wrongAnswer = null; throw new ArgumentException(wrong); }
-            if (loop.Pending > 0 || HttpWatch.Open > 0 || ticker?.IsRunning == true) quietSince = Environment.TickCount64;
-            else if (alert != null && !Interactive) throw new InvalidOperationException("unanswered alert: " + alert.Text);
+            if (alert != null)
+            {
+                if (!Interactive) throw new InvalidOperationException("unanswered alert: " + alert.Text);
+                if (Environment.TickCount64 - loop.LastWork >= 150) return;
+            }
+            else if (loop.Pending > 0 || HttpWatch.Open > 0 || ticker?.IsRunning == true) quietSince = Environment.TickCount64;
             else if (Environment.TickCount64 - Math.Max(quietSince, loop.LastWork) >= 150) return;
             if (sw.ElapsedMilliseconds > timeoutMs) throw new TimeoutException("the screen did not settle");
             Thread.Sleep(10);
@@ -243,10 +254,15 @@ public sealed class Driver : IDisposable
     // ---- fingers
 
     /// <summary>Taps an element: clicks a button, fires its (or its nearest container's) tap gesture, toggles a check, taps a list row.</summary>
-    public void Tap(string target)
+    public void Tap(string target) => Tap(target, 1);
+    /// <summary>Two taps in quick succession (e.g. a double tap on a list row).</summary>
+    public void DoubleTap(string target) => Tap(target, 2);
+
+    void Tap(string target, int times)
     {
         var it = Find(target);
-        Run(() =>
+        Run(() => { for (var i = 0; i < times; i++) Once(); });
+        void Once()
         {
             var e = it.E;
             if (e is VisualElement { IsEnabled: false }) throw new InvalidOperationException($"'{target}' is disabled");
@@ -265,7 +281,7 @@ public sealed class Driver : IDisposable
                     return;
                 }
             throw new InvalidOperationException($"'{target}' does nothing when tapped");
-        });
+        }
     }
     public void Tap(int n) => Tap(n.ToString());
 
@@ -403,6 +419,7 @@ public sealed class Driver : IDisposable
         switch (w[0].ToLowerInvariant())
         {
             case "tap": Tap(rest); break;
+            case "doubletap": DoubleTap(rest); break;
             case "type": Type(a[0], arg2); break;
             case "pick": Pick(a[0], arg2); break;
             case "date": Date(a[0], arg2); break;
@@ -417,37 +434,28 @@ public sealed class Driver : IDisposable
                 break;
             case "show": break;
             case "quit": Close("quit"); return "";
-            default: throw new ArgumentException("commands: tap N, type N text, pick N item, date N yyyy-MM-dd, time N HH:mm, scroll N, back, photo PATH, notify TYPE PATIENTID TITLE|MESSAGE, show, quit");
+            default: throw new ArgumentException("commands: tap N, doubletap N, type N text, pick N item, date N yyyy-MM-dd, time N HH:mm, scroll N, back, photo PATH, notify TYPE PATIENTID TITLE|MESSAGE, show, quit");
         }
         return Screen();
     }
 }
 
-// Counts the HTTP calls in flight (HttpClient reports each request's start and stop).
-static class HttpWatch
+// Counts the HTTP calls in flight: HttpClient reports each request's start (on the calling thread) and stop.
+sealed class HttpWatch : System.Diagnostics.Tracing.EventListener
 {
     public static int Open;
-    static bool started;
+    static HttpWatch watch;
 
-    public static void Start()
+    public static void Start() => watch ??= new HttpWatch();
+
+    protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
     {
-        if (started) return;
-        started = true;
-        DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(l =>
-        {
-            if (l.Name == "HttpHandlerDiagnosticListener")
-                l.Subscribe(new Observer<KeyValuePair<string, object>>(kv =>
-                {
-                    if (kv.Key.EndsWith("HttpRequestOut.Start")) Interlocked.Increment(ref Open);
-                    else if (kv.Key.EndsWith("HttpRequestOut.Stop")) Interlocked.Decrement(ref Open);
-                }), (name, _, _) => true);
-        }));
+        if (source.Name == "System.Net.Http") EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
     }
 
-    sealed class Observer<T>(Action<T> next) : IObserver<T>
+    protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
     {
-        public void OnNext(T value) => next(value);
-        public void OnError(Exception error) { }
-        public void OnCompleted() { }
+        if (e.EventName == "RequestStart") Interlocked.Increment(ref Open);
+        else if (e.EventName == "RequestStop") Interlocked.Decrement(ref Open);
     }
 }

@@ -86,6 +86,7 @@ sealed class Phone : IDeviceInfo, IDeviceDisplay, IAppInfo, IConnectivity, ILaun
         Set(typeof(Email), "SetDefault", p);
         Set(typeof(PhoneDialer), "SetDefault", p);
         Set(typeof(MediaPicker), "SetDefault", p);
+        DependencyService.Register<IFontNamedSizeService, NamedSizes>();
         return p;
     }
 
@@ -143,6 +144,16 @@ sealed class Phone : IDeviceInfo, IDeviceDisplay, IAppInfo, IConnectivity, ILaun
     FileResult Photo() { show(PhotoPath == null ? "photo picker: no photo given (cancelled)" : "photo picker returns " + PhotoPath); return PhotoPath == null ? null : new FileResult(PhotoPath); }
 }
 
+// Android's sizes for named font sizes (FontSize="Title" in XAML).
+sealed class NamedSizes : IFontNamedSizeService
+{
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10, NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Title => 24,
+        NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14,
+    };
+}
+
 // The app's services plus the platform's alert, action-sheet and prompt delegates, which MAUI 10 asks for by key.
 sealed class HostServices(IServiceProvider inner, Driver d) : IKeyedServiceProvider
 {
@@ -165,6 +176,29 @@ sealed class WindowHandler() : ElementHandler<IWindow, object>(new PropertyMappe
 sealed class PageHandler() : ViewHandler<IView, object>(new PropertyMapper<IView, PageHandler>())
 {
     protected override object CreatePlatformView() => new();
+}
+
+// A scroll view's platform side: a ScrollToAsync request scrolls at once and reports the scroll finished.
+sealed class ScrollHandler() : ViewHandler<IScrollView, object>(new PropertyMapper<IScrollView, ScrollHandler>(),
+    new CommandMapper<IScrollView, ScrollHandler> { [nameof(IScrollView.RequestScrollTo)] = (h, v, a) => Scroll(v, (ScrollToRequest)a) })
+{
+    protected override object CreatePlatformView() => new();
+
+    static void Scroll(IScrollView v, ScrollToRequest r)
+    {
+        ((ScrollView)v).SetScrolledPosition(r.HorizontalOffset, r.VerticalOffset);
+        v.ScrollFinished();
+    }
+}
+
+// Android's named font sizes (XAML FontSize="Medium" etc.), in sp.
+sealed class FontSizes : IFontNamedSizeService
+{
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10, NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Body => 16, NamedSize.Caption => 12,
+        NamedSize.Header => 96, NamedSize.Subtitle => 16, NamedSize.Title => 24, _ => 14
+    };
 }
 
 // The Android side of MainPage.IAndroidMethods: closing the app ends the phone.

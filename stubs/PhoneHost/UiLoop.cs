@@ -28,7 +28,8 @@ public sealed class UiLoop : SynchronizationContext, IDispatcher, IDispatcherPro
         thread.Start();
     }
 
-    // Work posted and not yet run (timer ticks after the first one don't count: a running clock is a still screen).
+    // Work posted and not yet run, and async handlers not yet ended (timer ticks after the first one don't count: a
+    // running clock is a still screen).
     public int Pending => Volatile.Read(ref pending);
     public bool OnLoop => Thread.CurrentThread == thread;
     internal void Add() => Interlocked.Increment(ref pending);
@@ -51,6 +52,9 @@ public sealed class UiLoop : SynchronizationContext, IDispatcher, IDispatcherPro
     public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
     public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
     public override SynchronizationContext CreateCopy() => this;
+    // An async void handler (a click, OnAppearing) counts as work until it ends.
+    public override void OperationStarted() => Add();
+    public override void OperationCompleted() => Done();
 
     public bool IsDispatchRequired => !OnLoop;
     public bool Dispatch(Action action) { Enqueue(action); return true; }

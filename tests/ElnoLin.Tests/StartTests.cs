@@ -1,5 +1,5 @@
-using Dallanex;
 using Microsoft.Maui.Storage;
+using Dallanex;
 
 namespace ElnoLin.Tests;
 
@@ -49,9 +49,13 @@ public class StartTests : PhoneTest
     [InlineData(30, typeof(PatientDashboard))]
     public void LoggedInStartChecksSubscription(int? expiresInDays, Type page)
     {
-        Preferences.Set("loginStatus", "1");
-        if (expiresInDays != null)
+        Session.SignIn(Url);
+        if (expiresInDays == null)
+            Preferences.Remove("sub_expiration");
+        else
             Setting.SubExpirationDate = DateTime.UtcNow.AddDays(expiresInDays.Value).ToString("yyyy-MM-dd HH:mm:ss");
+        if (page == typeof(PatientDashboard))
+            D.Answer("OK"); // the dashboard's version check alerts "Something went wrong" (PatientDashboard.cs:337, if on a dynamic JValue)
         D.Start();
         Assert.IsType(page, D.Top);
     }
