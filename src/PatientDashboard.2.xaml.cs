@@ -289,6 +289,7 @@ public partial class PatientDashboard : ContentPage
         observationTime = "";
         Lbl_ObservTime.Text = "00:00:00";
         lbl_obTimeMsg.Text = "";
+        stopWatch = new Stopwatch();
         try
         {
             if (Preferences.ContainsKey(Cryptography.Encryption("accessToken")))
@@ -330,8 +331,16 @@ public partial class PatientDashboard : ContentPage
                         // countdown, so the label keeps the reset "00:00:00".
                         if (lastDose["manualDoseEntry"].ToString() != "Standalone Reaction")
                         {
-                            
-                            this.StartClockTime();
+                            var doseTime = (dosingTime.Length == 10 ? DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(dosingTime)) : DateTimeOffset.FromUnixTimeMilliseconds(Convert.ToInt64(dosingTime))).LocalDateTime;
+                            if (doseTime.AddMinutes(Convert.ToDouble(observationTime)) > DateTime.Now)
+                            {
+                                stopWatch = Stopwatch.StartNew();
+                                this.StartCountdown(doseTime, Convert.ToDouble(observationTime), "Observation Time completed.");
+                            }
+                            else
+                            {
+                                this.StartClockTime();
+                            }
                         }
                         
                     }

@@ -23,8 +23,11 @@ public partial class PatientDashboard : ContentPage
         int mm = Int16.Parse(Lbl_ObservTime.Text.Split(':')[1]);
         int sec = Int16.Parse(Lbl_ObservTime.Text.Split(':')[2]);
 
+        var countdownWatch = stopWatch;
         Dispatcher.StartTimer(TimeSpan.FromSeconds(1), () =>
         {
+            if (countdownWatch != stopWatch)
+                return false;
             if (!String.IsNullOrEmpty(dosingTime))
             {
                 if (remainingTime >= 0)

@@ -278,6 +278,8 @@ public partial class PatientDashboard : ContentPage
 
         // acknowledge recorded notifications
         acknowledgeNotifications();
+        if (openauth)
+            BioMetric_Auth();
     }
     protected async override void OnAppearing()
     {

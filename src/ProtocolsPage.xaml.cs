@@ -407,7 +407,7 @@ public partial class ProtocolsPage : ContentPage
             //---------------
             Dictionary<string, string> ooo = new Dictionary<string, string>
                 {
-                    { "refreshToken",Preferences.Get("refreshToken",null).ToString()},
+                    { "refreshToken",Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"), null).ToString())},
                 };
             var jsoninput_submit = JsonConvert.SerializeObject(ooo);
             //---------------

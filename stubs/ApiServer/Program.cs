@@ -515,9 +515,11 @@ class Api(string dataFile)
             var p = Pat(r, r.R("patientId"));
             var pid = Need(Int(r.R("protocolId")), "protocolId");
             var logs = DoseLogs(p, pid);
-            var last = LastOfProtocol(p, pid, logs.FirstOrDefault());
-            return logs.FirstOrDefault()?.Manual == null ? new { lastLoggedDose = last }
-                : new { lastLoggedDose = last, lastLoggedNonManualDose = LastOfProtocol(p, pid, logs.FirstOrDefault(l => l.Manual == null)) };
+            // The app looks for lastLoggedNonManualDose inside lastLoggedDose.
+            var last = JsonSerializer.SerializeToNode(LastOfProtocol(p, pid, logs.FirstOrDefault()), J).AsObject();
+            if (logs.FirstOrDefault()?.Manual != null)
+                last["lastLoggedNonManualDose"] = JsonSerializer.SerializeToNode(LastOfProtocol(p, pid, logs.FirstOrDefault(l => l.Manual == null)), J);
+            return new { lastLoggedDose = last };
         });
         On(app, "PUT", "dose-logging/log-dose", r =>
         {

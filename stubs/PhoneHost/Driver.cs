@@ -27,11 +27,10 @@ public sealed class Driver : IDisposable
     public Window Window { get; private set; }
     public ElnoLin.App App { get; private set; }
     public bool Closed { get; private set; }
-    /// <summary>Everything the phone showed besides pages: alerts, toasts, what was opened.</summary>
+    /// <summary>Everything the phone showed besides pages: answered alerts, toasts, "opens URL", notifications.</summary>
     public List<string> Log { get; } = [];
     public List<string> Alerts { get; } = [];
     public List<string> Toasts { get; } = [];
-    public List<string> Opened { get; } = [];
     public string LastAlert => Alerts.LastOrDefault();
     /// <summary>A test fails at once on an alert it queued no answer for; the console waits for the next line instead.</summary>
     public bool Interactive { get; set; }
@@ -138,6 +137,12 @@ public sealed class Driver : IDisposable
     {
         var sb = new System.Text.StringBuilder();
         lock (fresh) { foreach (var l in fresh) sb.AppendLine(">> " + l); fresh.Clear(); }
+        return sb + PageText();
+    }
+
+    string PageText()
+    {
+        var sb = new System.Text.StringBuilder();
         loop.Invoke(() =>
         {
             sb.AppendLine("== " + (Window.Navigation.ModalStack.LastOrDefault() ?? Window.Page).GetType().Name);
@@ -178,7 +183,7 @@ public sealed class Driver : IDisposable
                 return;
             case Button b: Add(b.Text, $"Button {name}\"{b.Text}\"{off} <tap>"); return;
             case ImageButton ib: Add(name.Trim(), $"ImageButton {name}({Source(ib.Source)}){off} <tap>"); return;
-            case Image im: if (tap != "") Add(name.Trim(), $"Image {name}({Source(im.Source)}){tap}"); return;
+            case Image im: if (tap != "" || name != "") Add(name.Trim(), $"Image {name}({Source(im.Source)}){tap}"); return;
             case Entry en: Add(en.Text, $"Entry {name}\"{(en.IsPassword ? new string('•', en.Text?.Length ?? 0) : en.Text)}\" [{en.Placeholder}]{off}"); return;
             case Editor ed: Add(ed.Text, $"Editor {name}\"{Cut(ed.Text)}\" [{ed.Placeholder}]{off}"); return;
             case Picker pk: Add(pk.SelectedIndex >= 0 ? pk.Items[pk.SelectedIndex] : "", $"Picker {name}\"{(pk.SelectedIndex >= 0 ? pk.Items[pk.SelectedIndex] : "")}\" of [{string.Join(", ", pk.Items)}] {pk.Title}{off}"); return;
@@ -245,7 +250,7 @@ public sealed class Driver : IDisposable
             ?? items.FirstOrDefault(i => string.Equals(i.Text?.Trim(), target, StringComparison.OrdinalIgnoreCase))
             ?? items.FirstOrDefault(i => i.E is InputView iv && string.Equals(iv.Placeholder?.Trim(), target, StringComparison.OrdinalIgnoreCase))
             ?? items.FirstOrDefault(i => i.Text?.Contains(target, StringComparison.OrdinalIgnoreCase) == true);
-        return hit ?? throw new ArgumentException($"nothing on the screen is '{target}'\n{Screen()}");
+        return hit ?? throw new ArgumentException($"nothing on the screen is '{target}'\n{PageText()}");
     }
 
     public Element Element(string target) => Find(target).E;
@@ -365,9 +370,9 @@ public sealed class Driver : IDisposable
     {
         foreach (var b in buttons)
         {
-            if (alert == null) { answers.Enqueue(b); continue; }
-            var a = alert;
-            alert = null;
+            Alert a;
+            lock (answers) { if ((a = alert) == null) answers.Enqueue(b); alert = null; }
+            if (a == null) continue;
             Reply(a, b);
             WaitIdle();
         }
@@ -388,8 +393,9 @@ public sealed class Driver : IDisposable
         var tcs = new TaskCompletionSource<T>();
         var a = new Alert(text, buttons.Where(b => b != null).ToArray(), prompt, s => tcs.TrySetResult(result(s)));
         Alerts.Add(text);
-        if (answers.Count > 0) Reply(a, answers.Dequeue());
-        else alert = a;
+        string answer = null;
+        lock (answers) if (!answers.TryDequeue(out answer)) alert = a;
+        if (answer != null) Reply(a, answer);
         return tcs.Task;
     }
 

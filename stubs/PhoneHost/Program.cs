@@ -10,7 +10,7 @@ try
     while (!d.Closed && (line = Console.ReadLine()) != null)
     {
         try { Console.Write(d.Exec(line)); }
-        catch (Exception e) when (e is ArgumentException or InvalidOperationException { InnerException: null } or FormatException or FileNotFoundException)
+        catch (Exception e) when (e is ArgumentException or InvalidOperationException { InnerException: null } or FormatException or FileNotFoundException or TimeoutException)
         {
             Console.WriteLine("?? " + e.Message);
         }

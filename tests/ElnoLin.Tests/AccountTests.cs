@@ -36,9 +36,18 @@ public class AccountTests : PhoneTest
         D.Tap("Sign In");
     }
 
+    void Menu(string item)
+    {
+        D.Tap("MenuBtn");
+        D.Tap(item);
+    }
+
     static string Stored(string key) => Cryptography.Decryption(Preferences.Get(Cryptography.Encryption(key), ""));
 
-    string[] Devices() => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "api.json")))["users"][0]["devices"].AsArray().Select(d => (string)d).ToArray();
+    /// <summary>The server's saved data.</summary>
+    JsonNode Api() => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "api.json")));
+
+    string[] Devices() => Api()["users"][0]["devices"].AsArray().Select(d => (string)d).ToArray();
 
     [Fact]
     public void SignUpChecksEachFieldThenMakesTheAccount()
@@ -118,13 +127,12 @@ public class AccountTests : PhoneTest
         Assert.Equal(Email, Preferences.Get("emailId", ""));
         Assert.Equal(Email, Setting.LastUsedEmail);
         Assert.Equal(Login()["user"]["id"].ToString(), Stored("id"));
-        Session.Call(Url, "GET", "user/read-notifactions", token: Stored("accessToken"));
-        Session.Call(Url, "POST", "user/refresh-access-token", new { refreshToken = Stored("refreshToken") });
+        Assert.Contains(Api()["tokens"].AsArray(), t => (string)t["access"] == Stored("accessToken") && (string)t["refresh"] == Stored("refreshToken"));
         Assert.Equal("", Setting.SubExpirationDate);
         Assert.Equal([GlobalVar.RegId], Devices());
 
         D.Answer("Yes");
-        D.Tap("stkLogout1");
+        Menu("stkLogout1");
         Assert.Equal("alert \"ElnoLin\" \"Are you sure you want to logout?\" [Yes] [Cancel]", D.LastAlert);
         Assert.IsType<SignIn>(D.Top);
         Assert.Empty(Devices());
@@ -188,7 +196,7 @@ public class AccountTests : PhoneTest
     {
         Session.SignIn(Url, Email, Password);
         D.Start();
-        D.Tap("stkChangePass1");
+        Menu("stkChangePass1");
         Assert.IsType<ChangePassword>(D.Top);
         D.Type("txtOldPass", "Wrong#123");
         D.Type("txtNewPass", "Better#456");
@@ -206,7 +214,7 @@ public class AccountTests : PhoneTest
     {
         Session.SignIn(Url);
         D.Start();
-        D.Tap("lblTerms");
+        Menu("lblTerms");
         Assert.IsType<TermsCons>(D.Top);
         Assert.DoesNotContain("btnSubmit", D.Screen());
         D.Tap("BtnReadMorePolicy");
@@ -234,7 +242,7 @@ public class AccountTests : PhoneTest
 
         Account(termsAccepted: true);
         SignInByHand();
-        D.Tap("stkContact1");
+        Menu("stkContact1");
         Assert.IsType<ContactUs>(D.Top);
         D.Back();
         D.Tap("stkAboutUs");

@@ -16,16 +16,7 @@ public class DoseLogTests : PhoneTest
     {
         token = Session.SignIn(Url);
         patient = Session.ReadyPatient(Url, token);
-        ToDashboard(D.Start);
-    }
-
-    // Each time the dashboard appears its version check alerts "Something went wrong" (its dynamic bool test throws).
-    void ToDashboard(Action act)
-    {
-        D.Interactive = true;
-        act();
-        while (D.Screen().Contains("\n!! ")) D.Answer("OK");
-        D.Interactive = false;
+        D.Start();
         Assert.IsType<PatientDashboard>(D.Top);
     }
 
@@ -71,8 +62,9 @@ public class DoseLogTests : PhoneTest
 
         D.Tap("Sick");
         D.Answer("Yes", "OK");
-        ToDashboard(() => D.Tap("Next"));
-        Assert.Contains("alert \"ElnoLin\" \"The skipped dose was logged.\" [OK]", D.Alerts);
+        D.Tap("Next");
+        Assert.Equal("alert \"ElnoLin\" \"The skipped dose was logged.\" [OK]", D.LastAlert);
+        Assert.IsType<PatientDashboard>(D.Top);
         var log = History().Single();
         Assert.Equal("Skip Dose", (string)log["dose"]);
         Assert.Equal(2, (int)log["skipDoseReasonId"]);
@@ -121,7 +113,7 @@ public class DoseLogTests : PhoneTest
         D.Tap("Change dose");
         D.Answer("OK");
         D.Tap("Confirm");
-        Assert.Equal("alert \"ElnoLin\" \"Please select a dose.\" [OK]", D.LastAlert);
+        Assert.Equal("alert \"ElnoLin\" \"Please select a new dose other than the recent dose.\" [OK]", D.LastAlert);
         D.Tap(D.Items().Where(i => i.Line.StartsWith("Radio")).ElementAt(2).N); // Dose 3
         D.Tap("Confirm");
         Assert.Contains("\"• Peanut flour solution 10 mg/mL - 0.5 mL\"", D.Screen());
@@ -136,9 +128,10 @@ public class DoseLogTests : PhoneTest
 
         D.Tap("backImage");
         D.Tap("backImage");
-        ToDashboard(() => D.Tap("toolbarDoseScreen"));
-        Assert.Matches(@"#Lbl_ObservTime ""00:[0-3]\d:\d\d""", D.Screen());
-        Assert.DoesNotContain("#Lbl_ObservTime \"00:00:00\"", D.Screen());
+        D.Tap("toolbarDoseScreen");
+        Assert.IsType<PatientDashboard>(D.Top);
+        for (var i = 0; i < 30 && D.Screen().Contains("#Lbl_ObservTime \"00:00:00\""); i++) Thread.Sleep(100); // the clock ticks each second
+        Assert.Matches(@"#Lbl_ObservTime ""00:(29|30):\d\d""", D.Screen());
     }
 
     [Theory]

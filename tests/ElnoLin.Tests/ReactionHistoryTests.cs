@@ -28,7 +28,9 @@ public class ReactionHistoryTests : PhoneTest
     int LogDose(DateTime at, int patient = 0) => (int)Session.Call(Url, "PUT", "dose-logging/log-dose",
         new { patientId = (patient == 0 ? id : patient).ToString(), protocolId = "2", protocolDoseNumber = "1", dosingTime = Ms(at) }, token)["loggedDose"]["id"];
 
-    JsonArray History() => (JsonArray)Session.Call(Url, "GET", $"patient/patient-dose-history/{id}", token: token)["doseHistory"];
+    // Read with the app's current token (the app may have renewed it).
+    JsonArray History() => (JsonArray)Session.Call(Url, "GET", $"patient/patient-dose-history/{id}",
+        token: Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), "")))["doseHistory"];
 
     // The dashboard's own start may alert a failure of its own (not these jobs'): it is dismissed.
     void StartDashboard()
@@ -169,6 +171,7 @@ public class ReactionHistoryTests : PhoneTest
 
         D.Tap("Skip Dose");
         Assert.Equal("Recent Reaction", D.Find("reasonLabel").Text);
+        Thread.Sleep(500); // two row taps within 500 ms are a double tap
         D.Tap("Dose 1");
         D.Type("commentEntryRef", "Itchy after the dose");
         D.Tap("Add comment");

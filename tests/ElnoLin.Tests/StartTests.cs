@@ -54,8 +54,6 @@ public class StartTests : PhoneTest
             Preferences.Remove("sub_expiration");
         else
             Setting.SubExpirationDate = DateTime.UtcNow.AddDays(expiresInDays.Value).ToString("yyyy-MM-dd HH:mm:ss");
-        if (page == typeof(PatientDashboard))
-            D.Answer("OK"); // the dashboard's version check alerts "Something went wrong" (PatientDashboard.cs:337, if on a dynamic JValue)
         D.Start();
         Assert.IsType(page, D.Top);
     }
