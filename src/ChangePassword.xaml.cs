@@ -118,7 +118,7 @@ public partial class ChangePassword : ContentPage
             _client = new HttpClient();
             // changePswdURL holds no format placeholder, so Format returns it unchanged.
             Uri uri = new Uri(string.Format(changePswdURL, string.Empty));
-            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("AccessToken").ToString(), string.Empty));
+            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken").ToString(), string.Empty));
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", checkAccessToken);
             var json = JsonConvert.SerializeObject(new Dictionary<string, string>
             {

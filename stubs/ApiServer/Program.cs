@@ -156,7 +156,7 @@ class Api(string dataFile)
         };
     }
 
-    static object ProtoJson(Protocol p) => new { p.Id, p.Name, p.PracticeId, isActive = true, createdBy = 1, p.CreatedAt, p.UpdatedAt, p.AllowEdit, p.Type };
+    static object ProtoJson(Protocol p) => new { p.Id, p.Name, p.PracticeId, p.IsActive, createdBy = 1, p.CreatedAt, p.UpdatedAt, p.AllowEdit, p.Type };
     List<Dose> DosesOf(int? protocolId, int? doseNumber) => Proto(protocolId)?.Dosage.Where(d => d.DoseNumber == doseNumber).ToList() ?? [];
     object Rows(int? protocolId, int? doseNumber, IEnumerable<Dose> all = null) =>
         (all ?? DosesOf(protocolId, doseNumber)).OrderBy(d => d.DoseNumber).ThenBy(d => d.Id).Select(d => new
@@ -204,12 +204,14 @@ class Api(string dataFile)
     void SetProtocol(Patient p, JsonObject b, bool confirmed)
     {
         var pr = Proto(Int(b["protocolId"])) ?? throw Bad("Unknown protocol.");
-        var dn = Need(Int(b["protocolDoseNumber"]), "protocolDoseNumber");
-        if (DosesOf(pr.Id, dn).Count == 0) throw Bad($"Dose {dn} is not part of {pr.Name}.");
-        var f = Need(Int(b["doseFrequencyId"]), "doseFrequencyId");
-        if (!seed.DosingFrequencies.Any(x => x.Id == f)) throw Bad("Unknown dosing frequency.");
-        var o = Need(Int(b["observationTimeInMins"]), "observationTimeInMins");
-        if (!seed.ObservationTimeInMins.Contains(o)) throw Bad("Unknown observation time.");
+        // The practice may leave the dose, frequency and observation time to the patient, whose confirm needs all three.
+        int? Opt(string k) => confirmed ? Need(Int(b[k]), k) : Int(b[k]);
+        var dn = Opt("protocolDoseNumber");
+        if (dn != null && DosesOf(pr.Id, dn).Count == 0) throw Bad($"Dose {dn} is not part of {pr.Name}.");
+        var f = Opt("doseFrequencyId");
+        if (f != null && !seed.DosingFrequencies.Any(x => x.Id == f)) throw Bad("Unknown dosing frequency.");
+        var o = Opt("observationTimeInMins");
+        if (o != null && !seed.ObservationTimeInMins.Contains(o.Value)) throw Bad("Unknown observation time.");
         var pp = new PProto { ProtocolId = pr.Id, DoseNumber = dn, FrequencyId = f, ObsTime = o, Confirmed = confirmed };
         var i = p.Protocols.FindIndex(x => x.ProtocolId == pr.Id);
         if (i < 0) p.Protocols.Add(pp); else p.Protocols[i] = pp;
@@ -645,7 +647,7 @@ class User { public int Id; public string EmailId, FirstName, LastName, Password
 class Token { public string Access, Refresh; public int UserId; public long Expires; }
 class Upload { public int UserId; public string Mime, Signature; public bool Done; }
 class Notice { public int UserId; public string Text; public bool Read; public long CreatedAt; }
-class PProto { public int ProtocolId, DoseNumber, FrequencyId, ObsTime; public bool Confirmed; }
+class PProto { public int ProtocolId; public int? DoseNumber, FrequencyId, ObsTime; public bool Confirmed; }
 class PlanItem { public int EmergencyPlanId, EmergencyPlanDoseId; }
 class NotifSet
 {
@@ -667,7 +669,7 @@ class Log
 
 class Practice { public int Id; public string Name, Phone, EmergencyNumber, Address; }
 class Dose { public int Id, DoseNumber; public string DoseIdentifier, DoseFormulation, Quantity, DoseUnit; }
-class Protocol { public int Id, PracticeId; public string Name, Type; public bool AllowEdit; public long CreatedAt, UpdatedAt; public List<Dose> Dosage; }
+class Protocol { public int Id, PracticeId; public string Name, Type; public bool AllowEdit, IsActive = true; public long CreatedAt, UpdatedAt; public List<Dose> Dosage; }
 class Freq { public int Id, Frequency; public string TimeUnit; }
 class Named { public int Id; public string Name; }
 class EPlan { public int Id; public string Name; public List<Named> Dosage; }

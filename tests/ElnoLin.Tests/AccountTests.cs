@@ -28,11 +28,11 @@ public class AccountTests : PhoneTest
         Assert.Equal(0, D.QueuedAnswers);
     }
 
-    void SignInByHand(string password = Password)
+    void SignInByHand()
     {
         D.Tap("Sign In");
         D.Type("txtEmail", Email);
-        D.Type("txtPassword", password);
+        D.Type("txtPassword", Password);
         D.Tap("Sign In");
     }
 
@@ -216,7 +216,8 @@ public class AccountTests : PhoneTest
         D.Start();
         Menu("lblTerms");
         Assert.IsType<TermsCons>(D.Top);
-        Assert.DoesNotContain("btnSubmit", D.Screen());
+        Assert.DoesNotContain("#chkTemrs", D.Screen());
+        Assert.DoesNotContain("#btnSubmit", D.Screen());
         D.Tap("BtnReadMorePolicy");
         Assert.IsType<TermsReadMore>(D.Top);
         Assert.DoesNotContain("I Agree", D.Screen());

@@ -69,7 +69,7 @@ public class DashboardTests : PhoneTest
     public void MenuAndTilesOpenTheirPages()
     {
         token = Session.SignIn(Url);
-        Session.ReadyPatient(Url, token);
+        LogDose(Session.ReadyPatient(Url, token), DateTime.Now.AddDays(-2));
         D.Start();
         foreach (var (taps, confirm, page) in new (string, string, Type)[]
         {
@@ -78,7 +78,7 @@ public class DashboardTests : PhoneTest
             ("stkiconFirstList1", null, typeof(PatientList)), ("stkiconFirstList2", null, typeof(PracticeInfo)),
             ("stkiconFirstList3", null, typeof(EmergencyPlan)), ("stkiconSecondList1", null, typeof(ProtocolsPage)),
             ("stkLayoutNotifSetting", null, typeof(NotificationSetting)), ("stkLayoutDose", "OK", typeof(DoseScreen)),
-            ("stkLayoutTime", null, typeof(Reaction)), ("Reaction", "OK", typeof(Reaction)), ("doseHistoryIcon", "OK", typeof(DoseHistory)),
+            ("stkLayoutTime", null, typeof(Reaction)), ("Reaction", "OK", typeof(Reaction)), ("doseHistoryIcon", null, typeof(DoseHistory)),
         })
         {
             if (confirm != null) D.Answer(confirm);
@@ -320,29 +320,34 @@ public class DashboardTests : PhoneTest
     }
 
     [Fact]
-    public void ExpiredTokenOnProfileAndListIsRefreshedNotSignedOut()
+    public void ExpiredTokenOnListAndProfileIsRefreshedNotSignedOut()
     {
         token = Session.SignIn(Url);
         var ann = AddPatient("Ann");
         D.Start();
         D.Tap("stkiconFirstList1");
+        void Expire() => Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
+        string Token() => Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), ""));
+
+        Expire();
+        D.Answer("Yes");
+        TapCard("Ann Doe", "Deactivate"); // 401: the list refreshes the token and reloads
+        Assert.IsType<PatientList>(D.Top);
+        Assert.Contains("Ann Doe", D.Screen());
+        Assert.NotEqual("expired", Token());
+        Assert.IsType<PatientDashboard>(D.Window.Page);
+
         D.Tap("Info");
         D.Tap("Edit");
         D.Type("txtHeight", "121");
-        Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
-        D.Answer("OK");
+        Expire();
+        D.Answer("OK", "OK");
         D.Tap("Save Changes"); // 401: the profile refreshes the token and asks to save again
-        Assert.Equal("alert \"ElnoLin\" \"Something went wrong. Please try again.\" [OK]", D.LastAlert);
-        D.Answer("OK");
         D.Tap("Save Changes");
-        Assert.Equal("alert \"ElnoLin\" \"Patient information updated successfully\" [OK]", D.LastAlert);
-        token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), ""));
+        Assert.Equal(["alert \"ElnoLin\" \"Something went wrong. Please try again.\" [OK]", "alert \"ElnoLin\" \"Patient information updated successfully\" [OK]"], D.Alerts.TakeLast(2));
+        token = Token();
         Assert.Equal("121", Patient(ann)["height"].ToString());
-
-        Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
-        D.Tap("backImage"); // the list reloads: 401, refresh, reload
-        Assert.IsType<PatientList>(D.Top);
-        Assert.Contains("Ann Doe", D.Screen());
-        Assert.NotEqual(token, Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), "")));
+        Assert.IsType<PatientProfileDetail>(D.Top);
+        Assert.IsType<PatientDashboard>(D.Window.Page);
     }
 }
