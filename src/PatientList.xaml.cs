@@ -448,7 +448,7 @@ async void refreshTokenApi()
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accesstoken);
 
                 var jsonReq = new Dictionary<string, string> {
-               {  "refreshToken",  Preferences.Get("refreshToken",null).ToString() }
+               {  "refreshToken",  Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"),null).ToString()) }
                 };
 
                 var jsonData = new StringContent(JsonConvert.SerializeObject(jsonReq), Encoding.UTF8, "application/json");

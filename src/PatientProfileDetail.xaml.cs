@@ -424,7 +424,7 @@ namespace ElnoLin
                 string Token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
                 var content = new StringContent(JsonConvert.SerializeObject(new Dictionary<string, string>
-                    { { "refreshToken",Preferences.Get("refreshToken",null).ToString() } }), Encoding.UTF8, "application/json");
+                    { { "refreshToken",Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"),null).ToString()) } }), Encoding.UTF8, "application/json");
                 var response = await _client.PostAsync(url, content);
                 var res = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
                 JObject JObject = JObject.Parse(res.ToString());

@@ -438,9 +438,10 @@ public sealed class Driver : IDisposable
                 var tm = (p.Length > 2 ? p[2] : "").Split('|', 2);
                 Notify(p[0], p.Length > 1 ? p[1] : "", tm[0].Trim(), tm.Length > 1 ? tm[1].Trim() : "");
                 break;
+            case "fingerfail": Plugin.Fingerprint.CrossFingerprint.NextTouchFails = true; break;
             case "show": break;
             case "quit": Close("quit"); return "";
-            default: throw new ArgumentException("commands: tap N, doubletap N, type N text, pick N item, date N yyyy-MM-dd, time N HH:mm, scroll N, back, photo PATH, notify TYPE PATIENTID TITLE|MESSAGE, show, quit");
+            default: throw new ArgumentException("commands: tap N, doubletap N, type N text, pick N item, date N yyyy-MM-dd, time N HH:mm, scroll N, back, photo PATH, notify TYPE PATIENTID TITLE|MESSAGE, fingerfail, show, quit");
         }
         return Screen();
     }

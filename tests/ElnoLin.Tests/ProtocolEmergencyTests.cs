@@ -31,7 +31,14 @@ public class ProtocolEmergencyTests : PhoneTest
         act();
         while (D.Screen().Contains("\n!! ")) D.Answer("OK");
         D.Interactive = false;
-        Assert.True(D.Top is PatientDashboard, string.Join("\n", D.Log));
+        Assert.IsType<PatientDashboard>(D.Top);
+    }
+
+    // Opens the next unchosen category and taps the dose's row.
+    void Choose(string dose)
+    {
+        D.Tap("Select One");
+        D.Tap(D.Items().First(i => i.E is Cell && i.Text == dose).N);
     }
 
     JsonObject Protocol(int id) => ((JsonArray)Session.Call(Url, "GET", $"protocol/get-patient-protocols/{patient}", null, token)["patientProtocols"])
@@ -147,11 +154,7 @@ public class ProtocolEmergencyTests : PhoneTest
         D.Tap("Emergency Plan");
         Assert.IsType<EmergencyPlan>(D.Top);
         Assert.Equal(3, D.Items().Count(i => i.Text == "Select One" && i.E is Label));
-        foreach (var dose in new[] { "0.3 mg", "NONE", "2 puffs" })
-        {
-            D.Tap("Select One");
-            D.Tap(dose);
-        }
+        foreach (var dose in new[] { "0.3 mg", "NONE", "2 puffs" }) Choose(dose);
         D.Answer("OK");
         ToDashboard(() => D.Tap("Save"));
         Assert.Contains(Alert(Sent), D.Alerts);
@@ -186,13 +189,10 @@ public class ProtocolEmergencyTests : PhoneTest
             Assert.Equal(Alert(message), D.LastAlert);
         }
         Expect(EachCategory);
-        D.Tap("Select One");
-        D.Tap("0.15 mg");
-        D.Tap("Select One");
-        D.Tap("NONE");
+        Choose("0.15 mg");
+        Choose("NONE");
         Expect(EachCategory);
-        D.Tap("Select One");
-        D.Tap("NONE");
+        Choose("NONE");
         D.Answer("OK");
         ToDashboard(() => D.Tap("Save"));
         Assert.Contains(Alert("Your emergency plan has been saved successfully."), D.Alerts);
@@ -200,11 +200,7 @@ public class ProtocolEmergencyTests : PhoneTest
 
         var other = (int)Session.Call(Url, "POST", "patient/add", new { firstName = "Al", lastName = "Doe", aka = "", dob = "1262304000000", gender = "Male", height = "120", weight = "25" }, token)["patient"]["id"];
         D.Run(() => D.Window.Navigation.PushModalAsync(new EmergencyPlan(new Patient { id = other.ToString(), Name = "Al Doe" }, false)));
-        foreach (var _ in Enumerable.Range(0, 3))
-        {
-            D.Tap("Select One");
-            D.Tap("NONE");
-        }
+        foreach (var _ in Enumerable.Range(0, 3)) Choose("NONE");
         Expect("Please select a Practice first.");
     }
 }
