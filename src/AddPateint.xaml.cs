@@ -1,7 +1,4 @@
 using System.Globalization;
-using System.Net.Http.Headers;
-using System.Text;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RadioButton = InputKit.Shared.Controls.RadioButton;
 
@@ -9,7 +6,6 @@ namespace ElnoLin
 {
     public partial class AddPateint : ContentPage
     {
-        HttpClient _client;
         string AddPatientURL = GlobalVariables.basicURL + "patient/add";
         string Gender = "M";
 
@@ -89,10 +85,6 @@ namespace ElnoLin
             try
             {
                 stk_Loader.IsVisible = true;
-                _client = new HttpClient();
-                Uri uri = new Uri(string.Format(AddPatientURL, string.Empty));
-                string Token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
-                _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
                 // Local midnight of the chosen date in epoch milliseconds, as PatientProfileDetail sends it.
                 DateTimeOffset dateTimeOffset = (DateTimeOffset)DateTime.ParseExact(txtDOBedit.Text, "MM/dd/yyyy", CultureInfo.InvariantCulture);
                 Dictionary<string, string> newbody = new Dictionary<string, string>
@@ -104,64 +96,16 @@ namespace ElnoLin
                    {"height", txtHeight.Text },
                    {"weight", txtWeight.Text }
                 };
-                var content = new StringContent(JsonConvert.SerializeObject(newbody), Encoding.UTF8, "application/json");
-                var response = await _client.PostAsync(uri, content);
-                var res = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
-                Console.WriteLine(res);
-                JObject JObject = JObject.Parse(res.ToString());
-                stk_Loader.IsVisible = false;
-                if (response.IsSuccessStatusCode)
-                {
-                    await DisplayAlert(GlobalVariables.ElnoLin, JObject["message"].ToString(), "OK");
-                    await Application.Current.MainPage.Navigation.PopModalAsync();
-                }
-                else
-                {
-                    JArray err = (JArray)JObject["errors"];
-                    if (err != null)
-                    {
-                        foreach (JObject error in err)
-                        {
-                            await DisplayAlert(GlobalVariables.ElnoLin, error["message"].ToString(), "OK");
-                        }
-                    }
-                    else
-                    {
-                        string ErrorMessage = JObject["message"].ToString();
-                        if (ErrorMessage.Contains("Unauthorized"))
-                            refreshTokenApi();
-                        else
-                            await DisplayAlert(GlobalVariables.ElnoLin, ErrorMessage, "OK");
-                    }
-                }
+                JObject joResponse = await ApiRequest.Send(this, stk_Loader, HttpMethod.Post, AddPatientURL, newbody, AddPatientAPI);
+                if (joResponse == null)
+                    return;
+                await DisplayAlert(GlobalVariables.ElnoLin, joResponse["message"].ToString(), "OK");
+                await Application.Current.MainPage.Navigation.PopModalAsync();
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
-                stk_Loader.IsVisible = false;
-                if (errorLog.Contains("Endpoint"))
-                    await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
-                else if (errorLog.Contains("resolve host"))
-                    await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
-                else
-                    await DisplayAlert(GlobalVariables.ElnoLin, errorLog, "OK");
+                await ApiRequest.ShowException(this, stk_Loader, ex);
             }
-        }
-        /// <summary>
-        /// Renews the token pair and saves again; if that fails the session is cleared and SignIn shown.
-        /// </summary>
-        private async void refreshTokenApi()
-        {
-            if (new refreshToken().refreshTokenResult())
-            {
-                AddPatientAPI();
-                return;
-            }
-            new refreshToken().saveKeyValues_Reset();
-            if (DeviceInfo.Platform == DevicePlatform.Android)
-                Application.Current.MainPage = new SignIn();
-            else
-                await Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
         }
         private void BackBt_Clicked(object sender, EventArgs e)
         {

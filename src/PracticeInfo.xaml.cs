@@ -1,13 +1,9 @@
-using System.Net.Http.Headers;
-using System.Text;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace ElnoLin
 {
     public partial class PracticeInfo : ContentPage
     {
-        HttpClient _client;
         string PracticeListURL = GlobalVariables.basicURL + "practice/list";
         string GetPracticeURL = GlobalVariables.basicURL + "patient/get-assigned-practice/";
         string AssignPracticeURL = GlobalVariables.basicURL + "patient/assign-practice/";
@@ -37,7 +33,7 @@ namespace ElnoLin
             try
             {
                 stk_Loader.IsVisible = true;
-                JObject joResponse = await SendAPI(HttpMethod.Get, PracticeListURL, null, GetPracticeListAPI);
+                JObject joResponse = await ApiRequest.Send(this, stk_Loader, HttpMethod.Get, PracticeListURL, null, GetPracticeListAPI);
                 if (joResponse == null)
                     return;
                 practiceIds = new List<string>();
@@ -51,7 +47,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                await ShowException(ex);
+                await ApiRequest.ShowException(this, stk_Loader, ex);
             }
         }
         async void GetPracticeAPI()
@@ -59,7 +55,7 @@ namespace ElnoLin
             try
             {
                 stk_Loader.IsVisible = true;
-                JObject joResponse = await SendAPI(HttpMethod.Get, GetPracticeURL + patientSelected.id, null, GetPracticeAPI);
+                JObject joResponse = await ApiRequest.Send(this, stk_Loader, HttpMethod.Get, GetPracticeURL + patientSelected.id, null, GetPracticeAPI);
                 if (joResponse == null || !joResponse.ContainsKey("patientPracticeInfo"))
                     return;
                 JObject info = (JObject)joResponse["patientPracticeInfo"];
@@ -75,7 +71,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                await ShowException(ex);
+                await ApiRequest.ShowException(this, stk_Loader, ex);
             }
         }
         async void btnSubmit_Clicked(object sender, EventArgs e)
@@ -95,7 +91,7 @@ namespace ElnoLin
             try
             {
                 stk_Loader.IsVisible = true;
-                JObject joResponse = await SendAPI(HttpMethod.Post, AssignPracticeURL + patientSelected.id, new Dictionary<string, string>
+                JObject joResponse = await ApiRequest.Send(this, stk_Loader, HttpMethod.Post, AssignPracticeURL + patientSelected.id, new Dictionary<string, string>
                 {
                     { "practiceId", practiceIds[pkrPractice.SelectedIndex] },
                     { "isPalforziaOnlySelection", swPalforzia.IsToggled.ToString() }
@@ -107,74 +103,8 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                await ShowException(ex);
+                await ApiRequest.ShowException(this, stk_Loader, ex);
             }
-        }
-        /// <summary>
-        /// Sends one request with the stored token. Returns the body on success; otherwise alerts
-        /// errors[].message or message (on "Unauthorized" renews the token and runs retry)
-        /// and returns null.
-        /// </summary>
-        async Task<JObject> SendAPI(HttpMethod method, string url, Dictionary<string, string> body, Action retry)
-        {
-            _client = new HttpClient();
-            Uri uri = new Uri(string.Format(url, string.Empty));
-            string accessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            var request = new HttpRequestMessage(method, uri);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            HttpResponseMessage response = await _client.SendAsync(request);
-            var result = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
-            Console.WriteLine(result);
-            JObject joResponse = JObject.Parse(result.ToString());
-            stk_Loader.IsVisible = false;
-            if (response.IsSuccessStatusCode)
-                return joResponse;
-            JArray errors = (JArray)joResponse["errors"];
-            if (errors != null)
-            {
-                foreach (JObject root in errors)
-                {
-                    await DisplayAlert(GlobalVariables.ElnoLin, root["message"].ToString(), "OK");
-                }
-            }
-            else if (joResponse["message"].ToString().Contains("Unauthorized"))
-            {
-                refreshTokenApi(retry);
-            }
-            else
-            {
-                await DisplayAlert(GlobalVariables.ElnoLin, joResponse["message"].ToString(), "OK");
-            }
-            return null;
-        }
-        async Task ShowException(Exception ex)
-        {
-            string msg = ex.Message.ToString();
-            stk_Loader.IsVisible = false;
-            if (msg.Contains("Endpoint"))
-                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
-            else if (msg.Contains("resolve host"))
-                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
-            else
-                await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
-        }
-        /// <summary>
-        /// Renews the token pair and runs retry; if that fails the session is cleared and SignIn shown.
-        /// </summary>
-        async void refreshTokenApi(Action retry)
-        {
-            if (new refreshToken().refreshTokenResult())
-            {
-                retry();
-                return;
-            }
-            new refreshToken().saveKeyValues_Reset();
-            if (DeviceInfo.Platform == DevicePlatform.Android)
-                Application.Current.MainPage = new SignIn();
-            else
-                await Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
         }
         private void BackBt_Clicked(object sender, EventArgs e)
         {

@@ -1,14 +1,10 @@
 using ElnoLin.StateManagement;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Net.Http.Headers;
-using System.Text;
 
 namespace ElnoLin
 {
     public partial class Reaction : ContentPage
     {
-        HttpClient _client;
         Patient patientSelected = new Patient();
         List<CheckBox> symptomChecks = new List<CheckBox>();
 
@@ -141,98 +137,28 @@ namespace ElnoLin
         {
             try
             {
-                _client = new HttpClient();
-                var uri = new Uri(string.Format(GlobalVariables.basicURL + path, string.Empty));
-                var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
-                _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", getToken);
-                var request = new HttpRequestMessage(method, uri);
-                if (body != null)
-                {
-                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-                }
-                var response = await _client.SendAsync(request);
-                var data = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
-                var jo = JObject.Parse(data.ToString());
-                if (response.IsSuccessStatusCode)
+                // The renewal runs the retry before Send returns.
+                Task<JObject> retried = null;
+                Action retryCall = retry ? () => retried = CallApi(method, path, body, false) : null;
+                var jo = await ApiRequest.Send(this, null, method, GlobalVariables.basicURL + path, body, retryCall);
+                if (jo != null || retried == null)
                 {
                     return jo;
                 }
-                var errors = (JArray)jo["errors"];
-                if (errors != null)
-                {
-                    foreach (JObject error in errors)
-                    {
-                        await DisplayAlert(GlobalVariables.ElnoLin, error["message"].ToString(), "OK");
-                    }
-                }
-                else if (jo["message"].ToString().Contains("Unauthorized"))
-                {
-                    if (retry && await refreshTokenApi())
-                    {
-                        return await CallApi(method, path, body, false);
-                    }
-                }
-                else
-                {
-                    await DisplayAlert(GlobalVariables.ElnoLin, jo["message"].ToString(), "OK");
-                }
+                return await retried;
             }
             catch (Exception ex)
             {
-                var msg = ex.Message.ToString();
-                if (msg.Contains("Endpoint") || msg.Contains("timed out"))
+                if (ex.Message.Contains("timed out"))
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                 }
-                else if (msg.Contains("resolve host"))
-                {
-                    await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
-                }
                 else
                 {
-                    await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
+                    await ApiRequest.ShowException(this, null, ex);
                 }
             }
             return null;
-        }
-
-        private async Task<bool> refreshTokenApi()
-        {
-            try
-            {
-                _client = new HttpClient();
-                var uri = new Uri(string.Format(GlobalVariables.basicURL + "user/refresh-access-token", string.Empty));
-                var auth_token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
-                _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", auth_token);
-                var body = new Dictionary<string, string>
-                {
-                    { "refreshToken", Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"), null).ToString()) }
-                };
-                var response = await _client.PostAsync(uri, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
-                var jo = JObject.Parse(JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result).ToString());
-                if (response.IsSuccessStatusCode)
-                {
-                    Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(jo["accessToken"].ToString()));
-                    Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(jo["refreshToken"].ToString()));
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message.ToString());
-            }
-            refreshToken refreshToken = new refreshToken();
-            refreshToken.saveKeyValues_Reset();
-            stk_Loader.IsVisible = false;
-            if (DeviceInfo.Platform == DevicePlatform.Android)
-            {
-                Application.Current.MainPage = new SignIn();
-            }
-            else
-            {
-                await Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
-            }
-            return false;
         }
     }
 }
