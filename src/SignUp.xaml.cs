@@ -99,20 +99,7 @@ public partial class SignUp : ContentPage
         }
         catch (Exception ex)
         {
-            string msg = ex.Message.ToString();
-            stk_Loader.IsVisible = false;
-            if (msg.Contains("Endpoint"))
-            {
-                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
-            }
-            else if (msg.Contains("resolve host"))
-            {
-                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
-            }
-            else
-            {
-                await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
-            }
+            await ApiRequest.ShowException(this, stk_Loader, ex);
         }
     }
     private void BackBt_Clicked(object sender, EventArgs e)
