@@ -226,11 +226,11 @@ namespace ElnoLin
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, "'Weight' cannot contain blank space.", "OK");
                 }
-                else if (Convert.ToInt32(HeightName) > 300)
+                else if (Convert.ToDecimal(HeightName, CultureInfo.InvariantCulture) > 300)
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, "'Height' must not be greater than 300 cm.", "OK");
                 }
-                else if (Convert.ToInt32(WeightName) > 1000)
+                else if (Convert.ToDecimal(WeightName, CultureInfo.InvariantCulture) > 1000)
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, "'Weight' must not be greater than 1000 kg.", "OK");
                 }

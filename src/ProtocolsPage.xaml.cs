@@ -950,9 +950,8 @@ public partial class ProtocolsPage : ContentPage
             await DisplayAlert(GlobalVariables.ElnoLin, "Please select dose observation time.", "OK");
             return;
         }
-        // The observation time chosen from the picker holds the display name, for example "15
-        // Minutes". The server's value is a bare number, for example "15". The suffix is removed
-        // so both forms send "15".
+        // The server's value is a bare number, for example "15"; a display name such as "15
+        // Minutes" is sent as "15" too.
         observationTimeInMins = observationTimeInMins.Replace(" Minutes", "");
         if (String.IsNullOrEmpty(protocolDoseId))
         {
@@ -1561,9 +1560,9 @@ public partial class ProtocolsPage : ContentPage
                     OtherItemList getplan = new OtherItemList();
                     getplan = (OtherItemList)lv.SelectedItem;
                     ddlBtn.Text = getplan.Name.ToString();
-                    // ObTime keeps the display name with its suffix. SetProtocolAPI removes the
-                    // suffix before sending.
-                    patientProtocol.ObTime = getplan.Name;
+                    // ObTime keeps the bare minutes, as the server sends them, without the
+                    // display suffix.
+                    patientProtocol.ObTime = getplan.Name.Replace(" Minutes", "");
                 }
                 else
                 {

@@ -261,16 +261,17 @@ public class DashboardTests : PhoneTest
         Assert.Contains("Entry #txtfrstName \"Ann\" [First Name] (disabled)", D.Screen());
 
         D.Tap("Edit");
-        D.Type("txtfrstName", "Anna");
+        D.Type("txtfrstName", "Anna Rose");
         D.Type("txtHeight", "125");
+        D.Type("txtWeight", "23.5");
         D.Tap("RBMale");
         D.Date("txtDOB1", "2012-05-06");
         D.Answer("OK");
         D.Tap("Save Changes");
         Assert.Equal("alert \"ElnoLin\" \"Patient information updated successfully\" [OK]", D.LastAlert);
-        Assert.Contains("Entry #txtfrstName \"Anna\" [First Name] (disabled)", D.Screen());
+        Assert.Contains("Entry #txtfrstName \"Anna Rose\" [First Name] (disabled)", D.Screen());
         var p = Patient(ann);
-        Assert.Equal("Anna M 125", $"{p["firstName"]} {p["gender"]} {p["height"]}");
+        Assert.Equal("Anna Rose M 125 23.5", $"{p["firstName"]} {p["gender"]} {p["height"]} {p["weight"]}");
         Assert.Equal(new DateTimeOffset(new DateTime(2012, 5, 6)).ToUnixTimeMilliseconds(), (long)p["dob"]);
 
         var photo = Path.Combine(Dir, "face.png");
@@ -288,7 +289,7 @@ public class DashboardTests : PhoneTest
         D.Tap("backImage");
         Assert.StartsWith("choose \"Do you want to save changes?\"", D.LastAlert);
         Assert.IsType<PatientList>(D.Top);
-        Assert.Contains("Anna Doe", D.Screen());
+        Assert.Contains("Anna Rose Doe", D.Screen());
         Assert.True(D.Run(() => D.Top.GetVisualTreeDescendants().OfType<Image>().Any(i => (i.Source as UriImageSource)?.Uri.ToString() == url)));
     }
 

@@ -120,6 +120,7 @@ public class ProtocolEmergencyTests : PhoneTest
         }
         PickDose(3, "Cancel");
         Assert.Contains("No dose selected", D.Screen());
+        Assert.Contains("\"45 Minutes\"", D.Screen());
         PickDose(3, "Confirm");
         screen = D.Screen();
         Assert.Contains("• 10 mg capsule - 1 capsule", screen);
