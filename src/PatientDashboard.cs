@@ -472,6 +472,8 @@ public partial class PatientDashboard : ContentPage
     /// </summary>
     private void openFromNotifi(string type1, string patientid)
     {
+        // The section opens once per notification: later appearances bind without it.
+        this.patientid = "";
         PatientId1 = patientid;
         patientListPage.PatientId = patientid;
             Patient p = new Patient();
@@ -614,14 +616,17 @@ public partial class PatientDashboard : ContentPage
     }
 
     /// <summary>
-    /// Runs for every modal pop. The handler unsubscribes itself only when the patient list page
-    /// closes, and the patient list is rebound on every pop.
+    /// Runs for every modal pop while a page opened from here is up. The handler unsubscribes
+    /// itself when the last modal closes, and the patient list is rebound on every pop.
     /// </summary>
     private void HandleModalPopping(object sender, ModalPoppingEventArgs e)
     {
-        if (e.Modal == patientListPage)
+        if (Navigation.ModalStack.Count == 1)
         {
             Application.Current.ModalPopping -= HandleModalPopping;
+        }
+        if (e.Modal == patientListPage)
+        {
             if (!string.IsNullOrEmpty(patientListPage.PatientId))
             {
                 PatientId1 = patientListPage.PatientId;

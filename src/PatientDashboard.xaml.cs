@@ -302,6 +302,12 @@ public partial class PatientDashboard : ContentPage
                     int count = 0;
                     foreach (var item in patientsArray1)
                     {
+                        // Loads started on a modal pop and on appearing overlap in this one list,
+                        // so a patient that another load has already added is skipped.
+                        if (AllPatientList.Any(p => p.id == ((JObject)item)["id"].ToString()))
+                        {
+                            continue;
+                        }
                         string url1a = "";
                         if (((IDictionary<string, JToken?>)item).ContainsKey("image"))
                         {
@@ -736,7 +742,6 @@ public partial class PatientDashboard : ContentPage
 
     private void OnPateintListClick()
     {
-        // This handler is added on every call, so repeated taps add it again.
         Application.Current.ModalPopping += HandleModalPopping;
         // The patient list opens if any active patients, or any inactive ones, were returned.
         // Otherwise the user goes straight to adding a patient.

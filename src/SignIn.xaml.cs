@@ -96,9 +96,22 @@ public partial class SignIn : ContentPage
     {
         Application.Current.MainPage.Navigation.PushModalAsync(new ForgotPassword());
     }
+    // No one is signed in here, so back leads to the welcome page: the one beneath, else a new one.
     private void BackBt_Clicked(object sender, EventArgs e)
     {
-        Application.Current.MainPage.Navigation.PopModalAsync();
+        if (Application.Current.MainPage is MainPage)
+        {
+            Application.Current.MainPage.Navigation.PopModalAsync();
+        }
+        else
+        {
+            Application.Current.MainPage = new MainPage(true);
+        }
+    }
+    protected override bool OnBackButtonPressed()
+    {
+        BackBt_Clicked(null, null);
+        return true;
     }
     private void ShowPass(object sender, EventArgs e)
     {

@@ -63,6 +63,17 @@ public class DashboardTests : PhoneTest
         var later = TimeSpan.Parse(Text("Lbl_ObservTime"));
         Assert.InRange(first, TimeSpan.FromMinutes(24), TimeSpan.FromMinutes(25));
         Assert.InRange((first - later).TotalSeconds, 1, 3); // a second a second
+
+        foreach (var tile in new[] { "stkiconFirstList1", "stkLayoutNotifSetting", "stkLayoutNotifSetting" })
+        {
+            D.Tap(tile);
+            BackToDashboard();
+        }
+        D.Tap("ddlBtn");
+        Assert.Equal(["Sam Doe", "Ann Doe"], D.Items().Where(i => i.E is Cell).Select(i => i.Text));
+        D.Tap("stkiconFirstList1");
+        TapCard("Ann Doe", "Dashboard");
+        Assert.Equal("Ann Doe", D.Element<Button>("ddlBtn").Text);
     }
 
     [Fact]
@@ -96,6 +107,13 @@ public class DashboardTests : PhoneTest
         D.Tap("stkLogout1");
         Assert.IsType<SignIn>(D.Top);
         Assert.False(Preferences.ContainsKey(Cryptography.Encryption("accessToken")));
+
+        D.Back(); // signed out, Sign In's back leads to the welcome page, not the old dashboard
+        Assert.IsType<MainPage>(D.Top);
+        D.Tap("btnSignIn");
+        D.Tap("toolbarSignIn"); // its back arrow
+        Assert.IsType<MainPage>(D.Top);
+        Assert.Empty(D.Run(() => D.Window.Navigation.ModalStack));
     }
 
     [Theory]
@@ -188,6 +206,10 @@ public class DashboardTests : PhoneTest
         Assert.IsType<PracticeInfo>(D.Top);
         Assert.Contains("#lblPatientName \"Ann Doe\"", D.Screen());
         Assert.Equal("Ann Doe", D.Run(() => ((PatientDashboard)D.Window.Page).FindByName<Button>("ddlBtn").Text));
+
+        D.Tap(1); // PracticeInfo's back arrow: the section opened once, the dashboard keeps Ann
+        Assert.IsType<PatientDashboard>(D.Top);
+        Assert.Equal("Ann Doe", D.Element<Button>("ddlBtn").Text);
     }
 
     [Theory]
@@ -206,6 +228,9 @@ public class DashboardTests : PhoneTest
         if (confirm != null) D.Answer(confirm);
         D.Notify(type, sam.ToString(), "ElnoLin", "News");
         Assert.IsType(page, D.Top);
+        if (page == typeof(PatientDashboard)) return;
+        D.Back();
+        Assert.IsType<PatientDashboard>(D.Top);
     }
 
     [Fact]
