@@ -22,8 +22,7 @@ public partial class AboutUs : ContentPage
             this.BoxFirst.HeightRequest = 20;
             logoImg1.HeightRequest = 50;
         }
-        // On tablets the side columns grow from 5 to 25 and the middle one shrinks from 90 to 50,
-        // all absolute units.
+        // On tablets the side columns grow from 5 to 25 parts and the middle one shrinks from 90 to 50.
         if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
         {
             lbltermHead.FontSize = 30;
@@ -32,9 +31,9 @@ public partial class AboutUs : ContentPage
             lblContactWebsite.FontSize = 25;
 
             //top grid
-            midcol1.Width = new GridLength(25, GridUnitType.Absolute);
-            midcol2.Width = new GridLength(50, GridUnitType.Absolute);
-            midcol3.Width = new GridLength(25, GridUnitType.Absolute);
+            midcol1.Width = new GridLength(25, GridUnitType.Star);
+            midcol2.Width = new GridLength(50, GridUnitType.Star);
+            midcol3.Width = new GridLength(25, GridUnitType.Star);
         }
 
         lblAboutUs.Text = "The ElnoLin App is a product of Sample Ventures Co. The purpose of the Application is to serve as a secure digital dosing record and safety-optimization tool for food allergen desensitization.";

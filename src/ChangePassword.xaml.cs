@@ -217,7 +217,6 @@ public partial class ChangePassword : ContentPage
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
                 Microsoft.Maui.Controls.Application.Current.MainPage = new SignIn();
-                Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
                 stk_Loader.IsVisible = false;
             }
             else

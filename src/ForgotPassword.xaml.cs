@@ -69,7 +69,7 @@ public partial class ForgotPassword : ContentPage
     }
     private void HandleEmailTextChanged(object sender, TextChangedEventArgs e)
     {
-        string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,5})$";
+        string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,})$";
         bool isValidEmail = Regex.IsMatch(e.NewTextValue, emailPattern, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
         ((Entry)sender).TextColor = isValidEmail ? Colors.Black : Colors.Red;
     }
@@ -89,7 +89,7 @@ public partial class ForgotPassword : ContentPage
             {
                 // Same pattern as the live check, repeated so a submit cannot go through with an
                 // address that is still shown in red.
-                string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,5})$";
+                string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,})$";
                 bool isValidEmail = Regex.IsMatch(txtUsername.Text, emailPattern, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
                 if (!isValidEmail)
                 {

@@ -114,26 +114,25 @@ namespace ElnoLin
         }
 
 
-        void btnSignUp_Clicked(object sender, System.EventArgs e)
+        async void btnSignUp_Clicked(object sender, System.EventArgs e)
         {
             stk_Loader.IsVisible = true;
-            // The push is not awaited, so the loader is hidden again right away and is never seen
-            // while the page loads.
-            Application.Current.MainPage.Navigation.PushModalAsync(new SignUp());
+            // The loader stays up until the pushed page is shown.
+            await Application.Current.MainPage.Navigation.PushModalAsync(new SignUp());
             stk_Loader.IsVisible = false;
         }
 
-        void btnSignIn_Clicked(object sender, System.EventArgs e)
+        async void btnSignIn_Clicked(object sender, System.EventArgs e)
         {
             stk_Loader.IsVisible = true;
-            Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
+            await Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
             stk_Loader.IsVisible = false;
         }
 
-        void lblContact_Clicked(object sender, System.EventArgs e)
+        async void lblContact_Clicked(object sender, System.EventArgs e)
         {
             stk_Loader.IsVisible = true;
-            Application.Current.MainPage.Navigation.PushModalAsync(new ContactUs());
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ContactUs());
             stk_Loader.IsVisible = false;
         }
 
@@ -145,9 +144,7 @@ namespace ElnoLin
                 // after the user answers Yes.
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    // ConfigureAwait(false) means the code after the await may not run on the UI
-                    // thread.
-                    if (await DisplayAlert("Do you want to exit the application?", "", "Yes", "No").ConfigureAwait(false))
+                    if (await DisplayAlert("Do you want to exit the application?", "", "Yes", "No"))
                     {
                         Microsoft.Maui.Controls.DependencyService.Get<IAndroidMethods>().CloseApp();
                         base.OnBackButtonPressed();

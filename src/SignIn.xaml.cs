@@ -9,7 +9,7 @@ public partial class SignIn : ContentPage
 {
     String loginURL = GlobalVariables.basicURL + "user/login";
     private HttpClient _client;
-    string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,5})$";
+    string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,})$";
 
     public SignIn()
     {

@@ -10,7 +10,7 @@ public partial class SignUp : ContentPage
     private HttpClient _client;
     String passFormatmsg = "Incorrect Password format. It should be minimum 8 and maximum 30 characters long and a combination of letters, numbers and special characters.";
     string passwordRegex = @"^(?=.*[a-z])(?=.*[A-Z])(?=.*\d)(?=.*[^\da-zA-Z]).{8,30}$";
-    string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,5})$";
+    string emailPattern = @"^([a-zA-Z0-9_\-\.]+)@([a-zA-Z0-9_\-\.]+)\.([a-zA-Z]{2,})$";
 
     public SignUp()
     {

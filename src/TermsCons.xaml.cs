@@ -33,7 +33,7 @@ public partial class TermsCons : ContentPage
         Thickness thick = Utils.backImgMargine();
         toolbarTermOfUse.Margin = thick;
 
-        Console.WriteLine("page type",  pageTypecls);
+        Console.WriteLine("page type {0}",  pageTypecls);
 
         var display = DeviceDisplay.MainDisplayInfo;
         // Converts pixels to device-independent units. For example, 2532 px at density 3 gives

@@ -62,6 +62,8 @@ public class AccountTests : PhoneTest
         Expect("Sign Up", "Please fill email address");
         D.Type("txtEmail", "pat@example");
         Expect("Sign Up", "Please fill valid email");
+        D.Type("txtEmail", "pat@example.photography");
+        Expect("Sign Up", "Please enter password.");
         D.Type("txtEmail", Email);
         Expect("Sign Up", "Please enter password.");
         D.Type("txtPassword", "secret123");
@@ -97,6 +99,8 @@ public class AccountTests : PhoneTest
         Expect("Sign In", "Please fill email address");
         D.Type("txtEmail", "pat.example.com");
         Expect("Sign In", "Please fill valid email");
+        D.Type("txtEmail", "nobody@example.photography");
+        Expect("Sign In", "Invalid email or password.");
         D.Type("txtEmail", Email);
         D.Type("txtPassword", "");
         Expect("Sign In", "Please enter password.");
@@ -182,7 +186,7 @@ public class AccountTests : PhoneTest
         Expect("Submit", "Please fill email address", "Food Allery Fix");
         D.Type("txtUsername", "pat@");
         Expect("Submit", "Please fill valid email", "Food Allery Fix");
-        D.Type("txtUsername", "nobody@example.com");
+        D.Type("txtUsername", "nobody@example.photography");
         Expect("Submit", "No account found with this email address.");
         D.Type("txtUsername", Email);
         D.Tap("Submit");
