@@ -110,11 +110,11 @@ public partial class App : Microsoft.Maui.Controls.Application
                 {
                     if (aps.ContainsKey("description") || aps.ContainsKey("messageFrom.payload.description"))
                     {
-                        var message = aps["messageFrom.payload.description"].ToString();
+                        var message = aps[aps.ContainsKey("description") ? "description" : "messageFrom.payload.description"].ToString();
 
                         if (aps.ContainsKey("title") || aps.ContainsKey("messageFrom.payload.title"))
                         {
-                            var Title = aps["messageFrom.payload.title"].ToString();
+                            var Title = aps[aps.ContainsKey("title") ? "title" : "messageFrom.payload.title"].ToString();
                             if (message != null && Title != null && !string.IsNullOrEmpty(Title) && !string.IsNullOrEmpty(message))
                             {
                                 MainThread.BeginInvokeOnMainThread(() =>

@@ -210,6 +210,10 @@ public class DashboardTests : PhoneTest
         D.Tap(1); // PracticeInfo's back arrow: the section opened once, the dashboard keeps Ann
         Assert.IsType<PatientDashboard>(D.Top);
         Assert.Equal("Ann Doe", D.Element<Button>("ddlBtn").Text);
+
+        D.Answer("OK"); // a notification whose payload keys come plain
+        D.Run(() => D.App.showalert(new() { ["title"] = "Dose", ["description"] = "Time for Ann's dose." }, "{\"messageFrom\":{\"payload\":{\"title\":\"Dose\",\"description\":\"Time for Ann's dose.\"}}}"));
+        Assert.Equal("alert \"Dose\" \"Time for Ann's dose.\" [OK]", D.LastAlert);
     }
 
     [Theory]
