@@ -352,15 +352,14 @@ public partial class PatientDashboard : ContentPage
                 {
                     stk_Loader.IsVisible = false;
                     // Only an "Unauthorized" message without an errors array triggers a token
-                    // refresh and retry; other failures end silently with the loader hidden.
+                    // refresh; other failures end silently with the loader hidden.
                     if ((JArray)jo1["errors"] == null && jo1["message"].ToString().Contains("Unauthorized"))
                     {
                         stk_Loader.IsVisible = true;
-                        // refreshTokenApi is called without await, so the retry below can start
-                        // before a new token is stored and may loop through this branch again.
+                        // refreshTokenApi is called without await; once it has stored a new token it
+                        // rebinds the list, whose selection asks for the last dose again.
                         this.refreshTokenApi();
                         stk_Loader.IsVisible = false;
-                        this.GetLastDoseProtocol(patientId1);
                     }
                     stk_Loader.IsVisible = false;
                     return;
@@ -368,13 +367,11 @@ public partial class PatientDashboard : ContentPage
             }
             else
             {
-                // With no stored token the refresh and retry run with nothing that stops the
-                // recursion if refreshing never stores one.
+                // With no stored token a refresh is tried instead; on success it rebinds the list,
+                // whose selection asks for the last dose again.
                 stk_Loader.IsVisible = true;
                 refreshTokenApi();
                 stk_Loader.IsVisible = false;
-
-                this.GetLastDoseProtocol(patientId1);
             }
         }
         catch (Exception e1)

@@ -216,6 +216,19 @@ public class DashboardTests : PhoneTest
         Assert.Equal("alert \"Dose\" \"Time for Ann's dose.\" [OK]", D.LastAlert);
     }
 
+    [Fact]
+    public void PickingAPatientWithoutAStoredTokenLeadsToSignIn()
+    {
+        token = Session.SignIn(Url);
+        Session.ReadyPatient(Url, token);
+        AddPatient("Ann");
+        D.Start();
+        Preferences.Remove(Cryptography.Encryption("accessToken"));
+        D.Tap("ddlBtn");
+        D.Pick("lstView", "Ann Doe"); // the last dose's refresh fails without the token
+        Assert.IsType<SignIn>(D.Top);
+    }
+
     [Theory]
     [InlineData("2", null, typeof(PracticeInfo))]
     [InlineData("4", null, typeof(EmergencyPlan))]
