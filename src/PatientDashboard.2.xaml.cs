@@ -93,42 +93,52 @@ public partial class PatientDashboard : ContentPage
                         var isEmergencyPlanVerified = patientSelect.isEmergencyPlanVerified.ToLower();
                         var isProtocolAssigned = patientSelect.isProtocolAssigned.ToLower();
                         var isConfirmedByPatient = "false";
-                        stk_Loader.IsVisible = true;
-                        _client = new HttpClient();
-                        // The patient id is appended before string.Format runs, so any braces in
-                        // the base URL or id are read as format items; the string.Empty argument
-                        // fills no placeholder otherwise.
-                        var content = new Uri(string.Format(this.GetPatientProtocolURL + patientSelect.id, string.Empty));
-                        // Preferences keys are stored encrypted, so the lookup key is encrypted
-                        // first and the stored value decrypted afterwards; a missing token makes
-                        // Get return null and ToString throws here.
-                        var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
-                        _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", getToken);
-                        var getPatientProtocol = await _client.GetAsync(content);
-
-
-                        // The body is read and parsed before the status check, so an error
-                        // response must still be JSON or parsing throws before the failure branch
-                        // is reached.
-                        var read = getPatientProtocol.Content.ReadAsStringAsync().Result;
-                        var json1 = JsonConvert.DeserializeObject(read);
-                        Console.WriteLine(json1.ToString());
-                        var jo1 = JObject.Parse(json1.ToString());
-                        stk_Loader.IsVisible = false;
-                        // A failed protocol request leaves isConfirmedByPatient at "false", so the
-                        // user is sent to the protocols prompt rather than shown a request error.
-                        if (getPatientProtocol.IsSuccessStatusCode)
+                        try
                         {
+                            stk_Loader.IsVisible = true;
+                            _client = new HttpClient();
+                            // The patient id is appended before string.Format runs, so any braces in
+                            // the base URL or id are read as format items; the string.Empty argument
+                            // fills no placeholder otherwise.
+                            var content = new Uri(string.Format(this.GetPatientProtocolURL + patientSelect.id, string.Empty));
+                            // Preferences keys are stored encrypted, so the lookup key is encrypted
+                            // first and the stored value decrypted afterwards; a missing token makes
+                            // Get return null and ToString throws here.
+                            var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
+                            _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", getToken);
+                            var getPatientProtocol = await _client.GetAsync(content);
+
+
+                            // The body is read and parsed before the status check, so an error
+                            // response must still be JSON or parsing throws before the failure branch
+                            // is reached.
+                            var read = getPatientProtocol.Content.ReadAsStringAsync().Result;
+                            var json1 = JsonConvert.DeserializeObject(read);
+                            Console.WriteLine(json1.ToString());
+                            var jo1 = JObject.Parse(json1.ToString());
                             stk_Loader.IsVisible = false;
-                            // Any one protocol confirmed by the patient is enough to allow dosing;
-                            // an empty array leaves the flag false.
-                            foreach (JObject patientprotocol in (JArray)jo1["patientProtocols"])
+                            // A failed protocol request leaves isConfirmedByPatient at "false", so the
+                            // user is sent to the protocols prompt rather than shown a request error.
+                            if (getPatientProtocol.IsSuccessStatusCode)
                             {
-                                if (patientprotocol["isConfirmedByPatient"].ToString().ToLower() == "true")
+                                stk_Loader.IsVisible = false;
+                                // Any one protocol confirmed by the patient is enough to allow dosing;
+                                // an empty array leaves the flag false.
+                                foreach (JObject patientprotocol in (JArray)jo1["patientProtocols"])
                                 {
-                                    isConfirmedByPatient = "true";
+                                    if (patientprotocol["isConfirmedByPatient"].ToString().ToLower() == "true")
+                                    {
+                                        isConfirmedByPatient = "true";
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A missing token, a failed request or a body that is not JSON ends here
+                            // with an alert.
+                            await ApiRequest.ShowException(this, stk_Loader, ex);
+                            return;
                         }
 
                         // Dosing needs both an assigned protocol and a verified emergency plan;

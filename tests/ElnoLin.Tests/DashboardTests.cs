@@ -229,6 +229,19 @@ public class DashboardTests : PhoneTest
         Assert.IsType<SignIn>(D.Top);
     }
 
+    [Fact]
+    public void DoseTileAlertsAFailedRequest()
+    {
+        token = Session.SignIn(Url);
+        Session.ReadyPatient(Url, token);
+        D.Start();
+        Server.StopAsync().Wait();
+        D.Answer("OK", "OK");
+        D.Tap("stkLayoutDose");
+        Assert.Contains("Connection refused", D.LastAlert);
+        Assert.IsType<PatientDashboard>(D.Top);
+    }
+
     [Theory]
     [InlineData("2", null, typeof(PracticeInfo))]
     [InlineData("4", null, typeof(EmergencyPlan))]
