@@ -396,7 +396,7 @@ public partial class PatientDashboard : ContentPage
     private void StartClockTime()
     {
         // A new Stopwatch is created on each call, so IsRunning below is always false; an earlier
-        // dispatcher timer is not stopped and keeps writing to the labels.
+        // dispatcher timer stops at its next tick, since stopWatch is no longer its own.
         stopWatch = new Stopwatch();
         string msg1 = "Observation Time completed.";
         Lbl_ObservTime.Text = "00:00:00";
@@ -428,12 +428,12 @@ public partial class PatientDashboard : ContentPage
             // Getting current time
             DateTime nowTime = DateTime.Now;
             var dateTS = nowTime.Date;
-            //If both dates are the same, the remaining observation time is calculated.
-            if (dateTS == dose_dateTime.Date)
-            //Checking if both Formatted Dates are equal
+            //If the observation ends after today's midnight, the remaining observation time is calculated.
+            if (dose_dateTime.AddMinutes(obTime) > dateTS)
+            //Checking the observation's end against today's date
             {
-                //Calculation Time Of Completed Obser. Time 
-                double obTimeForC_min = dose_dateTime.TimeOfDay.TotalMinutes + obTime;
+                //Calculation Time Of Completed Obser. Time, in minutes from today's midnight
+                double obTimeForC_min = (dose_dateTime - dateTS).TotalMinutes + obTime;
 
                 //Calculation Time Of Completed Current Time (Device time)
                 double curTimeForC_min = DateTime.Now.TimeOfDay.TotalMinutes;
@@ -451,9 +451,9 @@ public partial class PatientDashboard : ContentPage
                         int hr = 0;
                         int sec = 60;
 
-                        // This wraps past midnight, so a dose at 23:30 with 60 minutes gives 30
-                        // rather than 1470, and minLeft turns negative.
-                        double total_dateTime = dose_dateTime.AddMinutes(obTime).TimeOfDay.TotalMinutes;
+                        // Counted from today's midnight, so a dose at 23:30 with 60 minutes gives
+                        // 1470 rather than wrapping to 30.
+                        double total_dateTime = (dose_dateTime - dateTS).TotalMinutes + obTime;
                         double minLeft = total_dateTime - DateTime.Now.TimeOfDay.TotalMinutes;
 
                         // Convert.ToInt32 rounds to the nearest minute, so the shown countdown can
@@ -461,12 +461,16 @@ public partial class PatientDashboard : ContentPage
                         int mm = Convert.ToInt32(minLeft);
 
                         stopWatch.Start();
-                        // The callback fires every 100 ms but advances the displayed seconds by
-                        // one each tick, so the count runs ten times faster than real time.
-                        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(100), () =>
+                        // The callback fires every second and advances the displayed seconds by
+                        // one each tick.
+                        var clockWatch = stopWatch;
+                        Dispatcher.StartTimer(TimeSpan.FromSeconds(1), () =>
                         {
-                            // hr starts at 0 and the whole remaining time is carried in mm, so
-                            // e.g. 90 minutes left shows as 00:90:01.
+                            if (clockWatch != stopWatch)
+                                return false;
+                            // hr starts at 0 and the whole remaining time is carried in mm; the
+                            // text below takes the hours out of mm, e.g. 90 minutes left shows as
+                            // 01:29:01.
                             if (hr == 0 && mm == 0 && sec == 60)
                             {
                                 stopWatch.Stop();
@@ -494,7 +498,7 @@ public partial class PatientDashboard : ContentPage
                                     sec = 0;
                                 }
                                 sec = sec + 1;
-                                string countDown = String.Format("{0:00}", hr) + ":" + String.Format("{0:00}", mm) + ":" + String.Format("{0:00}", sec);
+                                string countDown = String.Format("{0:00}", hr + mm / 60) + ":" + String.Format("{0:00}", mm % 60) + ":" + String.Format("{0:00}", sec);
                                 // To format the text to show
                                 MainThread.BeginInvokeOnMainThread(() => Lbl_ObservTime.Text = TextFormatter.FormatTime(countDown));
                                 MainThread.BeginInvokeOnMainThread(() => lbl_obTimeMsg.Text = "");
