@@ -309,7 +309,7 @@ public partial class PatientDashboard : ContentPage
                             continue;
                         }
                         string url1a = "";
-                        if (((IDictionary<string, JToken?>)item).ContainsKey("image"))
+                        if (((IDictionary<string, JToken?>)item).ContainsKey("image") && ((JObject)item)["image"].Type != JTokenType.Null)
                         {
                             var jImage = JObject.Parse(((JObject)item)["image"].ToString());
 
@@ -430,18 +430,11 @@ public partial class PatientDashboard : ContentPage
                         {
                             string? message = ((JObject)error)["message"].ToString();
 
-                            // Endpoint or timeout errors repeat the same request with the same
-                            // arguments. No retry count is kept.
+                            // Endpoint or timeout errors get the general message, as the other
+                            // requests of this page show them.
                             if (message.Contains("Endpoint") || message.Contains("timed out"))
                             {
-                                if (String.IsNullOrEmpty(type1))
-                                {
-                                    BindPatientsList("", "");
-                                }
-                                else
-                                {
-                                    BindPatientsList(type1, patientid);
-                                }
+                                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                             }
                             else
                             {
@@ -483,19 +476,12 @@ public partial class PatientDashboard : ContentPage
             string rsponse1 = ex.Message.ToString();
             stk_Loader.IsVisible = false;
             nxtpage = "";
-            // Exceptions are sorted by message text. Endpoint or timeout errors retry,
-            // host-resolution errors show the internet message, and anything else shows the raw
-            // message.
+            // Exceptions are sorted by message text. Endpoint or timeout errors show the general
+            // message, host-resolution errors show the internet message, and anything else shows
+            // the raw message.
             if (rsponse1.Contains("Endpoint") || rsponse1.Contains("timed out"))
             {
-                if (String.IsNullOrEmpty(type1))
-                {
-                    BindPatientsList("", "");
-                }
-                else
-                {
-                    BindPatientsList(type1, patientid);
-                }
+                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
             else if (rsponse1.Contains("resolve host"))
             {
