@@ -93,42 +93,52 @@ public partial class PatientDashboard : ContentPage
                         var isEmergencyPlanVerified = patientSelect.isEmergencyPlanVerified.ToLower();
                         var isProtocolAssigned = patientSelect.isProtocolAssigned.ToLower();
                         var isConfirmedByPatient = "false";
-                        stk_Loader.IsVisible = true;
-                        _client = new HttpClient();
-                        // The patient id is appended before string.Format runs, so any braces in
-                        // the base URL or id are read as format items; the string.Empty argument
-                        // fills no placeholder otherwise.
-                        var content = new Uri(string.Format(this.GetPatientProtocolURL + patientSelect.id, string.Empty));
-                        // Preferences keys are stored encrypted, so the lookup key is encrypted
-                        // first and the stored value decrypted afterwards; a missing token makes
-                        // Get return null and ToString throws here.
-                        var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
-                        _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", getToken);
-                        var getPatientProtocol = await _client.GetAsync(content);
-
-
-                        // The body is read and parsed before the status check, so an error
-                        // response must still be JSON or parsing throws before the failure branch
-                        // is reached.
-                        var read = getPatientProtocol.Content.ReadAsStringAsync().Result;
-                        var json1 = JsonConvert.DeserializeObject(read);
-                        Console.WriteLine(json1.ToString());
-                        var jo1 = JObject.Parse(json1.ToString());
-                        stk_Loader.IsVisible = false;
-                        // A failed protocol request leaves isConfirmedByPatient at "false", so the
-                        // user is sent to the protocols prompt rather than shown a request error.
-                        if (getPatientProtocol.IsSuccessStatusCode)
+                        try
                         {
+                            stk_Loader.IsVisible = true;
+                            _client = new HttpClient();
+                            // The patient id is appended before string.Format runs, so any braces in
+                            // the base URL or id are read as format items; the string.Empty argument
+                            // fills no placeholder otherwise.
+                            var content = new Uri(string.Format(this.GetPatientProtocolURL + patientSelect.id, string.Empty));
+                            // Preferences keys are stored encrypted, so the lookup key is encrypted
+                            // first and the stored value decrypted afterwards; a missing token makes
+                            // Get return null and ToString throws here.
+                            var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
+                            _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", getToken);
+                            var getPatientProtocol = await _client.GetAsync(content);
+
+
+                            // The body is read and parsed before the status check, so an error
+                            // response must still be JSON or parsing throws before the failure branch
+                            // is reached.
+                            var read = getPatientProtocol.Content.ReadAsStringAsync().Result;
+                            var json1 = JsonConvert.DeserializeObject(read);
+                            Console.WriteLine(json1.ToString());
+                            var jo1 = JObject.Parse(json1.ToString());
                             stk_Loader.IsVisible = false;
-                            // Any one protocol confirmed by the patient is enough to allow dosing;
-                            // an empty array leaves the flag false.
-                            foreach (JObject patientprotocol in (JArray)jo1["patientProtocols"])
+                            // A failed protocol request leaves isConfirmedByPatient at "false", so the
+                            // user is sent to the protocols prompt rather than shown a request error.
+                            if (getPatientProtocol.IsSuccessStatusCode)
                             {
-                                if (patientprotocol["isConfirmedByPatient"].ToString().ToLower() == "true")
+                                stk_Loader.IsVisible = false;
+                                // Any one protocol confirmed by the patient is enough to allow dosing;
+                                // an empty array leaves the flag false.
+                                foreach (JObject patientprotocol in (JArray)jo1["patientProtocols"])
                                 {
-                                    isConfirmedByPatient = "true";
+                                    if (patientprotocol["isConfirmedByPatient"].ToString().ToLower() == "true")
+                                    {
+                                        isConfirmedByPatient = "true";
+                                    }
                                 }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A missing token, a failed request or a body that is not JSON ends here
+                            // with an alert.
+                            await ApiRequest.ShowException(this, stk_Loader, ex);
+                            return;
                         }
 
                         // Dosing needs both an assigned protocol and a verified emergency plan;
@@ -352,15 +362,14 @@ public partial class PatientDashboard : ContentPage
                 {
                     stk_Loader.IsVisible = false;
                     // Only an "Unauthorized" message without an errors array triggers a token
-                    // refresh and retry; other failures end silently with the loader hidden.
+                    // refresh; other failures end silently with the loader hidden.
                     if ((JArray)jo1["errors"] == null && jo1["message"].ToString().Contains("Unauthorized"))
                     {
                         stk_Loader.IsVisible = true;
-                        // refreshTokenApi is called without await, so the retry below can start
-                        // before a new token is stored and may loop through this branch again.
+                        // refreshTokenApi is called without await; once it has stored a new token it
+                        // rebinds the list, whose selection asks for the last dose again.
                         this.refreshTokenApi();
                         stk_Loader.IsVisible = false;
-                        this.GetLastDoseProtocol(patientId1);
                     }
                     stk_Loader.IsVisible = false;
                     return;
@@ -368,13 +377,11 @@ public partial class PatientDashboard : ContentPage
             }
             else
             {
-                // With no stored token the refresh and retry run with nothing that stops the
-                // recursion if refreshing never stores one.
+                // With no stored token a refresh is tried instead; on success it rebinds the list,
+                // whose selection asks for the last dose again.
                 stk_Loader.IsVisible = true;
                 refreshTokenApi();
                 stk_Loader.IsVisible = false;
-
-                this.GetLastDoseProtocol(patientId1);
             }
         }
         catch (Exception e1)
@@ -389,7 +396,7 @@ public partial class PatientDashboard : ContentPage
     private void StartClockTime()
     {
         // A new Stopwatch is created on each call, so IsRunning below is always false; an earlier
-        // dispatcher timer is not stopped and keeps writing to the labels.
+        // dispatcher timer stops at its next tick, since stopWatch is no longer its own.
         stopWatch = new Stopwatch();
         string msg1 = "Observation Time completed.";
         Lbl_ObservTime.Text = "00:00:00";
@@ -421,12 +428,12 @@ public partial class PatientDashboard : ContentPage
             // Getting current time
             DateTime nowTime = DateTime.Now;
             var dateTS = nowTime.Date;
-            //If both dates are the same, the remaining observation time is calculated.
-            if (dateTS == dose_dateTime.Date)
-            //Checking if both Formatted Dates are equal
+            //If the observation ends after today's midnight, the remaining observation time is calculated.
+            if (dose_dateTime.AddMinutes(obTime) > dateTS)
+            //Checking the observation's end against today's date
             {
-                //Calculation Time Of Completed Obser. Time 
-                double obTimeForC_min = dose_dateTime.TimeOfDay.TotalMinutes + obTime;
+                //Calculation Time Of Completed Obser. Time, in minutes from today's midnight
+                double obTimeForC_min = (dose_dateTime - dateTS).TotalMinutes + obTime;
 
                 //Calculation Time Of Completed Current Time (Device time)
                 double curTimeForC_min = DateTime.Now.TimeOfDay.TotalMinutes;
@@ -444,9 +451,9 @@ public partial class PatientDashboard : ContentPage
                         int hr = 0;
                         int sec = 60;
 
-                        // This wraps past midnight, so a dose at 23:30 with 60 minutes gives 30
-                        // rather than 1470, and minLeft turns negative.
-                        double total_dateTime = dose_dateTime.AddMinutes(obTime).TimeOfDay.TotalMinutes;
+                        // Counted from today's midnight, so a dose at 23:30 with 60 minutes gives
+                        // 1470 rather than wrapping to 30.
+                        double total_dateTime = (dose_dateTime - dateTS).TotalMinutes + obTime;
                         double minLeft = total_dateTime - DateTime.Now.TimeOfDay.TotalMinutes;
 
                         // Convert.ToInt32 rounds to the nearest minute, so the shown countdown can
@@ -454,12 +461,16 @@ public partial class PatientDashboard : ContentPage
                         int mm = Convert.ToInt32(minLeft);
 
                         stopWatch.Start();
-                        // The callback fires every 100 ms but advances the displayed seconds by
-                        // one each tick, so the count runs ten times faster than real time.
-                        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(100), () =>
+                        // The callback fires every second and advances the displayed seconds by
+                        // one each tick.
+                        var clockWatch = stopWatch;
+                        Dispatcher.StartTimer(TimeSpan.FromSeconds(1), () =>
                         {
-                            // hr starts at 0 and the whole remaining time is carried in mm, so
-                            // e.g. 90 minutes left shows as 00:90:01.
+                            if (clockWatch != stopWatch)
+                                return false;
+                            // hr starts at 0 and the whole remaining time is carried in mm; the
+                            // text below takes the hours out of mm, e.g. 90 minutes left shows as
+                            // 01:29:01.
                             if (hr == 0 && mm == 0 && sec == 60)
                             {
                                 stopWatch.Stop();
@@ -487,7 +498,7 @@ public partial class PatientDashboard : ContentPage
                                     sec = 0;
                                 }
                                 sec = sec + 1;
-                                string countDown = String.Format("{0:00}", hr) + ":" + String.Format("{0:00}", mm) + ":" + String.Format("{0:00}", sec);
+                                string countDown = String.Format("{0:00}", hr + mm / 60) + ":" + String.Format("{0:00}", mm % 60) + ":" + String.Format("{0:00}", sec);
                                 // To format the text to show
                                 MainThread.BeginInvokeOnMainThread(() => Lbl_ObservTime.Text = TextFormatter.FormatTime(countDown));
                                 MainThread.BeginInvokeOnMainThread(() => lbl_obTimeMsg.Text = "");

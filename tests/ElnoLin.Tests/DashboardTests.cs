@@ -210,6 +210,36 @@ public class DashboardTests : PhoneTest
         D.Tap(1); // PracticeInfo's back arrow: the section opened once, the dashboard keeps Ann
         Assert.IsType<PatientDashboard>(D.Top);
         Assert.Equal("Ann Doe", D.Element<Button>("ddlBtn").Text);
+
+        D.Answer("OK"); // a notification whose payload keys come plain
+        D.Run(() => D.App.showalert(new() { ["title"] = "Dose", ["description"] = "Time for Ann's dose." }, "{\"messageFrom\":{\"payload\":{\"title\":\"Dose\",\"description\":\"Time for Ann's dose.\"}}}"));
+        Assert.Equal("alert \"Dose\" \"Time for Ann's dose.\" [OK]", D.LastAlert);
+    }
+
+    [Fact]
+    public void PickingAPatientWithoutAStoredTokenLeadsToSignIn()
+    {
+        token = Session.SignIn(Url);
+        Session.ReadyPatient(Url, token);
+        AddPatient("Ann");
+        D.Start();
+        Preferences.Remove(Cryptography.Encryption("accessToken"));
+        D.Tap("ddlBtn");
+        D.Pick("lstView", "Ann Doe"); // the last dose's refresh fails without the token
+        Assert.IsType<SignIn>(D.Top);
+    }
+
+    [Fact]
+    public void DoseTileAlertsAFailedRequest()
+    {
+        token = Session.SignIn(Url);
+        Session.ReadyPatient(Url, token);
+        D.Start();
+        Server.StopAsync().Wait();
+        D.Answer("OK", "OK");
+        D.Tap("stkLayoutDose");
+        Assert.Contains("Connection refused", D.LastAlert);
+        Assert.IsType<PatientDashboard>(D.Top);
     }
 
     [Theory]
