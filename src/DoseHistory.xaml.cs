@@ -274,12 +274,11 @@ public partial class DoseHistory : ContentPage
                         foreach (var rsp in data)
                         {
                             var message = ((JObject)rsp)["message"].ToString();
-                            // Endpoint and time-out errors are retried by calling the method
-                            // again, with no limit on the number of tries. Other errors are shown
-                            // to the user.
+                            // Endpoint and time-out errors show the general error message, once
+                            // and without a retry. Other errors are shown to the user.
                             if (message.Contains("Endpoint") || message.Contains("timed out"))
                             {
-                                BindPatientsList();
+                                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                             }
                             else
                             {
@@ -323,12 +322,12 @@ public partial class DoseHistory : ContentPage
             var msg = err.Message.ToString();
             stk_Loader.IsVisible = false;
             nxtpage = "";
-            // Exception messages are sorted by their text. Endpoint or time-out messages retry,
-            // "resolve host" shows the no-internet message, and any other message is shown as it
-            // is.
+            // Exception messages are sorted by their text. Endpoint or time-out messages show the
+            // general error message, "resolve host" shows the no-internet message, and any other
+            // message is shown as it is.
             if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
-                BindPatientsList();
+                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
             else if (msg.Contains("resolve host"))
             {
@@ -577,9 +576,8 @@ public partial class DoseHistory : ContentPage
                             var message = ((JObject)rsp)["message"].ToString();
                             if (message.Contains("Endpoint") || message.Contains("timed out"))
                             {
-                                // A retry reloads the history again for every endpoint or time-out
-                                // error in the list.
-                                GetDoseHistoryApi();
+                                // An endpoint or time-out error is told once, not retried.
+                                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                             }
                             else
                             {
@@ -623,7 +621,7 @@ public partial class DoseHistory : ContentPage
             stk_Loader.IsVisible = false;
             if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
-                GetDoseHistoryApi();
+                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
             else if (msg.Contains("resolve host"))
             {
@@ -703,9 +701,8 @@ public partial class DoseHistory : ContentPage
                             var message = ((JObject)rsp)["message"].ToString();
                             if (message.Contains("Endpoint") || message.Contains("timed out"))
                             {
-                                // Unlike the other methods, a time-out here is shown to the user
-                                // first and then the history is reloaded; the delete itself is not
-                                // sent again.
+                                // A time-out here is shown to the user first and then the history
+                                // is reloaded; the delete itself is not sent again.
                                 await DisplayAlert("ElnoLin", message, "OK");
                                 GetDoseHistoryApi();
                             }

@@ -396,12 +396,13 @@ async void BindPatientsListAPI()
     { 
        var errmsg=e.Message.ToString();
        stk_Loader.IsVisible = false;
-                                        // An exception whose message mentions "Endpoint" is
-                                        // retried by calling this method again with the same
-                                        // nxtpage, with no limit on the number of retries.
+                                        // An exception whose message mentions "Endpoint" shows the
+                                        // generic error message and is not retried; clearing
+                                        // nxtpage makes the next load start from the first page.
                                         if(errmsg.Contains("Endpoint"))
                                         {
-                                        BindPatientsListAPI();
+                                        nxtpage="";
+                                        await DisplayAlert(GlobalVariables.ElnoLin,GlobalVariables.ErrorMsg,"OK");
                                         }
                                          else if(errmsg.Contains("resolve host"))
                                        {
@@ -594,9 +595,8 @@ async void Active_DeactivePatient(String pId, String isActive)
     { 
       var errmsg=e.Message.ToString();
       stk_Loader.IsVisible = false;
-                                        // Here an "Endpoint" exception shows the generic error
-                                        // message and is not retried, unlike in
-                                        // BindPatientsListAPI.
+                                        // Here, as in BindPatientsListAPI, an "Endpoint" exception
+                                        // shows the generic error message and is not retried.
                                         if(errmsg.Contains("Endpoint"))
                                        {
                                        await DisplayAlert(GlobalVariables.ElnoLin,GlobalVariables.ErrorMsg,"OK");
