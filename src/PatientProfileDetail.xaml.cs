@@ -226,11 +226,11 @@ namespace ElnoLin
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, "'Weight' cannot contain blank space.", "OK");
                 }
-                else if (Convert.ToDecimal(HeightName, CultureInfo.InvariantCulture) > 300)
+                else if (decimal.TryParse(HeightName, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal height) && height > 300)
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, "'Height' must not be greater than 300 cm.", "OK");
                 }
-                else if (Convert.ToDecimal(WeightName, CultureInfo.InvariantCulture) > 1000)
+                else if (decimal.TryParse(WeightName, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal weight) && weight > 1000)
                 {
                     await DisplayAlert(GlobalVariables.ElnoLin, "'Weight' must not be greater than 1000 kg.", "OK");
                 }
@@ -240,6 +240,14 @@ namespace ElnoLin
                     // finishes.
                     UpdatePatient();
                 }
+            }
+            else if (decimal.TryParse(txtHeight.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal height) && height > 300)
+            {
+                await DisplayAlert(GlobalVariables.ElnoLin, "'Height' must not be greater than 300 cm.", "OK");
+            }
+            else if (decimal.TryParse(txtWeight.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal weight) && weight > 1000)
+            {
+                await DisplayAlert(GlobalVariables.ElnoLin, "'Weight' must not be greater than 1000 kg.", "OK");
             }
             else
             {

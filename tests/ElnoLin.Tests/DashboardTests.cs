@@ -346,6 +346,21 @@ public class DashboardTests : PhoneTest
     }
 
     [Fact]
+    public void ProfileSaveOfAHeightThatIsNoNumberDoesNotCrash()
+    {
+        token = Session.SignIn(Url);
+        AddPatient("Ann");
+        D.Start();
+        D.Tap("stkiconFirstList1");
+        D.Tap("Info");
+        D.Tap("Edit");
+        D.Type("txtHeight", "120 cm");
+        D.Answer("OK");
+        D.Tap("Save Changes"); // the app crashed here
+        Assert.IsType<PatientProfileDetail>(D.Top);
+    }
+
+    [Fact]
     public void ExpiredTokenOnListAndProfileIsRefreshedNotSignedOut()
     {
         token = Session.SignIn(Url);
