@@ -334,8 +334,7 @@ public partial class DoseHistory : ContentPage
             {
                 Console.WriteLine(selectedDoseHistoryList[0].skipDoseReasonId);
 
-                // Reason ids outside "2".."9" leave reason as it was, so the label can show the
-                // reason from a dose viewed earlier.
+                // Reason ids outside "2".."9" show no reason.
                 switch (selectedDoseHistoryList[0].skipDoseReasonId)
                 {
 
@@ -371,6 +370,9 @@ public partial class DoseHistory : ContentPage
                         this.reason = "Dosing Refusal";
                         break;
 
+                    default:
+                        this.reason = "";
+                        break;
                 }
                 this.date = selectedDoseHistoryList[0].doseDate;
                 this.time = selectedDoseHistoryList[0].doseTime;

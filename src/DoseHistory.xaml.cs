@@ -352,13 +352,13 @@ public partial class DoseHistory : ContentPage
             PatientLstScrollView.IsVisible = false;
             if (AllPatientList.Count > 0)
             {
-                // The list is 50 units per patient up to four patients, then capped at 150 so a
+                // The list is 50 units per patient up to three patients, then capped at 150 so a
                 // long list scrolls. For example, 3 patients give 150 and 1 patient gives 50.
                 if (AllPatientList.Count == 1)
                 {
                     PatientLstScrollView.HeightRequest = 50;
                 }
-                else if (AllPatientList.Count <= 4)
+                else if (AllPatientList.Count <= 3)
                 {
                     PatientLstScrollView.HeightRequest = (AllPatientList.Count * 50);
                 }
@@ -757,10 +757,14 @@ public partial class DoseHistory : ContentPage
             else if (msg.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
+                // This and any other failure also reload the history once the alert is closed, so
+                // the panels hidden above come back.
+                GetDoseHistoryApi();
             }
             else
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, msg.ToString(), "OK");
+                GetDoseHistoryApi();
             }
         }
     }

@@ -250,6 +250,10 @@ stk_Loader.IsVisible = false;
                 AllPatientList = new List<Patient>();
                 BindPatientsListAPI();
             }
+            else if(e.Modal == this)
+            {
+                Microsoft.Maui.Controls.Application.Current.ModalPopping -= HandleModalPopping;
+            }
         }  
 
 /// <summary>
@@ -425,7 +429,8 @@ async void BindPatientsListAPI()
 
 /// <summary>
 /// Stores the chosen patient id and closes this modal page. The ModalPopping handler is subscribed
-/// here as well, but it reloads only when the page being closed is the add-patient or profile page.
+/// here as well; it reloads only when the page being closed is the add-patient or profile page, and
+/// unsubscribes when this page closes.
 /// </summary>
 void btnDashboard_Clicked(String patientid)
 {

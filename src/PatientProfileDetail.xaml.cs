@@ -1070,7 +1070,7 @@ namespace ElnoLin
                 Uri uri = new Uri(string.Format(uploadURL, string.Empty));
                 // Opens the cropped image file for reading. The path must still exist when this
                 // runs.
-                var content = new StreamContent(new FileStream(filename, FileMode.Open, FileAccess.Read));
+                using var content = new StreamContent(new FileStream(filename, FileMode.Open, FileAccess.Read));
                 string fileextension = Path.GetExtension(filename);
                 string mimeType = "image/" + fileextension.Replace(".", "");
                 content.Headers.Add("Content-Type", mimeType);
