@@ -250,6 +250,10 @@ stk_Loader.IsVisible = false;
                 AllPatientList = new List<Patient>();
                 BindPatientsListAPI();
             }
+            else if(e.Modal == this)
+            {
+                Microsoft.Maui.Controls.Application.Current.ModalPopping -= HandleModalPopping;
+            }
         }  
 
 /// <summary>
@@ -396,12 +400,13 @@ async void BindPatientsListAPI()
     { 
        var errmsg=e.Message.ToString();
        stk_Loader.IsVisible = false;
-                                        // An exception whose message mentions "Endpoint" is
-                                        // retried by calling this method again with the same
-                                        // nxtpage, with no limit on the number of retries.
+                                        // An exception whose message mentions "Endpoint" shows the
+                                        // generic error message and is not retried; clearing
+                                        // nxtpage makes the next load start from the first page.
                                         if(errmsg.Contains("Endpoint"))
                                         {
-                                        BindPatientsListAPI();
+                                        nxtpage="";
+                                        await DisplayAlert(GlobalVariables.ElnoLin,GlobalVariables.ErrorMsg,"OK");
                                         }
                                          else if(errmsg.Contains("resolve host"))
                                        {
@@ -424,7 +429,8 @@ async void BindPatientsListAPI()
 
 /// <summary>
 /// Stores the chosen patient id and closes this modal page. The ModalPopping handler is subscribed
-/// here as well, but it reloads only when the page being closed is the add-patient or profile page.
+/// here as well; it reloads only when the page being closed is the add-patient or profile page, and
+/// unsubscribes when this page closes.
 /// </summary>
 void btnDashboard_Clicked(String patientid)
 {
@@ -594,9 +600,8 @@ async void Active_DeactivePatient(String pId, String isActive)
     { 
       var errmsg=e.Message.ToString();
       stk_Loader.IsVisible = false;
-                                        // Here an "Endpoint" exception shows the generic error
-                                        // message and is not retried, unlike in
-                                        // BindPatientsListAPI.
+                                        // Here, as in BindPatientsListAPI, an "Endpoint" exception
+                                        // shows the generic error message and is not retried.
                                         if(errmsg.Contains("Endpoint"))
                                        {
                                        await DisplayAlert(GlobalVariables.ElnoLin,GlobalVariables.ErrorMsg,"OK");
