@@ -97,7 +97,7 @@ public partial class PreDoseQuestions : ContentPage
     /// elsewhere decrypt them. A failed refresh or any exception clears the stored values and sends
     /// the user to sign-in.
     /// </summary>
-    private async void refreshTokenApi()
+    private async Task refreshTokenApi()
     {
         try
         {
@@ -275,9 +275,8 @@ public partial class PreDoseQuestions : ContentPage
                             var str = aa["message"].ToString();
                             if (str.Contains("Endpoint") || str.Contains("timed out"))
                             {
-                                // Endpoint or timeout errors trigger a reload with no retry limit,
-                                // so a server that keeps failing keeps this looping.
-                                BindDoseRule();
+                                // Endpoint or timeout errors get the general error message.
+                                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                             }
                             else
                             {
@@ -291,12 +290,11 @@ public partial class PreDoseQuestions : ContentPage
                         if (error2.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
-                            // refreshTokenApi is async void and is not awaited, so the loader is
-                            // hidden straight away and the rules are not reloaded here after the
-                            // token refresh.
-                            refreshTokenApi();
+                            // The loader stays until the refresh is done; then the rules are
+                            // requested again with the renewed token.
+                            await refreshTokenApi();
                             stk_Loader.IsVisible = false;
-
+                            BindDoseRule();
 
                         }
                         else
@@ -323,7 +321,7 @@ public partial class PreDoseQuestions : ContentPage
             nxtpage = "";
             if (ss.Contains("Endpoint") || ss.Contains("timed out"))
             {
-                BindDoseRule();
+                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
             else if (ss.Contains("resolve host"))
             {
@@ -553,9 +551,10 @@ public partial class PreDoseQuestions : ContentPage
     }
     /// <summary>
     /// Builds the outcome from the checked illness conditions. Each checked item overwrites the
-    /// message and button label, so when several are checked only the last one in list order
-    /// decides them. isallowed, though, stays true once any checked item carries rule number 1 or
-    /// 2, even if a later item has a different rule.
+    /// message and button label, so when several are checked the last one in list order decides
+    /// them, except that a condition whose rule forbids dosing (any rule but 1 or 2) is not
+    /// overwritten by a later allowing one. isallowed stays true only while every checked item
+    /// carries rule number 1 or 2.
     /// </summary>
     async void CanIdose_Clicked(System.Object sender, System.EventArgs e)
     {
@@ -564,10 +563,10 @@ public partial class PreDoseQuestions : ContentPage
         // description of each checked condition.
         string message = "It may not be safe for you to dose today. Dosing while ill, or after certain procedures, can increase your risk of experiencing an allergic reaction. Reach out to your allergist's office for guidance before proceeding. I have checked with my allergist";
         string btn2 = "OK";
-        bool isallowed = false;
+        bool isallowed = true;
         foreach (var item in preDoseModel_BadHealth)
         {
-            if (item.isCheck == "check.png")
+            if (item.isCheck == "check.png" && (isallowed || (item.ruleNumber != "1" && item.ruleNumber != "2")))
             {
                 // The confirmation phrase is stripped from the rule text because, for rule 6, it
                 // becomes the button label instead.
@@ -584,9 +583,9 @@ public partial class PreDoseQuestions : ContentPage
                     btn2 = "OK";
                 }
 
-                if (item.ruleNumber == "1" || item.ruleNumber == "2")
+                if (item.ruleNumber != "1" && item.ruleNumber != "2")
                 {
-                    isallowed = true;
+                    isallowed = false;
                 }
             }
         }
@@ -601,8 +600,8 @@ public partial class PreDoseQuestions : ContentPage
         else
         {
             await DisplayAlert("Alert", message, "OK");
-            // After the alert, rules 1 or 2 continue to the dose log; otherwise the page is closed
-            // and the patient returns to the previous screen.
+            // After the alert, the dose log opens only if every checked rule is 1 or 2; otherwise
+            // the page is closed and the patient returns to the previous screen.
             if (isallowed)
             {
                 await Application.Current.MainPage.Navigation.PushModalAsync(new DoseLog(patientSelected));

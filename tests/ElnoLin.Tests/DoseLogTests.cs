@@ -76,6 +76,7 @@ public class DoseLogTests : PhoneTest
     [InlineData("Upper Respiratory Infection (Cold) without Persistent Cough and Generally Well", "Give the full dose.", typeof(DoseLog))]
     [InlineData("Vomiting and/or Diarrhea", "Give half the dose and watch closely afterwards.", typeof(DoseLog))]
     [InlineData("Active Asthma Symptoms", null, typeof(CustomeAlertBox))]
+    [InlineData("Fever >/= 38 Degrees Celsius (100.4 Degrees Fahrenheit)|Vomiting and/or Diarrhea", null, typeof(CustomeAlertBox))] // a later allowing rule does not lift a forbidding one
     public void PreDoseRuleDecidesWhetherToDose(string condition, string message, Type next)
     {
         StartAtDashboard();
@@ -86,7 +87,7 @@ public class DoseLogTests : PhoneTest
             Assert.DoesNotContain("#btnIAMGoodDark", D.Screen());
             D.Tap(item);
         }
-        if (condition != null) D.Tap(condition);
+        if (condition != null) foreach (var c in condition.Split('|')) D.Tap(c);
         if (message != null) D.Answer("OK");
         D.Tap("btnIAMGoodDark");
 
