@@ -167,7 +167,7 @@ public partial class DoseLog : ContentPage
 						List<ProtocolDosage> dosages = new List<ProtocolDosage>();
 						// The last protocol carrying observationTimeInMins sets ObservTime, so
 						// with several protocols only the final one's value survives. ObTime below
-						// reads the same key without this check and throws when it is absent.
+						// stays null when the key is absent.
 						if (item.ContainsKey("observationTimeInMins"))
 						{
 							ObservTime = item["observationTimeInMins"].ToString();
@@ -188,7 +188,7 @@ public partial class DoseLog : ContentPage
 							protocolDoseNumber = item["protocolDoseNumber"].ToString(),
 							isActive = protocol["isActive"].ToString(),
 							Frequency = item["doseFrequencyId"].ToString(),
-							ObTime = item["observationTimeInMins"].ToString(),
+							ObTime = item["observationTimeInMins"]?.ToString(),
 							DoseUnit = item["protocolDoseNumber"].ToString(),
 							createdBy = protocol["createdBy"].ToString(),
 							createdAt = protocol["createdAt"].ToString(),
@@ -229,16 +229,17 @@ public partial class DoseLog : ContentPage
 						if (message.Contains("Unauthorized"))
 						{
 							stk_Loader.IsVisible = true;
-							refreshTokenApi();
+							// The page stays open: a successful refresh loads the protocols again.
+							await refreshTokenApi();
 							stk_Loader.IsVisible = false;
+							return;
 						}
 						else
 						{
 							await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
 						}
 					}
-					// Every non-success reply closes this modal page, including the Unauthorized
-					// case, so the refresh above never leads to a retried protocol load here.
+					// Every other non-success reply closes this modal page.
 					await Application.Current.MainPage.Navigation.PopModalAsync();
 				}
 			}
@@ -297,14 +298,16 @@ public partial class DoseLog : ContentPage
 					// "patientProtocol" is still matched by its own "protocolDoseNumber".
 					JObject lastProtocol = (JObject)json["lastLoggedDose"];
 					// A reply without "lastLoggedDose" gives null here and the ContainsKey call
-					// throws, which ends in the catch and falls back to ProtocolRecentDose.
-					if (lastLoggedDose.ContainsKey("patientProtocol"))
+					// throws, which ends in the catch and falls back to ProtocolRecentDose. A null
+					// "patientProtocol" (no dose logged yet) leaves the last-dose object itself.
+					if (lastLoggedDose["patientProtocol"] is JObject)
 					{
 						lastProtocol = (JObject)lastLoggedDose["patientProtocol"];
 					}
 					if (protocolList.Count > 0)
 					{
 						int index = 0;
+						bool matched = false;
 						foreach (PatientProtocol protocol in protocolList)
 						{
 							// Protocols are matched by protocolDoseNumber, not id; when several
@@ -313,13 +316,15 @@ public partial class DoseLog : ContentPage
 							if (protocol.protocolDoseNumber == lastProtocol["protocolDoseNumber"].ToString())
 							{
 								selectedProtocolButton = index;
+								matched = true;
 							}
 							index++;
 						}
 						// If no protocol matches, selectedProtocolButton keeps its previous value,
-						// so the label shows whatever protocol was selected before.
+						// so the label shows whatever protocol was selected before and its dosages
+						// are left as they are.
 						lblProtocolName.Text = protocolList[selectedProtocolButton].name;
-						if (lastLoggedDose.ContainsKey("protocolDose"))
+						if (matched && lastLoggedDose.ContainsKey("protocolDose"))
 						{
 							JArray protocolDose = (JArray)lastLoggedDose["protocolDose"];
 							List<ProtocolDosage> dosages = new List<ProtocolDosage>();
@@ -359,12 +364,11 @@ public partial class DoseLog : ContentPage
 						return;
 					}
 					string message = json["message"].ToString();
-					// Retries by calling itself right after the refresh; refreshTokenApi is not
-					// awaited here, so the retry can start before a new token is stored.
+					// Retries by calling itself once the refresh has stored a new token.
 					if (message.Contains("Unauthorized"))
 					{
 						stk_Loader.IsVisible = true;
-						refreshTokenApi();
+						await refreshTokenApi();
 						stk_Loader.IsVisible = false;
 						GetLastDoseProtocol();
 						return;
@@ -375,11 +379,11 @@ public partial class DoseLog : ContentPage
 			else
 			{
 				stk_Loader.IsVisible = true;
-				refreshTokenApi();
+				await refreshTokenApi();
 				stk_Loader.IsVisible = false;
-				// With no stored token, the refresh-then-retry path repeats for as long as the
-				// token key stays absent.
-				GetLastDoseProtocol();
+				// Retries only if the refresh stored a token; a failed refresh has signed out.
+				if (Preferences.ContainsKey(Cryptography.Encryption("accessToken")))
+					GetLastDoseProtocol();
 			}
 		}
 		catch (Exception ex)
@@ -439,7 +443,7 @@ public partial class DoseLog : ContentPage
 						if (message.Contains("Unauthorized"))
 						{
 							stk_Loader.IsVisible = true;
-							refreshTokenApi();
+							await refreshTokenApi();
 							stk_Loader.IsVisible = false;
 						}
 						else

@@ -144,15 +144,15 @@ namespace ElnoLin
                         {
                             var errorText = json["message"].ToString();
                             // On an Unauthorized response the token is refreshed and
-                            // GetLastDoseProtocol is called. Execution then falls through to the
-                            // date logic below with the default patientProtocolLastLogged.
+                            // GetLastDoseProtocol is called. The dose is not saved; the user logs
+                            // it again with the renewed token.
                             if (errorText.Contains("Unauthorized"))
                             {
                                 stk_Loader.IsVisible = true;
-                                refreshTokenApi();
+                                await refreshTokenApi();
                                 stk_Loader.IsVisible = false;
                                 GetLastDoseProtocol();
-
+                                return;
                             }
                             else
                             {
@@ -166,12 +166,12 @@ namespace ElnoLin
                 else
                 {
                     // With no stored access token, a refresh is attempted and the fetch is started
-                    // again, and the same fall-through applies.
+                    // again, and the dose is likewise not saved.
                     stk_Loader.IsVisible = true;
-                    refreshTokenApi();
+                    await refreshTokenApi();
                     stk_Loader.IsVisible = false;
                     GetLastDoseProtocol();
-
+                    return;
                 }
             }
             catch (Exception ex)
@@ -261,17 +261,19 @@ namespace ElnoLin
             {
                 // A changedDoseNo of zero means no dose number was chosen on this screen, so the
                 // most recent dose number is sent instead.
+                bool saved;
                 if (changedDoseNo == 0)
                 {
-                    // The save call is not awaited, so the thank-you popup can appear before the
-                    // save has finished.
-                    SetDoseAPI(RecentDoseNo.ToString(), unixTimestampDOB);
+                    // The save is awaited, so the thank-you popup appears only once the server
+                    // has saved the dose.
+                    saved = await SetDoseAPI(RecentDoseNo.ToString(), unixTimestampDOB);
                 }
                 else
                 {
-                    SetDoseAPI(changedDoseNo.ToString(), unixTimestampDOB);
+                    saved = await SetDoseAPI(changedDoseNo.ToString(), unixTimestampDOB);
                 }
-                await Mopups.Services.MopupService.Instance.PushAsync(new CustomeAlertBox("Thanks for logging your dose.", "Don't forget to check-in when your timer goes off!", "OK", "Log another dose", patientSelected));
+                if (saved)
+                    await Mopups.Services.MopupService.Instance.PushAsync(new CustomeAlertBox("Thanks for logging your dose.", "Don't forget to check-in when your timer goes off!", "OK", "Log another dose", patientSelected));
 
             }
             else

@@ -13,7 +13,7 @@ public partial class DoseLog : ContentPage
 {
     #region API and normal Methods
     //Check For If Token expire
-    private async void refreshTokenApi()
+    private async Task refreshTokenApi()
     {
         try
         {
@@ -147,14 +147,14 @@ public partial class DoseLog : ContentPage
     #region Api and data methods
     /// <summary>
     /// Sends one dose log for the selected patient and protocol. A dose number is always required,
-    /// even when a manual entry is typed.
+    /// even when a manual entry is typed. Returns whether the server saved it.
     /// </summary>
-    private async void SetDoseAPI(string protocolDoseNumber, long dosingTime)
+    private async Task<bool> SetDoseAPI(string protocolDoseNumber, long dosingTime)
     {
         if (string.IsNullOrEmpty(protocolDoseNumber))
         {
             await this.DisplayAlert(GlobalVariables.ElnoLin, "Please select a dose .", "OK");
-            return;
+            return false;
         }
         string Messager = "";
         try
@@ -219,6 +219,7 @@ public partial class DoseLog : ContentPage
                 // save, so a failed send keeps them for another try.
                 preDoseQuestions.Clear();
                 PreDoseQuestionsState.Instance.ClearPreDoseQuestions();
+                return true;
             }
             else
             {
@@ -242,7 +243,7 @@ public partial class DoseLog : ContentPage
                         else
                             await this.DisplayAlert(GlobalVariables.ElnoLin, Messager, "OK");
                     }
-                    return;
+                    return false;
                 }
                 Messager = joResponse2["message"].ToString();
                 // On Unauthorized the token is renewed, but this dose is not sent again; the user
@@ -281,6 +282,7 @@ public partial class DoseLog : ContentPage
             else
                 await this.DisplayAlert(GlobalVariables.ElnoLin, Messager, "OK");
         }
+        return false;
     }
 
 
@@ -395,7 +397,7 @@ public partial class DoseLog : ContentPage
                         if (Messager.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
-                            refreshTokenApi();
+                            await refreshTokenApi();
                             stk_Loader.IsVisible = false;
                             GetLastDoseProtocol();
                         }
@@ -410,7 +412,7 @@ public partial class DoseLog : ContentPage
             else
             {
                 stk_Loader.IsVisible = true;
-                refreshTokenApi();
+                await refreshTokenApi();
                 stk_Loader.IsVisible = false;
                 GetLastDoseProtocol();
             }

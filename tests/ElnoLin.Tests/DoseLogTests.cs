@@ -188,10 +188,38 @@ public class DoseLogTests : PhoneTest
         Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
         D.Tap("btnIAMGoodDark");
 
-        Assert.IsType<PreDoseQuestions>(D.Top);
+        Assert.IsType<DoseLog>(D.Top);
         Assert.Equal("1", Preferences.Get("loginStatus", ""));
         var renewed = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), ""));
         Assert.NotEqual("expired", renewed);
         Session.Call(Url, "GET", "patient/list", null, renewed);
+    }
+
+    [Theory]
+    [InlineData("BtnStartLogdoseTimer", false)]
+    [InlineData("BtnStartLogdoseTimer", true)]
+    [InlineData("palforziaFrame", false)] // the protocol is picked again from the list
+    public void LapsedTokenOnDoseLogIsRenewedOrSignsOutWithoutLogging(string step, bool removed)
+    {
+        StartAtDashboard();
+        OpenDoseLog();
+        if (removed) Preferences.Remove(Cryptography.Encryption("accessToken"));
+        else Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
+        D.Tap(step);
+        if (step == "palforziaFrame") D.Tap(D.Items().First(i => i.Line.StartsWith("row")).N);
+
+        if (removed)
+        {
+            Assert.IsType<SignIn>(D.Top);
+            Assert.Empty(History());
+            return;
+        }
+        Assert.IsType<DoseLog>(D.Top);
+        Assert.Contains("\"• Peanut flour solution 1 mg/mL - 0.5 mL\"", D.Screen());
+        token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), ""));
+        Assert.Empty(History());
+        D.Tap("BtnStartLogdoseTimer");
+        Assert.IsType<CustomeAlertBox>(D.Top);
+        Assert.Single(History());
     }
 }
