@@ -382,9 +382,8 @@ public partial class DoseLog : ContentPage
     private void calender_SelectionChanged(object sender, EventArgs e)
     {
         var calendarView = sender as CalendarView.MAUI.CalendarView;
-        // .Value throws if SelectedDate is null, for example when a selection is cleared. The date
-        // is shown as e.g. "Mar 05, 2024".
-        var choosendate = calendarView.SelectedDate.Value;
-        dateLabel.Text = choosendate.ToString("MMM dd, yyyy");
+        // A cleared selection (null) empties the label. The date is shown as e.g. "Mar 05, 2024".
+        var choosendate = calendarView.SelectedDate;
+        dateLabel.Text = choosendate?.ToString("MMM dd, yyyy");
     }
 }

@@ -222,4 +222,16 @@ public class DoseLogTests : PhoneTest
         Assert.IsType<CustomeAlertBox>(D.Top);
         Assert.Single(History());
     }
+
+    [Fact]
+    public void ClearedCalendarSelectionEmptiesTheDate()
+    {
+        StartAtDashboard();
+        OpenDoseLog();
+        D.Tap("imageBtn");
+        var calendar = D.Element<CalendarView.MAUI.CalendarView>("calender");
+        D.Run(() => calendar.SelectedDate = null);
+        D.Tap("imageBtn");
+        Assert.Contains("#dateLabel \"\"", D.Screen());
+    }
 }
