@@ -76,6 +76,7 @@ public class DoseLogTests : PhoneTest
     [InlineData("Upper Respiratory Infection (Cold) without Persistent Cough and Generally Well", "Give the full dose.", typeof(DoseLog))]
     [InlineData("Vomiting and/or Diarrhea", "Give half the dose and watch closely afterwards.", typeof(DoseLog))]
     [InlineData("Active Asthma Symptoms", null, typeof(CustomeAlertBox))]
+    [InlineData("Fever >/= 38 Degrees Celsius (100.4 Degrees Fahrenheit)|Vomiting and/or Diarrhea", null, typeof(CustomeAlertBox))] // a later allowing rule does not lift a forbidding one
     public void PreDoseRuleDecidesWhetherToDose(string condition, string message, Type next)
     {
         StartAtDashboard();
@@ -86,7 +87,7 @@ public class DoseLogTests : PhoneTest
             Assert.DoesNotContain("#btnIAMGoodDark", D.Screen());
             D.Tap(item);
         }
-        if (condition != null) D.Tap(condition);
+        if (condition != null) foreach (var c in condition.Split('|')) D.Tap(c);
         if (message != null) D.Answer("OK");
         D.Tap("btnIAMGoodDark");
 
@@ -187,10 +188,50 @@ public class DoseLogTests : PhoneTest
         Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
         D.Tap("btnIAMGoodDark");
 
-        Assert.IsType<PreDoseQuestions>(D.Top);
+        Assert.IsType<DoseLog>(D.Top);
         Assert.Equal("1", Preferences.Get("loginStatus", ""));
         var renewed = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), ""));
         Assert.NotEqual("expired", renewed);
         Session.Call(Url, "GET", "patient/list", null, renewed);
+    }
+
+    [Theory]
+    [InlineData("BtnStartLogdoseTimer", false)]
+    [InlineData("BtnStartLogdoseTimer", true)]
+    [InlineData("palforziaFrame", false)] // the protocol is picked again from the list
+    public void LapsedTokenOnDoseLogIsRenewedOrSignsOutWithoutLogging(string step, bool removed)
+    {
+        StartAtDashboard();
+        OpenDoseLog();
+        if (removed) Preferences.Remove(Cryptography.Encryption("accessToken"));
+        else Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
+        D.Tap(step);
+        if (step == "palforziaFrame") D.Tap(D.Items().First(i => i.Line.StartsWith("row")).N);
+
+        if (removed)
+        {
+            Assert.IsType<SignIn>(D.Top);
+            Assert.Empty(History());
+            return;
+        }
+        Assert.IsType<DoseLog>(D.Top);
+        Assert.Contains("\"• Peanut flour solution 1 mg/mL - 0.5 mL\"", D.Screen());
+        token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), ""));
+        Assert.Empty(History());
+        D.Tap("BtnStartLogdoseTimer");
+        Assert.IsType<CustomeAlertBox>(D.Top);
+        Assert.Single(History());
+    }
+
+    [Fact]
+    public void ClearedCalendarSelectionEmptiesTheDate()
+    {
+        StartAtDashboard();
+        OpenDoseLog();
+        D.Tap("imageBtn");
+        var calendar = D.Element<CalendarView.MAUI.CalendarView>("calender");
+        D.Run(() => calendar.SelectedDate = null);
+        D.Tap("imageBtn");
+        Assert.Contains("#dateLabel \"\"", D.Screen());
     }
 }
