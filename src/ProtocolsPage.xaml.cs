@@ -1015,7 +1015,9 @@ public partial class ProtocolsPage : ContentPage
                         {
                             patientProtocol = pp;
                             statusid = 0;
-                            OpenDetails();
+                            // Its own dosage list is fetched first; GetProtocolDosageList then calls
+                            // OpenDetails.
+                            GetProtocolDosageList();
                             break;
                         }
                         if (patientProtocol.id == pp.id)
@@ -1208,6 +1210,9 @@ public partial class ProtocolsPage : ContentPage
                     break;
                 }
             }
+            // The choice now lives in selectedDosage. Clearing it keeps it from being applied to
+            // the next protocol opened.
+            selectedRadioButton = 0;
         }
         //------
         if (patientProtocol.selectedDosage.Count > 0)

@@ -148,6 +148,37 @@ public class ProtocolEmergencyTests : PhoneTest
     }
 
     [Fact]
+    public void PalforziaDoseChoiceStaysWithItsProtocol()
+    {
+        VerifiedPatient("1");
+        Assign(new { protocolId = 1, protocolDoseNumber = 1, doseFrequencyId = 1, observationTimeInMins = 15 });
+        Assign(new { protocolId = 5, protocolDoseNumber = 1, doseFrequencyId = 1, observationTimeInMins = 15 });
+        ToDashboard(D.Start);
+        D.Tap("Protocols");
+        const string Sachet = "• 300 mg sachet - 1 sachet";
+
+        // Dose 3 chosen for the first protocol is not applied to the second one.
+        D.Tap("View details");
+        D.Tap("Change dose");
+        D.Tap((D.Find("Dose 3").N + 1).ToString());
+        D.Tap(D.Items().Last(i => i.Text == "Confirm").N);
+        Assert.Contains("• 10 mg capsule - 1 capsule", D.Screen());
+        D.Tap(1);
+        D.Tap(D.Items().Last(i => i.Text == "View details").N);
+        Assert.Contains(Sachet, D.Screen());
+
+        // Confirming the first protocol opens the second with its own doses.
+        D.Tap(1);
+        D.Tap("View details");
+        D.Answer("OK");
+        D.Tap("Confirm");
+        Assert.Equal(Alert("Protocol saved successfully."), D.LastAlert);
+        Assert.Contains(Sachet, D.Screen());
+        D.Tap("Change dose");
+        Assert.Equal(["Dose 1"], D.Items().Select(i => i.Text).Where(t => t?.StartsWith("Dose ") == true));
+    }
+
+    [Fact]
     public void EmergencyPlanSavesChoicesAndAsksBeforeLeavingUnsaved()
     {
         VerifiedPatient("2");
