@@ -273,7 +273,7 @@ public partial class EmergencyActionPlan : ContentPage
         }
     }
 
-    private async System.Threading.Tasks.Task<bool> SetDoseAPI(List<SymptomsModel> selectedSympList)
+    private async System.Threading.Tasks.Task<bool> SetDoseAPI(List<SymptomsModel> selectedSympList, bool retry = true)
     {
         var gotoSignIn = "";
         try
@@ -423,8 +423,13 @@ public partial class EmergencyActionPlan : ContentPage
                     {
                         gotoSignIn = "Unauthorized";
                         stk_Loader.IsVisible = true;
-                        refreshTokenApi();
+                        // Once the token is renewed, the treatment is sent once more.
+                        bool renewed = retry && await refreshTokenApi();
                         stk_Loader.IsVisible = false;
+                        if (renewed)
+                        {
+                            return await SetDoseAPI(selectedSympList, false);
+                        }
                     }
                     else
                     {
@@ -457,7 +462,7 @@ public partial class EmergencyActionPlan : ContentPage
         }
     }
 
-    private async void refreshTokenApi()
+    private async System.Threading.Tasks.Task<bool> refreshTokenApi()
     {
         try
         {
@@ -487,6 +492,7 @@ public partial class EmergencyActionPlan : ContentPage
 
                 Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(apiaccesstoken));
                 Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(apirefreshtoken));
+                return true;
             }
             else
             {
@@ -497,7 +503,7 @@ public partial class EmergencyActionPlan : ContentPage
                 {
                     Application.Current.MainPage = new SignIn();
                     stk_Loader.IsVisible = false;
-                    return;
+                    return false;
                 }
                 await Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
                 stk_Loader.IsVisible = false;
@@ -513,11 +519,12 @@ public partial class EmergencyActionPlan : ContentPage
             {
                 Application.Current.MainPage = new SignIn();
                 stk_Loader.IsVisible = false;
-                return;
+                return false;
             }
             await Application.Current.MainPage.Navigation.PushModalAsync(new SignIn());
             stk_Loader.IsVisible = false;
         }
+        return false;
     }
 
     #endregion Action-Plan

@@ -221,9 +221,10 @@ public partial class EmergencyPlan : ContentPage
     }
     /// <summary>
     /// Exchanges the stored refresh token for new tokens and saves both encrypted. On success it
-    /// reloads the categories. On any failure it resets stored values and shows sign-in.
+    /// reloads the categories. On any failure it resets stored values and shows sign-in. It
+    /// returns whether the renewal succeeded.
     /// </summary>
-    async void refreshTokenApi()
+    async Task<bool> refreshTokenApi()
     {
         try
         {
@@ -243,6 +244,7 @@ public partial class EmergencyPlan : ContentPage
                 Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(joResponse["refreshToken"].ToString()));
 
                 BindEmergencyList();
+                return true;
             }
             else
             {
@@ -280,13 +282,16 @@ public partial class EmergencyPlan : ContentPage
                 stk_Loader.IsVisible = false;
             }
         }
+        return false;
     }
     /// <summary>
     /// For each category this adds a title, a tappable "Select One" field with an arrow, and a
-    /// hidden dose list. It also restores any choice already loaded into SetLst.
+    /// hidden dose list, in place of the controls built before. It also restores any choice
+    /// already loaded into SetLst.
     /// </summary>
     private void EmergencyList()
     {
+        stkList.Children.Clear();
 
         for (int i = 0; i < AllEmergPlanList.Count; i++)
         {
@@ -839,7 +844,7 @@ public partial class EmergencyPlan : ContentPage
     /// Posts the practice, the list of category and dose id pairs, and sendVia "mobile" to the
     /// patient's save endpoint.
     /// </summary>
-    async void SetEmergencyAPI(string practiceId, List<Dictionary<string, string>> emgList)
+    async void SetEmergencyAPI(string practiceId, List<Dictionary<string, string>> emgList, bool retry = true)
     {
         if (string.IsNullOrEmpty(practiceId))
         {
@@ -928,9 +933,13 @@ public partial class EmergencyPlan : ContentPage
                     stk_Loader.IsVisible = true;
                     str = "Unauthorized";
                     // An unauthorized save starts a token refresh, and a successful refresh
-                    // reloads the categories. The save itself is not sent again.
-                    refreshTokenApi();
+                    // reloads the categories. The save is then sent once more.
+                    bool renewed = retry && await refreshTokenApi();
                     stk_Loader.IsVisible = false;
+                    if (renewed)
+                    {
+                        SetEmergencyAPI(practiceId, emgList, false);
+                    }
                 }
                 else
                 {

@@ -88,8 +88,9 @@ public partial class ProtocolsPage : ContentPage
         //------------
         BoxView boxView = new BoxView();
         boxView.HeightRequest = 20;
-        // The spacer is appended, not reset. Callers rely on OpenDetails having cleared
-        // stkProtocolList_Value first.
+        // The cards drawn before are removed, so a reload after a token refresh draws each
+        // protocol once.
+        stkProtocolList_Value.Children.Clear();
         stkProtocolList_Value.Children.Add(boxView);
         //----------------
         for (int c = 0; c < protocolList.Count; c++)
@@ -391,9 +392,9 @@ public partial class ProtocolsPage : ContentPage
     /// <summary>
     /// This renews the tokens. On success both tokens are stored encrypted and the protocol list
     /// reloads, whichever request asked for the refresh. On any failure the saved values are reset
-    /// and the sign-in page is shown.
+    /// and the sign-in page is shown. It returns whether the renewal succeeded.
     /// </summary>
-    private async void refreshTokenApi()
+    private async Task<bool> refreshTokenApi()
     {
         //-----
         try
@@ -424,9 +425,10 @@ public partial class ProtocolsPage : ContentPage
                 // token is read elsewhere.
                 Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(resultsdata["accessToken"].ToString()));
                 Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(resultsdata["refreshToken"].ToString()));
-                // Only the protocol list is reloaded after a refresh, so a detail or confirm
-                // request that hit the expiry is not repeated.
+                // The protocol list is reloaded after a refresh. A detail request that hit the
+                // expiry is not repeated; SetProtocolAPI sends its confirm again itself.
                 BindProtocolList();
+                return true;
             }
             else
             {
@@ -463,6 +465,7 @@ public partial class ProtocolsPage : ContentPage
                 stk_Loader.IsVisible = false;
             }
         }
+        return false;
     }
     //--------
     private void ViewDetails_Clicked(PatientProtocol pProtocol)
@@ -931,7 +934,7 @@ public partial class ProtocolsPage : ContentPage
 
         }
     }
-    private async void SetProtocolAPI(string practiceId, string protocolId, string protocolDoseId, string doseFrequencyId, string observationTimeInMins)
+    private async void SetProtocolAPI(string practiceId, string protocolId, string protocolDoseId, string doseFrequencyId, string observationTimeInMins, bool retry = true)
     {
         // Checks run in this order: practice, frequency, observation time, dose. Only the first
         // missing value is reported.
@@ -1077,8 +1080,13 @@ public partial class ProtocolsPage : ContentPage
                     {
                         resultmsg = "Unauthorized";
                         stk_Loader.IsVisible = true;
-                        refreshTokenApi();
+                        // Once the token is renewed, the confirm is sent once more.
+                        bool renewed = retry && await refreshTokenApi();
                         stk_Loader.IsVisible = false;
+                        if (renewed)
+                        {
+                            SetProtocolAPI(practiceId, protocolId, protocolDoseId, doseFrequencyId, observationTimeInMins, false);
+                        }
                         //----------
 
                     }

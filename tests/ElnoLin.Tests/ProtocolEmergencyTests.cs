@@ -140,11 +140,14 @@ public class ProtocolEmergencyTests : PhoneTest
         D.Tap("Protocols");
         D.Tap("View details");
         Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
+        D.Answer("OK");
         D.Tap("Confirm");
+        // The confirm is sent once more with the renewed token, and the reloaded list shows each protocol once.
+        Assert.Equal(Alert("Protocol saved successfully."), D.LastAlert);
         Assert.IsType<ProtocolsPage>(D.Top);
-        Assert.Contains("1. Peanut OIT", D.Screen());
-        var fresh = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null));
-        Session.Call(Url, "GET", $"protocol/get-patient-protocols/{patient}", null, fresh);
+        Assert.Single(D.Items(), i => i.Text == "1. Peanut OIT");
+        token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null));
+        Assert.Equal("3 1 30 true", Values(Protocol(2)));
     }
 
     [Fact]
@@ -206,6 +209,24 @@ public class ProtocolEmergencyTests : PhoneTest
         D.Answer("No");
         ToDashboard(() => D.Tap("toolbarEmergencyPlan"));
         Assert.Equal(plan.ToJsonString(), Session.Call(Url, "GET", $"patient/get-emergency-plan/{patient}/2", null, token)["patientEmergencyPlans"].ToJsonString());
+    }
+
+    [Fact]
+    public void EmergencyPlanSaveWithExpiredTokenIsSentOnceRenewed()
+    {
+        VerifiedPatient("2");
+        ToDashboard(D.Start);
+        D.Tap("Emergency Plan");
+        foreach (var dose in new[] { "0.3 mg", "NONE", "2 puffs" }) Choose(dose);
+        Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
+        D.Interactive = true;
+        D.Tap("Save");
+        // The save is sent once more with the renewed token; the categories the refresh reloads are drawn once.
+        Assert.Equal(Alert(Sent), D.LastAlert);
+        Assert.Single(D.Items(), i => i.Text == "Epinephrine Auto-Injector");
+        ToDashboard(() => D.Answer("OK"));
+        token = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null));
+        Assert.Equal(3, Session.Call(Url, "GET", $"patient/get-emergency-plan/{patient}/2", null, token)["patientEmergencyPlans"].AsArray().Count);
     }
 
     [Fact]

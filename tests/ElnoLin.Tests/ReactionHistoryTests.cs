@@ -93,13 +93,11 @@ public class ReactionHistoryTests : PhoneTest
         D.Tap("lblemergencyNo");
         Assert.Contains("opens tel:+1-800-555-0199", D.Log);
 
-        // An expired access token is renewed, not a sign-out; the treatment is then given again.
+        // An expired access token is renewed, not a sign-out, and the treatment is sent once more.
         Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption("expired"));
         D.Tap("Treatment Given");
-        Assert.IsType<EmergencyActionPlan>(D.Top);
-        Assert.NotEqual("expired", Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), "")));
-        D.Tap("Treatment Given");
         Assert.IsType<PostReactionInstruction>(D.Top);
+        Assert.NotEqual("expired", Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), "")));
 
         var log = Assert.Single(History());
         Assert.Equal("Standalone Reaction", (string)log["dose"]);
