@@ -165,11 +165,11 @@ public partial class EmergencyPlan : ContentPage
                         foreach (JToken req in resultArray)
                         {
                             var eroormssg = ((JObject)req)["message"].ToString();
-                            // When the message mentions an endpoint or a timeout, the whole load
-                            // is retried with no limit. Each retry also rebuilds the controls.
+                            // When the message mentions an endpoint or a timeout, the generic error
+                            // message is shown instead of its raw text.
                             if (eroormssg.Contains("Endpoint") || eroormssg.Contains("timed out"))
                             {
-                                BindEmergencyList();
+                                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                             }
                             else
                                 await DisplayAlert(GlobalVariables.ElnoLin, eroormssg, "OK");
@@ -206,7 +206,7 @@ public partial class EmergencyPlan : ContentPage
             stk_Loader.IsVisible = false;
             if (eroormssg.Contains("Endpoint") || eroormssg.Contains("timed out"))
             {
-                BindEmergencyList();
+                await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
             else if (eroormssg.Contains("resolve host"))
             {
