@@ -180,7 +180,7 @@ public partial class EmergencyActionPlan : ContentPage
         actionPlans.Clear();
 
         var epiIndex = treatments.FindIndex(x => x.Contains("Epinephrine"));
-        if (epiIndex < treatments.Count && epiIndex > 0)
+        if (epiIndex < treatments.Count && epiIndex >= 0)
         {
             var epiObj = treatments[epiIndex];
             treatments.RemoveAt(epiIndex);

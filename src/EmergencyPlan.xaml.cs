@@ -899,13 +899,14 @@ public partial class EmergencyPlan : ContentPage
                 {
                     await this.Navigation.PushModalAsync(patientDashboard);
                 }
+                return;
             }
             else
             {
                 stk_Loader.IsVisible = false;
             }
-            // This error handling runs after both success and failure. Alerts come from "errors"
-            // if present, otherwise from "message", unless the message says Unauthorized.
+            // This error handling runs after a failure. Alerts come from "errors" if present,
+            // otherwise from "message", unless the message says Unauthorized.
             str = "Error";
             JArray resultArray = (JArray)joResponse["errors"];
             if (resultArray != null)

@@ -345,6 +345,8 @@ public partial class ProtocolsPage : ContentPage
                             // refresh finishes.
                             refreshTokenApi();
                             stk_Loader.IsVisible = false;
+                            // The page stays open, as the refresh reloads the list into it.
+                            return;
                         }
                         else
                         {
