@@ -244,7 +244,8 @@ class Api(string dataFile)
                 {
                     var r = f(new Req(h, u, body as JsonObject ?? new JsonObject()));
                     Save();
-                    return r as IResult ?? Results.Json(r, J);
+                    // Serialized under the lock: a reply may read the data lazily while another request changes it.
+                    return r as IResult ?? Results.Text(JsonSerializer.Serialize(r, J), "application/json");
                 }
                 catch (Exception e)
                 {
