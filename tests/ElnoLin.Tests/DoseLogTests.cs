@@ -102,6 +102,19 @@ public class DoseLogTests : PhoneTest
     }
 
     [Fact]
+    public void PreDoseQuestionsTellATimeOutOnce()
+    {
+        StartAtDashboard();
+        TimeOut("dosing-rule/get-dosing-condition-rule-list/");
+        OpenDoseScreen();
+        D.Tap("Log Dose");
+        D.Answer("OK");
+        D.Tap("Next");
+        Assert.Equal((1, $"alert \"ElnoLin\" \"{GlobalVariables.ErrorMsg}\" [OK]"), (TimedOut, D.LastAlert));
+        Assert.IsType<PreDoseQuestions>(D.Top);
+    }
+
+    [Fact]
     public void LoggedDoseStartsTheDashboardCountdown()
     {
         StartAtDashboard();

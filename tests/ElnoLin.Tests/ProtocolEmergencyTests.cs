@@ -230,6 +230,18 @@ public class ProtocolEmergencyTests : PhoneTest
     }
 
     [Fact]
+    public void EmergencyPlanTellsATimeOutOnce()
+    {
+        VerifiedPatient("2");
+        ToDashboard(D.Start);
+        TimeOut("emergency-plan/list/");
+        D.Answer("OK");
+        D.Tap("Emergency Plan");
+        Assert.Equal((1, Alert(GlobalVariables.ErrorMsg)), (TimedOut, D.LastAlert));
+        Assert.IsType<EmergencyPlan>(D.Top);
+    }
+
+    [Fact]
     public void EmergencyPlanSaveNeedsAPracticeAndOneChoicePerCategory()
     {
         VerifiedPatient("1", palforziaOnly: true);

@@ -1,8 +1,5 @@
 using System.Text.Json.Nodes;
 using ElnoLin.StateManagement;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Storage;
 
 namespace ElnoLin.Tests;
@@ -193,54 +190,22 @@ public class ReactionHistoryTests : PhoneTest
         Assert.Equal(1, HistoryRows());
     }
 
-    int calls;
-    string list;
-
-    // A gateway whose every call times out (API.md's errors form), but patient/list once list is set; it counts the calls.
-    WebApplication TimingOut()
-    {
-        var builder = WebApplication.CreateBuilder();
-        builder.Logging.ClearProviders();
-        var app = builder.Build();
-        app.Urls.Add("http://127.0.0.1:0");
-        app.Run(h =>
-        {
-            Interlocked.Increment(ref calls);
-            var ok = list != null && h.Request.Path.Value.EndsWith("patient/list");
-            h.Response.StatusCode = ok ? 200 : 504;
-            h.Response.ContentType = "application/json";
-            return h.Response.WriteAsync(ok ? list : "{\"errors\":[{\"message\":\"Endpoint request timed out\"}]}");
-        });
-        app.StartAsync().Wait();
-        return app;
-    }
-
     [Fact]
     public void DoseHistoryTellsATimeOutOnceAndAsksNoMore()
     {
         Ready();
         LogDose(DateTime.Now.AddHours(-1));
         StartDashboard();
-        using var gateway = TimingOut();
-        var api = GlobalVariables.basicURL;
         var timedOut = $"alert \"ElnoLin\" \"{GlobalVariables.ErrorMsg}\" [OK]";
-        // The page takes its addresses when it is made: it is opened through the gateway.
-        void OpenHistory()
+        foreach (var path in new[] { "patient/list", "patient/patient-dose-history/" })
         {
-            D.Run(() => GlobalVariables.basicURL = gateway.Urls.First() + "/dev/api/v1/");
+            TimeOut(path);
+            TimedOut = 0;
             D.Answer("OK");
             D.Tap("Dose History");
-            D.Run(() => GlobalVariables.basicURL = api);
+            Assert.Equal((1, timedOut), (TimedOut, D.LastAlert));
+            D.Run(() => D.Window.Navigation.PopModalAsync());
         }
-
-        OpenHistory(); // its patient list times out
-        Assert.Equal((1, timedOut), (calls, D.LastAlert));
-
-        D.Run(() => D.Window.Navigation.PopModalAsync());
-        list = Session.Call(Url, "GET", "patient/list", null, token).ToJsonString();
-        calls = 0;
-        OpenHistory(); // the list comes, the history times out
-        Assert.Equal((2, timedOut), (calls, D.LastAlert));
     }
 
     [Fact]
