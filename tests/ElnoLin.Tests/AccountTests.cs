@@ -4,7 +4,7 @@ using Microsoft.Maui.Storage;
 
 namespace ElnoLin.Tests;
 
-/// <summary>Issue 5: the account jobs, typed on the phone against the ApiServer.</summary>
+/// <summary>The account: sign up, sign in and out, the terms, the passwords, contact and about, typed on the phone against the ApiServer.</summary>
 public class AccountTests : PhoneTest
 {
     const string Email = "pat@example.com", Password = "Secret#123";

@@ -386,7 +386,7 @@ public class DashboardTests : PhoneTest
         D.Tap("Edit");
         D.Type("txtHeight", "120 cm");
         D.Answer("OK");
-        D.Tap("Save Changes"); // the app crashed here
+        D.Tap("Save Changes");
         Assert.IsType<PatientProfileDetail>(D.Top);
     }
 

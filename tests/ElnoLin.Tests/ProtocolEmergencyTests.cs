@@ -3,7 +3,7 @@ using Microsoft.Maui.Storage;
 
 namespace ElnoLin.Tests;
 
-/// <summary>Issue 7: the protocols page (list, custom and Palforzia details, confirm) and the emergency plan.</summary>
+/// <summary>The protocols page (list, custom and Palforzia details, confirm) and the emergency plan.</summary>
 public class ProtocolEmergencyTests : PhoneTest
 {
     const string Sent = "The selected emergency plan has been sent to your allergist for approval. You will receive a notification upon review.";

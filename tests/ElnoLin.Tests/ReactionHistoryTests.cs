@@ -4,7 +4,7 @@ using Microsoft.Maui.Storage;
 
 namespace ElnoLin.Tests;
 
-/// <summary>Issue 8 jobs 4–6: log a reaction, give the treatment of the emergency action plan, the dose history.</summary>
+/// <summary>Logging a reaction, giving the treatment of the emergency action plan, the dose history.</summary>
 public class ReactionHistoryTests : PhoneTest
 {
     const string Epi = "Epinephrine Auto-Injector 0.3 mg", Cetirizine = "Antihistamine (Cetirizine) 10 mg", Albuterol = "Albuterol Inhaler 2 puffs";
@@ -32,7 +32,7 @@ public class ReactionHistoryTests : PhoneTest
     JsonArray History() => (JsonArray)Session.Call(Url, "GET", $"patient/patient-dose-history/{id}",
         token: Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), "")))["doseHistory"];
 
-    // The dashboard's own start may alert a failure of its own (not these jobs'): it is dismissed.
+    // The dashboard's own start may alert a failure of its own (not these tests'): it is dismissed.
     void StartDashboard()
     {
         try { D.Start(); }
