@@ -6,8 +6,9 @@ using Microsoft.Maui.Storage;
 
 namespace ElnoLin.Tests;
 
-/// <summary>The pages issue 6 added: AddPateint, PracticeInfo, NotificationSetting, VersionCheckAlert.</summary>
-public class NewPatientPagesTests : PhoneTest
+/// <summary>Adding a patient, its practice and notification settings, and the update popup: AddPateint, PracticeInfo,
+/// NotificationSetting, VersionCheckAlert.</summary>
+public class PatientSetupTests : PhoneTest
 {
     HttpClient api;
 
