@@ -53,7 +53,7 @@ namespace ElnoLin
         }
         public static async Task ShowException(Page page, VisualElement loader, Exception ex)
         {
-            string msg = ex.Message.ToString();
+            string msg = ex.Message;
             if (loader != null)
                 loader.IsVisible = false;
             if (msg.Contains("Endpoint"))
