@@ -86,7 +86,6 @@ sealed class Phone : IDeviceInfo, IDeviceDisplay, IAppInfo, IConnectivity, ILaun
         Set(typeof(Email), "SetDefault", p);
         Set(typeof(PhoneDialer), "SetDefault", p);
         Set(typeof(MediaPicker), "SetDefault", p);
-        DependencyService.Register<IFontNamedSizeService, NamedSizes>();
         return p;
     }
 
@@ -142,16 +141,6 @@ sealed class Phone : IDeviceInfo, IDeviceDisplay, IAppInfo, IConnectivity, ILaun
     public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions options = null) => Task.FromResult(new List<FileResult>());
     public Task<FileResult> CaptureVideoAsync(MediaPickerOptions options = null) => Task.FromResult<FileResult>(null);
     FileResult Photo() { show(PhotoPath == null ? "photo picker: no photo given (cancelled)" : "photo picker returns " + PhotoPath); return PhotoPath == null ? null : new FileResult(PhotoPath); }
-}
-
-// Android's sizes for named font sizes (FontSize="Title" in XAML).
-sealed class NamedSizes : IFontNamedSizeService
-{
-    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
-    {
-        NamedSize.Micro => 10, NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Title => 24,
-        NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14,
-    };
 }
 
 // The app's services plus the platform's alert, action-sheet and prompt delegates, which MAUI 10 asks for by key.
