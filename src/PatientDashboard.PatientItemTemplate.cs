@@ -6,11 +6,11 @@ namespace ElnoLin
 {
     public partial class PatientDashboard : ContentPage
     {
-        private sealed partial class fn
+        private sealed partial class PatientItemTemplate
         {
             readonly PatientDashboard root;
 
-            public fn(PatientDashboard root)
+            public PatientItemTemplate(PatientDashboard root)
             {
                 this.root = root;
             }

@@ -37,7 +37,7 @@ public partial class PatientDashboard : ContentPage
     {
         
         InitializeComponent();
-        lstView.ItemTemplate = new DataTemplate(new fn(this).LoadDataTemplate);
+        lstView.ItemTemplate = new DataTemplate(new PatientItemTemplate(this).LoadDataTemplate);
         this.openauth = openauth;
         this.type1 = type1;
         this.patientid = patientid;
