@@ -100,13 +100,13 @@ public partial class PatientDashboard : ContentPage
                             // The patient id is appended before string.Format runs, so any braces in
                             // the base URL or id are read as format items; the string.Empty argument
                             // fills no placeholder otherwise.
-                            var content = new Uri(string.Format(this.GetPatientProtocolURL + patientSelect.id, string.Empty));
+                            var uri = new Uri(string.Format(this.GetPatientProtocolURL + patientSelect.id, string.Empty));
                             // Preferences keys are stored encrypted, so the lookup key is encrypted
                             // first and the stored value decrypted afterwards; a missing token makes
                             // Get return null and ToString throws here.
                             var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", getToken);
-                            var getPatientProtocol = await _client.GetAsync(content);
+                            var getPatientProtocol = await _client.GetAsync(uri);
 
 
                             // The body is read and parsed before the status check, so an error
@@ -305,11 +305,11 @@ public partial class PatientDashboard : ContentPage
             if (Preferences.ContainsKey(Cryptography.Encryption("accessToken")))
             {
                 _client = new HttpClient();
-                var content = new Uri(string.Format(this.GetLastDoseProtocolURL + patientId1, string.Empty));
+                var uri = new Uri(string.Format(this.GetLastDoseProtocolURL + patientId1, string.Empty));
 
                 var getToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", getToken);
-                var getLastDose = await _client.GetAsync(content);
+                var getLastDose = await _client.GetAsync(uri);
 
                 var read = getLastDose.Content.ReadAsStringAsync().Result;
                 var json1 = JsonConvert.DeserializeObject(read);
@@ -386,7 +386,7 @@ public partial class PatientDashboard : ContentPage
         }
         catch (Exception e1)
         {
-            Console.WriteLine(e1.Message.ToString());
+            Console.WriteLine(e1.Message);
             stk_Loader.IsVisible = false;
         }
     }

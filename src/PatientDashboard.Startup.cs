@@ -14,8 +14,7 @@ public partial class PatientDashboard : ContentPage
     private string deviceUnRegURL = GlobalVariables.basicURL + "user/remove-device-token";
     private string acknowledgeNotificationUrl = GlobalVariables.basicURL + "user/read-notifactions";
     /// <summary>
-    /// The same patient list page instance is reused, so its PatientId survives between openings
-    /// and is read when the modal closes.
+    /// The patient list page last opened; its PatientId is read when the modal closes.
     /// </summary>
     string nxtpage = ""; PatientList patientListPage = new PatientList();
     List<Patient> AllPatientList = new List<Patient>();
@@ -49,7 +48,7 @@ public partial class PatientDashboard : ContentPage
         // Converts pixels to device-independent units. For example, 2400 px at density 3 gives
         // 800. The 800 threshold used below applies to this value.
         var height = sScreenInfo.Height / sScreenInfo.Density;
-        stk_Loader.HeightRequest = (double)height;
+        stk_Loader.HeightRequest = height;
 
         var version = AppInfo.Current.VersionString;
         var build = AppInfo.Current.BuildString;
@@ -58,13 +57,13 @@ public partial class PatientDashboard : ContentPage
         {
             lblversion.Text = $"Version {version} ({build})";
             osType = "android";
-            versionNumber = version.ToString();
+            versionNumber = version;
         }
         else
         {
             lblversion.Text = $"Version {version} ({build})";
             osType = "ios";
-            versionNumber = version.ToString();
+            versionNumber = version;
         }
 
         dosingTime = "";
@@ -171,12 +170,12 @@ public partial class PatientDashboard : ContentPage
         };
         MenuBtn.GestureRecognizers.Add(MenuViewrecognizer);
 
-        var MenuViewrecognizerc = new TapGestureRecognizer();
-        MenuViewrecognizerc.Tapped += (s, e) => {
+        var crossRecognizer = new TapGestureRecognizer();
+        crossRecognizer.Tapped += (s, e) => {
             crossButton_Clicked();
      
         };
-        imgcross.GestureRecognizers.Add(MenuViewrecognizerc);
+        imgcross.GestureRecognizers.Add(crossRecognizer);
 
         var notifSetrecognizerN = new TapGestureRecognizer();
         notifSetrecognizerN.Tapped += (s, e) =>
@@ -215,13 +214,13 @@ public partial class PatientDashboard : ContentPage
 
        
 
-       var patientListrecognizer = new TapGestureRecognizer();
-        patientListrecognizer.Tapped += (s, e) =>
+       var gridRecognizer = new TapGestureRecognizer();
+        gridRecognizer.Tapped += (s, e) =>
         {
             grid_Clicked();
         };
-        grid1.GestureRecognizers.Add(patientListrecognizer);
-        graybox.GestureRecognizers.Add(patientListrecognizer);
+        grid1.GestureRecognizers.Add(gridRecognizer);
+        graybox.GestureRecognizers.Add(gridRecognizer);
 
         var Homerecognizer = new TapGestureRecognizer();
         Homerecognizer.Tapped += (s, e) =>
@@ -315,16 +314,16 @@ public partial class PatientDashboard : ContentPage
     {
         try
         {
-            string getVersionlalertUrl = GlobalVariables.basicURL + "user/check-update?version=" + versionNumber + "&osType=" + osType + "&appName="+ AppInfo.Current.PackageName;
+            string versionCheckUrl = GlobalVariables.basicURL + "user/check-update?version=" + versionNumber + "&osType=" + osType + "&appName="+ AppInfo.Current.PackageName;
             // The preference key is itself the encrypted form of the name, so the lookup must use
             // the same encryption as the code that stored the token.
-            var EncEmail = Cryptography.Encryption("accessToken");
-            if (Preferences.ContainsKey(EncEmail))
+            var tokenKey = Cryptography.Encryption("accessToken");
+            if (Preferences.ContainsKey(tokenKey))
             {
                 _client = new HttpClient();
-                Uri uri = new Uri(string.Format(getVersionlalertUrl, string.Empty));
+                Uri uri = new Uri(string.Format(versionCheckUrl, string.Empty));
 
-                var SecurityToken = Cryptography.Decryption(Preferences.Get(EncEmail, null).ToString());
+                var SecurityToken = Cryptography.Decryption(Preferences.Get(tokenKey, null).ToString());
 
                 HttpResponseMessage response = null;
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", SecurityToken);
@@ -359,9 +358,9 @@ public partial class PatientDashboard : ContentPage
                     var errorsArray = (Newtonsoft.Json.Linq.JArray)jsonResponse["errors"];
                     if (errorsArray != null)
                     {
-                        foreach (var rd in errorsArray)
+                        foreach (var error in errorsArray)
                         {
-                            var errorMsg = ((Newtonsoft.Json.Linq.JObject)rd)["message"].ToString();
+                            var errorMsg = ((Newtonsoft.Json.Linq.JObject)error)["message"].ToString();
                             if (errorMsg.Contains("Endpoint") || errorMsg.Contains("timed out"))
                             {
                                 await DisplayAlert(GlobalVariables.ElnoLin, errorMsg, "Ok");
@@ -407,7 +406,7 @@ public partial class PatientDashboard : ContentPage
         {
             // Exceptions are sorted by their message text. Host resolution failures get the
             // internet message, and everything else gets the general error message.
-            var msg = ex.Message.ToString();
+            var msg = ex.Message;
             if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
@@ -432,12 +431,12 @@ public partial class PatientDashboard : ContentPage
     {
         try
         {
-            var EncEmail = Cryptography.Encryption("accessToken");
-            if (Preferences.ContainsKey(EncEmail))
+            var tokenKey = Cryptography.Encryption("accessToken");
+            if (Preferences.ContainsKey(tokenKey))
             {
                 _client = new HttpClient();
                 Uri uri = new Uri(string.Format(acknowledgeNotificationUrl, string.Empty));
-                    var SecurityToken = Cryptography.Decryption(Preferences.Get(EncEmail, null).ToString());
+                    var SecurityToken = Cryptography.Decryption(Preferences.Get(tokenKey, null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", SecurityToken);
                 var response = await _client.GetAsync(uri);
 
@@ -448,7 +447,7 @@ public partial class PatientDashboard : ContentPage
         catch (Exception ex)
         {
             
-            var msg = ex.Message.ToString();
+            var msg = ex.Message;
             if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
@@ -590,24 +589,24 @@ public partial class PatientDashboard : ContentPage
         }
         else
         {
-            var rt = result.ErrorMessage.ToString();
+            var errorText = result.ErrorMessage.ToString();
             // A lockout is detected both by the status name and by the message text, so the
             // relaunch hint is shown in either case.
             if (result.Status.ToString() == "TooManyAttempts")
             {
-                rt = rt + " Please relaunch the app to unlock after sometime.";
-                lblVerifyStatus.Text = rt;
+                errorText = errorText + " Please relaunch the app to unlock after sometime.";
+                lblVerifyStatus.Text = errorText;
             }
-            else if (rt.Contains("Too many attempts"))
+            else if (errorText.Contains("Too many attempts"))
             {
-                rt = rt + " Please relaunch the app to unlock after sometime.";
-                lblVerifyStatus.Text = rt;
+                errorText = errorText + " Please relaunch the app to unlock after sometime.";
+                lblVerifyStatus.Text = errorText;
             }
             else
             {
                 // On any other failure the message is built but not displayed, and the main window
                 // is closed.
-                rt = "Authentication failed. Reason: " + rt + ". Please relaunch the app to unlock.";
+                errorText = "Authentication failed. Reason: " + errorText + ". Please relaunch the app to unlock.";
                 Process.GetCurrentProcess().CloseMainWindow();
             }
 
@@ -646,7 +645,7 @@ public partial class PatientDashboard : ContentPage
     /// </summary>
     private void lstView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
 	{
-		var selectedItem = (ListView)sender;
+		var listView = (ListView)sender;
 
 			// Timing is cleared before the null check, so even a cleared selection resets the
 			// timer display.
@@ -655,12 +654,12 @@ public partial class PatientDashboard : ContentPage
 			dosingTime = "";
 			observationTime = "";
 
-			if(selectedItem.SelectedItem!=null)
+			if(listView.SelectedItem!=null)
 			{
-			if (selectedItem.SelectedItem.GetType() == typeof(Patient))
+			if (listView.SelectedItem.GetType() == typeof(Patient))
 			{
 				Patient data = new Patient();
-				data = (Patient)selectedItem.SelectedItem;
+				data = (Patient)listView.SelectedItem;
 				PatientId1 = data.id;
 				ddlBtn.Text = data.Name.ToString();
 
@@ -829,8 +828,8 @@ public partial class PatientDashboard : ContentPage
         graybox.IsVisible = false;
         if (DeviceInfo.Platform == DevicePlatform.iOS)
         {
-            var screenHeight = DeviceDisplay.MainDisplayInfo;
-            var height = screenHeight.Height / screenHeight.Density;
+            var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
+            var height = mainDisplayInfo.Height / mainDisplayInfo.Density;
             if (height > 800)
             {
                 FirstBox.HeightRequest = 20;

@@ -116,15 +116,15 @@ public partial class PatientDashboard : ContentPage
         }
         catch (Exception ex)
         {
-            string? rsponse1 = ex.Message.ToString();
+            var msg = ex.Message;
             stk_Loader.IsVisible = false;
             // Failures are classified by message text: timeout or endpoint errors and unknown
             // errors get the general message, host-resolution errors get the internet message.
-            if (rsponse1.Contains("Endpoint") || rsponse1.Contains("timed out"))
+            if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (rsponse1.Contains("resolve host"))
+            else if (msg.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
@@ -308,21 +308,21 @@ public partial class PatientDashboard : ContentPage
                         {
                             continue;
                         }
-                        string url1a = "";
+                        string imageUrl = "";
                         if (((IDictionary<string, JToken?>)item).ContainsKey("image") && ((JObject)item)["image"].Type != JTokenType.Null)
                         {
                             var jImage = JObject.Parse(((JObject)item)["image"].ToString());
 
-                            url1a = (jImage["url"].ToString());
+                            imageUrl = (jImage["url"].ToString());
                         }
                         // This defaults to "false" when the item has no patientPractice object.
                         // Otherwise the flag's text is copied as the server sent it.
-                        string dePa = "false";
+                        string isPalforziaOnly = "false";
                         if (((IDictionary<string, JToken?>)item).ContainsKey("patientPractice"))
                         {
-                            var jImagePrac = JObject.Parse(((JObject)item)["patientPractice"].ToString());
+                            var jPractice = JObject.Parse(((JObject)item)["patientPractice"].ToString());
 
-                            dePa = (jImagePrac["isPalforziaOnlySelection"].ToString());
+                            isPalforziaOnly = (jPractice["isPalforziaOnlySelection"].ToString());
                         }
                         // A JSON boolean stringifies as "True" or "False", so it is lower-cased
                         // before comparing with "true".
@@ -346,9 +346,9 @@ public partial class PatientDashboard : ContentPage
                                 createdAt = ((JObject)item)["createdAt"].ToString(),
                                 updatedAt = ((JObject)item)["updatedAt"].ToString(),
                                 isVerifiedByPractice = ((JObject)item)["isVerifiedByPractice"].ToString(),
-                                isPalforziaOnlySelection = dePa,
+                                isPalforziaOnlySelection = isPalforziaOnly,
                                 isEmergencyPlanVerified = ((JObject)item)["isEmergencyPlanVerified"].ToString(),
-                                imgurl = url1a,
+                                imgurl = imageUrl,
                                 isProtocolAssigned = ((JObject)item)["isProtocolAssigned"].ToString()
                             });
                             count++;
@@ -473,23 +473,23 @@ public partial class PatientDashboard : ContentPage
         }
         catch (Exception ex)
         {
-            string rsponse1 = ex.Message.ToString();
+            var msg = ex.Message;
             stk_Loader.IsVisible = false;
             nxtpage = "";
             // Exceptions are sorted by message text. Endpoint or timeout errors show the general
             // message, host-resolution errors show the internet message, and anything else shows
             // the raw message.
-            if (rsponse1.Contains("Endpoint") || rsponse1.Contains("timed out"))
+            if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (rsponse1.Contains("resolve host"))
+            else if (msg.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, rsponse1, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
             }
         }
 
@@ -598,7 +598,7 @@ public partial class PatientDashboard : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             refreshToken token = new refreshToken();
             token.saveKeyValues_Reset();
             if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -664,7 +664,7 @@ public partial class PatientDashboard : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             refreshToken token = new refreshToken();
             token.saveKeyValues_Reset();
             if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -857,16 +857,16 @@ public partial class PatientDashboard : ContentPage
         if (AllPatientList.Count > 0)
         {
             // If nothing valid is selected, an empty id is passed to NotificationSetting.
-            string patienId1 = "";
+            string selectedPatientId = "";
             if ((lstView.SelectedItem != null))
             {
                 if ((lstView.SelectedItem.GetType() == typeof(Patient)))
                 {
-                    patienId1 = ((Patient)lstView.SelectedItem).id.ToString();
+                    selectedPatientId = ((Patient)lstView.SelectedItem).id.ToString();
                 }
             }
             Application.Current.ModalPopping += HandleModalPopping;
-            Application.Current.MainPage.Navigation.PushModalAsync(new NotificationSetting(patienId1));
+            Application.Current.MainPage.Navigation.PushModalAsync(new NotificationSetting(selectedPatientId));
 
         }
         else
