@@ -4,17 +4,17 @@ namespace ElnoLin;
 
 public partial class CustomeAlertBox 
 {
-    private Patient pt1 = new Patient();
+    private Patient patient = new Patient();
 
     public CustomeAlertBox(string Heading,string desc, string okbtn1, string okbtn2, Patient patient1)
 	{
 		InitializeComponent();
 
-        // pt1 is never null after this, so the click handler can read pt1.id without a null check.
-        pt1 = new Patient();
+        // patient is never null after this, so the click handler can read patient.id without a null check.
+        patient = new Patient();
         if (patient1 != null)
         {
-            pt1 = patient1;
+            patient = patient1;
         }
 
         lblHeading.Text = Heading;
@@ -39,9 +39,9 @@ public partial class CustomeAlertBox
 
         // Pop runs first so the navigation below acts on the page under the popup. A patient with
         // an id opens the reaction screen; otherwise the current modal page closes.
-        if (pt1.id != null)
+        if (patient.id != null)
         {
-            await Application.Current.MainPage.Navigation.PushModalAsync(new Reaction(pt1));
+            await Application.Current.MainPage.Navigation.PushModalAsync(new Reaction(patient));
         }
         else
         {
@@ -51,7 +51,7 @@ public partial class CustomeAlertBox
 
     async void AlertbtnOK_Clicked2(System.Object sender, System.EventArgs e)
     {
-        await Mopups.Services.MopupService.Instance.PopAsync();
+        await MopupService.Instance.PopAsync();
     }
 
 }
