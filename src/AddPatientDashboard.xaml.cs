@@ -5,8 +5,7 @@ public partial class AddPatientDashboard : ContentPage
     public AddPatientDashboard()
 	{
         InitializeComponent();
-        Thickness thickness = Utils.backImgMargine();
-        toolbarbackImage.Margin = thickness;
+        toolbarbackImage.Margin = Utils.backImgMargine();
         var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
         // Pixels divided by density gives device-independent units, the scale used by the 800
         // check below.

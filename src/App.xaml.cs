@@ -156,7 +156,7 @@ public partial class App : Microsoft.Maui.Controls.Application
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
         }
     }
 }
