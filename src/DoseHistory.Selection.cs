@@ -16,12 +16,9 @@ namespace ElnoLin;
 
 public partial class DoseHistory : ContentPage
 {
-    private async Task<object> UpdateCommentApi(int id, string text)
+    private async Task<object> UpdateCommentApi(int doseLogId, string comment)
     {
         stk_Loader.IsVisible = true;
-
-        var doseLogId =id;
-        var comment = text;   
 
         try
         {
@@ -35,8 +32,8 @@ public partial class DoseHistory : ContentPage
 
                 var uri = new Uri(string.Format(UpdateComment, string.Empty));
 
-                var json = Cryptography.Decryption(Preferences.Get(tokenKey, null).ToString());
-                 _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", json);
+                var accessToken = Cryptography.Decryption(Preferences.Get(tokenKey, null).ToString());
+                 _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
                 var body = new Dictionary<string, Object>()
                 {
@@ -57,7 +54,7 @@ public partial class DoseHistory : ContentPage
 
                 // The deserialized value is turned back into text and parsed again so it can be
                 // read as a JObject.
-                JObject contentObject2 = JObject.Parse(content_string.ToString());
+                JObject contentObject = JObject.Parse(content_string.ToString());
 
                 if (response.IsSuccessStatusCode )
                 {
@@ -67,14 +64,14 @@ public partial class DoseHistory : ContentPage
 
                    // A non-null return is the only signal of success to Button_Clicked; every
                    // failure path returns null.
-                   return contentObject2["updatedDoseLog"];
+                   return contentObject["updatedDoseLog"];
                   
                 }
                 else
                 {
                     stk_Loader.IsVisible = false;
 
-                    var errors = (JArray)contentObject2["errors"];
+                    var errors = (JArray)contentObject["errors"];
                     if (errors != null)
                     {
                         foreach (var error in errors)
@@ -103,7 +100,7 @@ public partial class DoseHistory : ContentPage
                         // When the body has no "errors" array, a top-level "message" is expected;
                         // if it is missing, the indexer gives null and ToString throws into the
                         // catch block.
-                        String message = contentObject2["message"].ToString();
+                        String message = contentObject["message"].ToString();
 
                         if (message.Contains("Unauthorized"))
                         {
@@ -139,7 +136,7 @@ public partial class DoseHistory : ContentPage
         }
         catch (Exception ex)
         {
-            String msg = ex.Message.ToString();
+            String msg = ex.Message;
             stk_Loader.IsVisible = false;
 
             // Errors are told apart only by substrings of the exception message: timeouts reload
@@ -318,9 +315,7 @@ public partial class DoseHistory : ContentPage
             doseReactionlbl.Text = selectedDoseHistoryList[0].reaction;
 
             // The detail frame reuses the row's own background color so it matches the list.
-            Color color = selectedDoseHistoryList[0].backgroundColor;
-
-            doseDetailFrmlbl.BackgroundColor = color ;
+            doseDetailFrmlbl.BackgroundColor = selectedDoseHistoryList[0].backgroundColor;
         }
         else
         {
@@ -399,10 +394,9 @@ public partial class DoseHistory : ContentPage
             // string.Format with an empty argument leaves a URL without placeholders unchanged.
             var uri = new Uri(string.Format(GlobalVariables.basicURL + "user/refresh-access-token", string.Empty));
 
-            var values1 = Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString();
-            var json1 = Cryptography.Decryption(values1);
+            var accessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
 
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", json1);
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
             // The refresh token is stored encrypted under an encrypted key name, the same scheme
             // used for the access token.
@@ -440,8 +434,7 @@ public partial class DoseHistory : ContentPage
             {
                  // A refresh that fails, or throws, clears the stored keys and sends the user to
                  // sign-in.
-                 refreshToken refreshToken = new refreshToken();
-                refreshToken.saveKeyValues_Reset();
+                new refreshToken().saveKeyValues_Reset();
                 // On Android the sign-in page replaces the root page, so the back button cannot
                 // return to this page; other platforms push it as a modal.
                 if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -460,9 +453,8 @@ public partial class DoseHistory : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
-            refreshToken refreshToken = new refreshToken();
-            refreshToken.saveKeyValues_Reset();
+            Console.WriteLine(ex.Message);
+            new refreshToken().saveKeyValues_Reset();
 
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
@@ -513,7 +505,6 @@ public partial class DoseHistory : ContentPage
             {
                 stk_Loader.IsVisible = true;
 
-                patientSelected = new Patient();
                 patientSelected = (Patient)PatientView.SelectedItem;
 
                 DoseHistoryBtn.Text = patientSelected.Name.ToString();
@@ -547,15 +538,12 @@ public partial class DoseHistory : ContentPage
             if (doseHistoryView.SelectedItem.GetType() == typeof(PatientDoseHistory))
             {
 
-                this.doseHistorySelected = new PatientDoseHistory();
                 this.doseHistorySelected = (PatientDoseHistory)doseHistoryView.SelectedItem;
                 this.doseHistory = (PatientDoseHistory)doseHistoryView.SelectedItem;
 
-                var idString = doseHistorySelected.id;
                 // The history is filtered by id, so an entry that is no longer in DoseHistoryList
                 // gives an empty list and the [0] below throws.
-                List<PatientDoseHistory> selectedDoseHistoryList = DoseHistoryList.Where(each => each.id == idString).ToList();
-                this.selectedDoseHistoryList = selectedDoseHistoryList;
+                this.selectedDoseHistoryList = DoseHistoryList.Where(each => each.id == doseHistorySelected.id).ToList();
 
                 this.reactionList = this.selectedDoseHistoryList[0].reactionDataList;
 
@@ -595,10 +583,9 @@ public partial class DoseHistory : ContentPage
                 if (await DisplayAlert("Confirmation",  $"The selection from {selectedItem.doseDate} at {selectedItem.doseTime} will be permanently deleted.", "OK", "Cancel"))
                 {
 
-                    var logID= selectedItem.id;
                     // Not awaited: the handler returns while the delete request is still in
                     // flight.
-                    DeleteIncorrectDoseLogAPI(logID, selectedItem);
+                    DeleteIncorrectDoseLogAPI(selectedItem.id, selectedItem);
                 }
             }
         }

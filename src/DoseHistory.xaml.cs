@@ -51,8 +51,7 @@ public partial class DoseHistory : ContentPage
         InitializeComponent();
         stk_Loader.IsVisible = true;
         // The back-button margin comes from Utils so the top bar lines up with the other screens.
-        var backImgMarginValue = Utils.backImgMargine();
-        topStack.Margin = backImgMarginValue;
+        topStack.Margin = Utils.backImgMargine();
         patientSelected = patientSelect;
 
         // patientId is copied once here and is what GetDoseHistoryApi puts in the URL; changing
@@ -167,9 +166,9 @@ public partial class DoseHistory : ContentPage
                 // The format call passes an empty string for any "{0}" in the URL. Without a
                 // placeholder it leaves the URL as it is.
                 var uri = new Uri(string.Format(tempURL, string.Empty));
-                var decryptPasswordStored = Cryptography.Decryption(Preferences.Get(accTokenKey, null).ToString());
+                var accessToken = Cryptography.Decryption(Preferences.Get(accTokenKey, null).ToString());
                 _client.DefaultRequestHeaders.Authorization =
-                    new AuthenticationHeaderValue("Bearer", decryptPasswordStored);
+                    new AuthenticationHeaderValue("Bearer", accessToken);
                 var resp = await _client.GetAsync(uri);
                 // The body is parsed before the status is checked, because error responses are
                 // also JSON and carry "errors" or "message". A body that is not JSON throws here
@@ -300,7 +299,7 @@ public partial class DoseHistory : ContentPage
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, message.ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
 
 
@@ -319,7 +318,7 @@ public partial class DoseHistory : ContentPage
         }
         catch (Exception err)
         {
-            var msg = err.Message.ToString();
+            var msg = err.Message;
             stk_Loader.IsVisible = false;
             nxtpage = "";
             // Exception messages are sorted by their text. Endpoint or time-out messages show the
@@ -335,7 +334,7 @@ public partial class DoseHistory : ContentPage
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, msg.ToString(), "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
             }
 
         }
@@ -383,11 +382,10 @@ public partial class DoseHistory : ContentPage
                     // nothing is selected and the button text stays unchanged.
                     for (int i = 0; i < AllPatientList.Count; i++)
                     {
-                        Patient temp2 = new Patient();
-                        temp2 = AllPatientList[i];
-                        if (temp2.id == thisId)
+                        Patient patient = AllPatientList[i];
+                        if (patient.id == thisId)
                         {
-                            PatientLstView.SelectedItem = temp2;
+                            PatientLstView.SelectedItem = patient;
                             if (PatientLstView.SelectedItem.GetType() == typeof(Patient))
                             {
                                 DoseHistoryBtn.Text = ((Patient)PatientLstView.SelectedItem).Name.ToString();
@@ -454,10 +452,10 @@ public partial class DoseHistory : ContentPage
                 _client = new HttpClient();
                 var uri = new Uri(
                     string.Format(DoseHistoryURL+patientId, string.Empty));
-                var decryptPasswordStored =
+                var accessToken =
                     Cryptography.Decryption(Preferences.Get(accTokenKey, null).ToString());
                 _client.DefaultRequestHeaders.Authorization =
-                    new AuthenticationHeaderValue("Bearer", decryptPasswordStored);
+                    new AuthenticationHeaderValue("Bearer", accessToken);
                 var resp = await _client.GetAsync(uri);
                 dynamic content = JsonConvert.DeserializeObject((resp.Content.ReadAsStringAsync()).Result);
                 Console.WriteLine(content);
@@ -529,17 +527,17 @@ public partial class DoseHistory : ContentPage
 
                         DateTime doseDt = new DateTime(1970, 1, 1);
                         doseDt = doseDt.AddMilliseconds(doseMilliseconds);
-                        var doseDateTime4 = doseDt.ToLocalTime();
+                        var doseLocalTime = doseDt.ToLocalTime();
                         // "dd MMM y" gives a date like "05 Mar 2024", and "hh:mm tt" gives a
                         // 12-hour time like "02:30 PM". Both use the device culture.
-                        var doseDate4 = doseDateTime4.ToString("dd MMM y");
-                        var doseTime4 = doseDateTime4.ToString("hh:mm tt");
-                        Console.WriteLine(doseDateTime4);
+                        var doseDateText = doseLocalTime.ToString("dd MMM y");
+                        var doseTimeText = doseLocalTime.ToString("hh:mm tt");
+                        Console.WriteLine(doseLocalTime);
 
                         DoseHistoryList.Add(new PatientDoseHistory
                         {
-                            doseDate = doseDate4,
-                            doseTime = doseTime4,
+                            doseDate = doseDateText,
+                            doseTime = doseTimeText,
                             id = (int)jobj["id"],
                             patientId = (int)jobj["patientId"],
 
@@ -597,7 +595,7 @@ public partial class DoseHistory : ContentPage
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, message.ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
 
 
@@ -617,7 +615,7 @@ public partial class DoseHistory : ContentPage
         }
         catch (Exception err)
         {
-            var msg = err.Message.ToString();
+            var msg = err.Message;
             stk_Loader.IsVisible = false;
             if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
@@ -629,7 +627,7 @@ public partial class DoseHistory : ContentPage
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, msg.ToString(), "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
             }
         }
     }
@@ -644,14 +642,12 @@ public partial class DoseHistory : ContentPage
     private DateTime lastTappedTime = DateTime.MinValue;
 
     /// <summary>
-    /// Deletes one dose log by its server id. obj gives only the date and time shown in the
-    /// confirmation message. The history is reloaded after both success and failure.
+    /// Deletes one dose log by its server id. selectedDose gives only the date and time shown in
+    /// the confirmation message. The history is reloaded after both success and failure.
     /// </summary>
-    private async void DeleteIncorrectDoseLogAPI(int doseLogId, PatientDoseHistory obj)
+    private async void DeleteIncorrectDoseLogAPI(int doseLogId, PatientDoseHistory selectedDose)
     {
         stk_Loader.IsVisible = true;
-        int doseLogIdVal = doseLogId;
-        var selectedDose = obj;
         try
         {
             doseHistoryFrameStk.IsVisible = false;
@@ -670,11 +666,11 @@ public partial class DoseHistory : ContentPage
 
                 _client = new HttpClient();
                 var uri = new Uri(
-                    string.Format(DeleteDoseLog + doseLogIdVal.ToString(), string.Empty));
-                var decryptPasswordStored =
+                    string.Format(DeleteDoseLog + doseLogId.ToString(), string.Empty));
+                var accessToken =
                     Cryptography.Decryption(Preferences.Get(accTokenKey, null).ToString());
                 _client.DefaultRequestHeaders.Authorization =
-                    new AuthenticationHeaderValue("Bearer", decryptPasswordStored);
+                    new AuthenticationHeaderValue("Bearer", accessToken);
                 // The server decides from the id alone. The page sends no check that the log
                 // belongs to the shown patient.
                 var resp = await _client.DeleteAsync(uri);
@@ -724,7 +720,7 @@ public partial class DoseHistory : ContentPage
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, message.ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
 
 
@@ -746,7 +742,7 @@ public partial class DoseHistory : ContentPage
         }
         catch (Exception err)
         {
-            var msg = err.Message.ToString();
+            var msg = err.Message;
             stk_Loader.IsVisible = false;
             if (msg.Contains("Endpoint") || msg.Contains("timed out"))
             {
@@ -763,7 +759,7 @@ public partial class DoseHistory : ContentPage
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, msg.ToString(), "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, msg, "OK");
                 GetDoseHistoryApi();
             }
         }
