@@ -49,8 +49,7 @@ private void BindPatientList()
  
     for (int i = 0; i < AllPatientList.Count; i++)
     {
-       Patient a1 = new Patient();
-       a1 = AllPatientList[i];
+       Patient patient = AllPatientList[i];
       
        CustomFrame customFrame = new CustomFrame(){ Padding=1,
        BackgroundColor = Colors.White, CornerRadius=15, HeightRequest = 90 
@@ -72,10 +71,10 @@ private void BindPatientList()
             BackgroundColor=Colors.White  };  
                
               Microsoft.Maui.Controls.Image userimg = new Microsoft.Maui.Controls.Image();
-              if(String.IsNullOrEmpty(a1.imgurl))
+              if(String.IsNullOrEmpty(patient.imgurl))
               userimg.Source = "user.png";
               else
-              userimg.Source = a1.imgurl;
+              userimg.Source = patient.imgurl;
               userimg.Aspect = Aspect.AspectFill;
               userimg.Clip = new EllipseGeometry { Center = new Microsoft.Maui.Graphics.Point(30, 30),RadiusX=30,RadiusY=30};
             frame.Content = userimg;
@@ -96,7 +95,7 @@ private void BindPatientList()
                Microsoft.Maui.Controls.Image activeimg = new Microsoft.Maui.Controls.Image();
                // isActive is compared as text, so only "true" or "True" count as active; any other
                // value, including empty, shows the patient as inactive.
-               if(a1.isActive=="true" || a1.isActive=="True")
+               if(patient.isActive=="true" || patient.isActive=="True")
                activeimg.Source = "check_circle.png";
                else
                activeimg.Source = "cross_circle.png";   
@@ -108,7 +107,7 @@ private void BindPatientList()
                
                Label lbl1 = new Label();
                lbl1.TextColor = Colors.Black;
-               lbl1.Text = a1.firstName + " " + a1.lastName;
+               lbl1.Text = patient.firstName + " " + patient.lastName;
                lbl1.Margin=new Thickness(3,0,0,0);
                lbl1.HorizontalOptions = LayoutOptions.StartAndExpand;
                HStkassign.Children.Add(lbl1);
@@ -126,17 +125,17 @@ private void BindPatientList()
                 lblDQ.HorizontalOptions = LayoutOptions.StartAndExpand;
                 TapGestureRecognizer tapGestureRecognizert = new TapGestureRecognizer();
 
-                // Each lambda captures its own a1, declared inside the loop, so every card's tap
-                // acts on that card's patient.
+                // Each lambda captures its own patient, declared inside the loop, so every card's
+                // tap acts on that card's patient.
                 tapGestureRecognizert.Tapped += (s, e) =>
             {
                 // handle the tap
-               btnDashboard_Clicked(a1.id);
+               btnDashboard_Clicked(patient.id);
             };
-                tapGestureRecognizert.CommandParameter = a1.id;
+                tapGestureRecognizert.CommandParameter = patient.id;
                 lblDQ.GestureRecognizers.Add(tapGestureRecognizert);
                 lblDQ.FontSize = 14;
-                if(a1.isActive=="true" || a1.isActive=="True")
+                if(patient.isActive=="true" || patient.isActive=="True")
                 StkButton.Children.Add(lblDQ);
 
                     BoxView btnBordSpace = new BoxView();
@@ -147,8 +146,8 @@ private void BindPatientList()
                     lblDA.FontSize = 14;
                      lblDA.TextColor = Colors.Teal;
                     TapGestureRecognizer tappedEventDA = new TapGestureRecognizer();
-                    tappedEventDA.CommandParameter = a1.id;
-                    if(a1.isActive=="true" || a1.isActive=="True")
+                    tappedEventDA.CommandParameter = patient.id;
+                    if(patient.isActive=="true" || patient.isActive=="True")
                     {
                     StkButton.Children.Add(btnBordSpace);
                     // The value passed is the status to set: an active patient is sent "False" and
@@ -156,7 +155,7 @@ private void BindPatientList()
                     tappedEventDA.Tapped+=(s, e) =>
                     {
                     // handle the tap
-                    btnActDeAct_Clicked(a1.id, "False", a1.Name);
+                    btnActDeAct_Clicked(patient.id, "False", patient.Name);
                     };
                     }
                     else
@@ -164,7 +163,7 @@ private void BindPatientList()
                         tappedEventDA.Tapped+=(s, e) =>
                     {
                     // handle the tap
-                    btnActDeAct_Clicked(a1.id, "True", a1.Name);
+                    btnActDeAct_Clicked(patient.id, "True", patient.Name);
                     };
                       lblDA.Text = "Reactivate";
                       lblDA.TextColor = Color.FromArgb("#ee363e");
@@ -176,18 +175,18 @@ private void BindPatientList()
                     btnBordSpaceend.WidthRequest = 8;
                     StkButton.Children.Add(btnBordSpaceend);
                     Label lblDH = new Label();
-                    if(a1.isActive=="true" || a1.isActive=="True")
+                    if(patient.isActive=="true" || patient.isActive=="True")
                     lblDH.Text = "Info";
                     else
                     lblDH.Text = "View";    
                     lblDH.TextColor = Colors.Teal;
                     lblDH.FontSize = 14;
                     TapGestureRecognizer tapGestureRecognizerh = new TapGestureRecognizer();
-                    tapGestureRecognizerh.CommandParameter = a1.id;
+                    tapGestureRecognizerh.CommandParameter = patient.id;
                     tapGestureRecognizerh.Tapped += (s, e) =>
                 {
                 // handle the tap
-                btnInfo_Clicked(a1.id, a1);
+                btnInfo_Clicked(patient.id, patient);
                 };
                 lblDH.GestureRecognizers.Add(tapGestureRecognizerh);
                 StkButton.Children.Add(lblDH);
@@ -308,12 +307,12 @@ async void BindPatientsListAPI()
                         nxtpage="";
                         else
                         nxtpage=npage;
-                        JArray Arrxdata = (JArray)joResponse["data"];
+                        JArray data = (JArray)joResponse["data"];
 
                             // pId is a position within the current page only, so it starts again
                             // at 0 on each page and PatientId values repeat across pages.
                             int pId = 0;
-                            foreach (JObject root in Arrxdata)
+                            foreach (JObject root in data)
                             {
                                 string img="";
                                 // Patients without an image key keep an empty imgurl, which
@@ -398,7 +397,7 @@ async void BindPatientsListAPI()
     }  
     catch (Exception e)
     { 
-       var errmsg=e.Message.ToString();
+       var errmsg=e.Message;
        stk_Loader.IsVisible = false;
                                         // An exception whose message mentions "Endpoint" shows the
                                         // generic error message and is not retried; clearing
@@ -472,8 +471,7 @@ async void refreshTokenApi()
                 }
                 else
                 {
-                    refreshToken obi = new refreshToken();
-                        obi.saveKeyValues_Reset();
+                    new refreshToken().saveKeyValues_Reset();
                         // On Android the sign-in page replaces the whole main page, while on other
                         // platforms it is pushed modally over the current stack.
                         if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -492,9 +490,8 @@ async void refreshTokenApi()
         }
         catch (Exception e)
         {
-         Console.WriteLine(e.Message.ToString());
-              refreshToken obi = new refreshToken();
-                        obi.saveKeyValues_Reset();
+         Console.WriteLine(e.Message);
+              new refreshToken().saveKeyValues_Reset();
                         if (DeviceInfo.Platform == DevicePlatform.Android)
                     {
                         Application.Current.MainPage = new SignIn();
@@ -598,7 +595,7 @@ async void Active_DeactivePatient(String pId, String isActive)
     }  
     catch (Exception e)
     { 
-      var errmsg=e.Message.ToString();
+      var errmsg=e.Message;
       stk_Loader.IsVisible = false;
                                         // Here, as in BindPatientsListAPI, an "Endpoint" exception
                                         // shows the generic error message and is not retried.
