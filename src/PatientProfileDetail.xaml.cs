@@ -106,7 +106,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
             // Any gender other than "M" or "F", including null, checks the "Other" button.
             if (patient1.gender == "M")
@@ -401,7 +401,7 @@ namespace ElnoLin
             {
                 // The catch chooses the alert by matching text in the exception message. Other
                 // messages are shown to the user as they are.
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 stk_Loader.IsVisible = false;
                 if(errorLog.Contains("Endpoint"))
                 {
@@ -445,8 +445,7 @@ namespace ElnoLin
                 {
                     // On Android SignIn replaces the root page. Elsewhere it is pushed modally
                     // above the current stack.
-                    refreshToken objrefreshToken = new refreshToken();
-                    objrefreshToken.saveKeyValues_Reset();
+                    new refreshToken().saveKeyValues_Reset();
                     if (DeviceInfo.Platform == DevicePlatform.Android)
                     {
                         Application.Current.MainPage = new SignIn();
@@ -461,9 +460,8 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
-                refreshToken objrefreshToken = new refreshToken();
-                objrefreshToken.saveKeyValues_Reset();
+                Console.WriteLine(ex.Message);
+                new refreshToken().saveKeyValues_Reset();
                 if (DeviceInfo.Platform == DevicePlatform.Android)
                 {
                     Application.Current.MainPage = new SignIn();
@@ -556,7 +554,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 stk_Loader.IsVisible = false;
                 if (errorLog.Contains("Endpoint"))
                 {
@@ -657,7 +655,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 stk_Loader.IsVisible = false;
                 if (errorLog.Contains("Endpoint"))
                 {
@@ -755,7 +753,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 Console.WriteLine(errorLog);
                 stk_Loader.IsVisible = false;
                 // The leading space is part of the text matched against the exception message.
@@ -850,7 +848,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 stk_Loader.IsVisible = false;
                 if (errorLog.Contains("Endpoint"))
                 {
@@ -950,7 +948,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 stk_Loader.IsVisible = false;
                 if (errorLog.Contains("Endpoint"))
                 {
@@ -1044,7 +1042,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 Console.WriteLine(errorLog);
                 stk_Loader.IsVisible = false;
                 if (errorLog.Contains("Endpoint") || errorLog.Contains(" Unexpected character encountered"))
@@ -1133,7 +1131,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                string errorLog = ex.Message.ToString();
+                string errorLog = ex.Message;
                 Console.WriteLine(errorLog);
                 stk_Loader.IsVisible = false;
                 if (errorLog.Contains("Endpoint") || errorLog.Contains(" Unexpected character encountered"))
@@ -1376,7 +1374,7 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
             BtnEditPic.IsEnabled = true;
