@@ -16,8 +16,7 @@ namespace ElnoLin {
 
         public PostReactionInstruction(Patient patientSelect, string PracticeEmergencyNo) {
         InitializeComponent();
-        Thickness img = Utils.backImgMargine();
-            toolbarPostActionReaction.Margin = img;
+            toolbarPostActionReaction.Margin = Utils.backImgMargine();
             patientSelected = patientSelect;
             LblPatientName.Text = "For " + patientSelect.Name;
             // An empty or null practice number falls back to "911" so the tap target always has
@@ -136,11 +135,11 @@ namespace ElnoLin {
         {
             // The dashboard is pushed as a new modal on top of this page rather than replacing it,
             // so this page stays underneath.
-            PatientDashboard patient = new PatientDashboard(false, "0","0");
+            PatientDashboard dashboard = new PatientDashboard(false, "0","0");
 
             // The dashboard is given the id of the patient passed to the constructor.
-            patient.PatientId1 = patientSelected.id;
-            await Application.Current.MainPage.Navigation.PushModalAsync(patient);
+            dashboard.PatientId1 = patientSelected.id;
+            await Application.Current.MainPage.Navigation.PushModalAsync(dashboard);
         }
     }
 }
