@@ -163,17 +163,17 @@ public partial class ChangePassword : ContentPage
                     if (json1.ToString().Contains("data"))
                     {
                         stk_Loader.IsVisible = false;
-                        foreach (JObject obj1 in dataValidation)
+                        foreach (JObject error in dataValidation)
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, (obj1["message"]).ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, (error["message"]).ToString(), "OK");
                         }
                     }
                     else
                     {
                         stk_Loader.IsVisible = false;
-                        foreach (JObject obj1 in dataValidation)
+                        foreach (JObject error in dataValidation)
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, (obj1["message"]).ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, (error["message"]).ToString(), "OK");
                         }
                     }
                 }

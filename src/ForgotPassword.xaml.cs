@@ -181,9 +181,9 @@ public partial class ForgotPassword : ContentPage
                         stk_Loader.IsVisible = false;
                         // Each error is shown in its own alert, awaited in turn, so three errors
                         // mean three dialogs one after another.
-                        foreach(JObject emp in resultArray)
+                        foreach(JObject error in resultArray)
                         {
-                            resultVals = emp["message"].ToString();
+                            resultVals = error["message"].ToString();
                             await DisplayAlert(GlobalVariables.ElnoLin, resultVals, "OK");
                         }                       
                     }
@@ -191,9 +191,9 @@ public partial class ForgotPassword : ContentPage
                     {
                         string resultVals;
                         stk_Loader.IsVisible = false;
-                        foreach(JObject emp in resultArray)
+                        foreach(JObject error in resultArray)
                         {
-                            resultVals = emp["message"].ToString();
+                            resultVals = error["message"].ToString();
                             await DisplayAlert(GlobalVariables.ElnoLin, resultVals, "OK");
                         }           
                     }                    

@@ -86,9 +86,9 @@ public partial class SignUp : ContentPage
                 var dataValidation = (JArray)json2["errors"];
                 if (dataValidation != null)
                 {
-                    foreach (JObject obj1 in dataValidation)
+                    foreach (JObject error in dataValidation)
                     {
-                        await DisplayAlert(GlobalVariables.ElnoLin, (obj1["message"]).ToString(), "OK");
+                        await DisplayAlert(GlobalVariables.ElnoLin, (error["message"]).ToString(), "OK");
                     }
                 }
                 else
