@@ -132,14 +132,14 @@ public partial class ChangePassword : ContentPage
             // The body is parsed twice, first to an object and then back through its string into a
             // JObject. A non-JSON body throws here, before the status code is checked, and the
             // catch block reports it.
-            var json1 = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
-            JObject json2 = JObject.Parse(json1.ToString());
+            var replyJson = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
+            JObject reply = JObject.Parse(replyJson.ToString());
             if (result.IsSuccessStatusCode)
             {
                 stk_Loader.IsVisible = false;
                 // The success path expects a "user" object holding both token fields; if either is
                 // absent, the dereference throws and the catch shows the exception message.
-                var adminUserData = (JObject)json2["user"];
+                var adminUserData = (JObject)reply["user"];
                 // Keys and values are both passed through Encryption, so readers must look up the
                 // encrypted key and decrypt the value.
                 Preferences.Set(Cryptography.Encryption("passwordResetToken"), Cryptography.Encryption((adminUserData["passwordResetToken"]).ToString()));
@@ -157,10 +157,10 @@ public partial class ChangePassword : ContentPage
             {
                 // A failure body may carry either an "errors" array of objects with "message" or a
                 // single top-level "message"; one alert is shown per error, in order.
-                var dataValidation = (JArray)json2["errors"];
+                var dataValidation = (JArray)reply["errors"];
                 if (dataValidation != null)
                 {
-                    if (json1.ToString().Contains("data"))
+                    if (replyJson.ToString().Contains("data"))
                     {
                         stk_Loader.IsVisible = false;
                         foreach (JObject error in dataValidation)
@@ -180,7 +180,7 @@ public partial class ChangePassword : ContentPage
                 else
                 {
                     stk_Loader.IsVisible = false;
-                    await DisplayAlert(GlobalVariables.ElnoLin, (json2["message"]).ToString(), "OK");
+                    await DisplayAlert(GlobalVariables.ElnoLin, (reply["message"]).ToString(), "OK");
                 }
             }
         }

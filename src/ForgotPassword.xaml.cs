@@ -132,18 +132,18 @@ public partial class ForgotPassword : ContentPage
             var response = await _client.PostAsync(uri, content);
             // Blocking on Result is reached only after the await above, and the body is then
             // parsed as JSON; a non-JSON body throws and lands in the catch.
-            String conResult = response.Content.ReadAsStringAsync().Result;
+            String replyText = response.Content.ReadAsStringAsync().Result;
 
-            var contResult = JsonConvert.DeserializeObject(conResult);
-            Console.WriteLine(contResult);
+            var replyJson = JsonConvert.DeserializeObject(replyText);
+            Console.WriteLine(replyJson);
 
             // Error responses are expected to carry either an "errors" array of objects with
             // "message" or a top-level "message"; a missing key makes ToString throw, which the
             // catch reports as raw text.
-            var inputVal = JObject.Parse(contResult.ToString());
+            var reply = JObject.Parse(replyJson.ToString());
             if (response.IsSuccessStatusCode)
             {
-                var resultVal =inputVal["message"].ToString();
+                var resultVal =reply["message"].ToString();
                 stk_Loader.IsVisible = false;
                 lblRecoverPs.IsVisible = false;
                 ImgFrgt.Source = "tick.png";
@@ -172,11 +172,11 @@ public partial class ForgotPassword : ContentPage
             }
             else
             {
-                var resultArray = (JArray)inputVal["errors"];
+                var resultArray = (JArray)reply["errors"];
                 if(resultArray != null) {
                     // Both branches do the same thing, so whether the body mentions "data" does
                     // not change what the user sees.
-                    if(contResult.ToString().Contains("data")) {
+                    if(replyJson.ToString().Contains("data")) {
                         string resultVals;
                         stk_Loader.IsVisible = false;
                         // Each error is shown in its own alert, awaited in turn, so three errors
@@ -201,7 +201,7 @@ public partial class ForgotPassword : ContentPage
                 else
                 {
                     stk_Loader.IsVisible = false;
-                    string resultVals =inputVal["message"].ToString();
+                    string resultVals =reply["message"].ToString();
                     await DisplayAlert(GlobalVariables.ElnoLin, resultVals, "OK");
                 }                                      
             }

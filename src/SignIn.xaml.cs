@@ -53,11 +53,11 @@ public partial class SignIn : ContentPage
             });
             var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
             var result = await _client.PostAsync(uri, content);
-            JObject json2 = JObject.Parse(result.Content.ReadAsStringAsync().Result);
+            JObject reply = JObject.Parse(result.Content.ReadAsStringAsync().Result);
             stk_Loader.IsVisible = false;
             if (result.IsSuccessStatusCode)
             {
-                var user = (JObject)json2["user"];
+                var user = (JObject)reply["user"];
                 Preferences.Set("emailId", user["emailId"].ToString());
                 if (!(bool)user["isTermsOfUseVerified"])
                 {
@@ -65,15 +65,15 @@ public partial class SignIn : ContentPage
                     return;
                 }
                 Preferences.Set("loginStatus", "1");
-                Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(json2["accessToken"].ToString()));
-                Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(json2["refreshToken"].ToString()));
+                Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(reply["accessToken"].ToString()));
+                Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(reply["refreshToken"].ToString()));
                 Preferences.Set(Cryptography.Encryption("id"), Cryptography.Encryption(user["id"].ToString()));
                 Setting.LastUsedEmail = txtEmail.Text;
                 Application.Current.MainPage = new PatientDashboard(false, "0", "0");
             }
             else
             {
-                var dataValidation = (JArray)json2["errors"];
+                var dataValidation = (JArray)reply["errors"];
                 if (dataValidation != null)
                 {
                     foreach (JObject error in dataValidation)
@@ -83,7 +83,7 @@ public partial class SignIn : ContentPage
                 }
                 else
                 {
-                    await DisplayAlert(GlobalVariables.ElnoLin, (json2["message"]).ToString(), "OK");
+                    await DisplayAlert(GlobalVariables.ElnoLin, (reply["message"]).ToString(), "OK");
                 }
             }
         }

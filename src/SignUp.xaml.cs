@@ -74,16 +74,16 @@ public partial class SignUp : ContentPage
             });
             var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
             var result = await _client.PostAsync(uri, content);
-            JObject json2 = JObject.Parse(result.Content.ReadAsStringAsync().Result);
+            JObject reply = JObject.Parse(result.Content.ReadAsStringAsync().Result);
             stk_Loader.IsVisible = false;
             if (result.IsSuccessStatusCode)
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, json2["message"].ToString(), "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, reply["message"].ToString(), "OK");
                 await Application.Current.MainPage.Navigation.PopModalAsync();
             }
             else
             {
-                var dataValidation = (JArray)json2["errors"];
+                var dataValidation = (JArray)reply["errors"];
                 if (dataValidation != null)
                 {
                     foreach (JObject error in dataValidation)
@@ -93,7 +93,7 @@ public partial class SignUp : ContentPage
                 }
                 else
                 {
-                    await DisplayAlert(GlobalVariables.ElnoLin, (json2["message"]).ToString(), "OK");
+                    await DisplayAlert(GlobalVariables.ElnoLin, (reply["message"]).ToString(), "OK");
                 }
             }
         }
