@@ -65,9 +65,9 @@ public partial class ChangePassword : ContentPage
         // non-alphanumeric character, 8 to 30 characters in all. Because IgnoreCase is passed, any
         // letter satisfies both letter lookaheads, so "abcdefg1!" matches. The 250 ms timeout
         // throws RegexMatchTimeoutException instead of hanging the UI thread.
-        bool ckeckEmail = Regex.IsMatch(e.NewTextValue, passwordRegex, RegexOptions.IgnoreCase,
+        bool isValidPassword = Regex.IsMatch(e.NewTextValue, passwordRegex, RegexOptions.IgnoreCase,
                                            TimeSpan.FromMilliseconds(250));
-        ((Entry)sender).TextColor = ckeckEmail ? Colors.Black : Colors.Red;
+        ((Entry)sender).TextColor = isValidPassword ? Colors.Black : Colors.Red;
 
     }
     private void btnSave_Clicked(object sender, EventArgs e)
@@ -139,11 +139,11 @@ public partial class ChangePassword : ContentPage
                 stk_Loader.IsVisible = false;
                 // The success path expects a "user" object holding both token fields; if either is
                 // absent, the dereference throws and the catch shows the exception message.
-                var adminUserData = (JObject)reply["user"];
+                var user = (JObject)reply["user"];
                 // Keys and values are both passed through Encryption, so readers must look up the
                 // encrypted key and decrypt the value.
-                Preferences.Set(Cryptography.Encryption("passwordResetToken"), Cryptography.Encryption((adminUserData["passwordResetToken"]).ToString()));
-                Preferences.Set(Cryptography.Encryption("passwordResetTokenExpiryTime"), Cryptography.Encryption((adminUserData["passwordResetTokenExpiryTime"]).ToString()));
+                Preferences.Set(Cryptography.Encryption("passwordResetToken"), Cryptography.Encryption((user["passwordResetToken"]).ToString()));
+                Preferences.Set(Cryptography.Encryption("passwordResetTokenExpiryTime"), Cryptography.Encryption((user["passwordResetTokenExpiryTime"]).ToString()));
                 txtOldPass.Text = "";
                 txtNewPass.Text = "";
                 txtConfirmPass.Text = "";

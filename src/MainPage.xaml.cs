@@ -68,9 +68,9 @@ namespace ElnoLin
                 var density = mainDisplayInfo.Density;
                 // Height in device-independent units, e.g. 1600 pixels at density 2 gives 800,
                 // which still counts as a small screen.
-                var tol = height / density;
+                var heightInDips = height / density;
 
-                if (tol <= 800)
+                if (heightInDips <= 800)
                 {
                     BoxFirst.HeightRequest = 80;
                 }

@@ -100,31 +100,31 @@ public partial class TermsCons : ContentPage
     private async void btnSubmit_Clicked(object sender, EventArgs e)
     {
 
-        bool accepted1 = false;
+        bool termsAccepted = false;
         // A FileImageSource set from "check.png" prints as "File: check.png". The image's source
         // is the only checked state, so renaming the asset breaks this test and the tap handlers.
         if (chkTemrs.Source.ToString() == "File: check.png")
         {
-            accepted1 = true;
+            termsAccepted = true;
         }
 
-        bool accepted2 = false;
+        bool privacyAccepted = false;
         if (chkPrivacy.Source.ToString() == "File: check.png")
         {
-            accepted2 = true;
+            privacyAccepted = true;
         }
 
-        bool accepted3 = false;
+        bool hipaaAccepted = false;
         if (chkHipaa.Source.ToString() == "File: check.png")
         {
-            accepted3 = true;
+            hipaaAccepted = true;
         }
 
-        if (accepted1 == true)
+        if (termsAccepted == true)
         {
-            if (accepted2 == true)
+            if (privacyAccepted == true)
             {
-                if (accepted3 == true)
+                if (hipaaAccepted == true)
                 {
 
                     // Stored before the request, so the device keeps the acceptance even if the

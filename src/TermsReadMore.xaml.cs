@@ -23,19 +23,19 @@ public partial class TermsReadMore : ContentPage
 {
     TermsCons trmMain;
 
-    int type2;
+    int docType;
     /// <summary>
-    /// Shows one full document. type1 1 is terms, 2 is privacy, any other value is HIPAA. The agree
+    /// Shows one full document. docType 1 is terms, 2 is privacy, any other value is HIPAA. The agree
     /// button stays disabled until the text is scrolled near its end.
     /// </summary>
-    public TermsReadMore(int type1, TermsCons tmMain)
+    public TermsReadMore(int docType, TermsCons tmMain)
     {
         InitializeComponent();
 
         Thickness thick = Utils.backImgMargine(); 
         toolbarTermReadMore.Margin = thick;
 
-        type2 = type1;
+        this.docType = docType;
 
         if (DeviceInfo.Platform == DevicePlatform.iOS)
         {
@@ -57,12 +57,12 @@ public partial class TermsReadMore : ContentPage
 
         string termsContent = "";
 
-        if (type1 == 1)
+        if (docType == 1)
         {
             lbltermHead.Text = "Standard Terms of Use";
             termsContent = GlobalVariables.TermsHtml1 + GlobalVariables.TermsHtml2;
         }
-        else if (type1 == 2)
+        else if (docType == 2)
         {
             lbltermHead.Text = "Privacy Policy";
             termsContent = GlobalVariables.PrivacyPolicyHtml;
@@ -163,11 +163,11 @@ public partial class TermsReadMore : ContentPage
     /// </summary>
     private void btnSubmit_Clicked(object sender, EventArgs e)
     {
-        if (type2 == 1)
+        if (docType == 1)
         {
             trmMain.fncTerms();
         }
-        else if (type2 == 2)
+        else if (docType == 2)
         {
             trmMain.fncPrivacy();
         }
