@@ -8,8 +8,7 @@ public partial class AboutUs : ContentPage
     {
         InitializeComponent();
 
-        Thickness bkMarg = Utils.backImgMargine();
-        toolbarAboutUs.Margin = bkMarg;
+        toolbarAboutUs.Margin = Utils.backImgMargine();
 
         DisplayInfo display = DeviceDisplay.MainDisplayInfo;
         // MainDisplayInfo reports physical pixels, so dividing by Density gives device-independent

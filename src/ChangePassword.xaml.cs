@@ -114,11 +114,11 @@ public partial class ChangePassword : ContentPage
         try
         {
             stk_Loader.IsVisible = true;
-            var verifyID = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("id"), string.Empty).ToString());
+            var verifyID = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("id"), string.Empty));
             _client = new HttpClient();
             // changePswdURL holds no format placeholder, so Format returns it unchanged.
             Uri uri = new Uri(string.Format(changePswdURL, string.Empty));
-            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken").ToString(), string.Empty));
+            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), string.Empty));
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", checkAccessToken);
             var json = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
@@ -147,8 +147,7 @@ public partial class ChangePassword : ContentPage
                 txtOldPass.Text = "";
                 txtNewPass.Text = "";
                 txtConfirmPass.Text = "";
-                string x = "Password changed successfully";
-                await DisplayAlert(GlobalVariables.ElnoLin, x, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, "Password changed successfully", "OK");
                 // Runs only after the alert is dismissed, so the user sees the message before
                 // being signed out.
                 logout();
@@ -186,7 +185,7 @@ public partial class ChangePassword : ContentPage
         }
         catch (Exception ex)
         {
-            string msg = ex.Message.ToString();
+            string msg = ex.Message;
             stk_Loader.IsVisible = false;
             // Errors are sorted by matching text in the exception message, so changed wording in
             // the platform message falls through to showing the raw text.

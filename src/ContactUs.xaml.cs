@@ -23,9 +23,7 @@ namespace ElnoLin
             InitializeComponent();
 
             // The back button margin comes from a shared helper so it lines up with other pages.
-            Thickness th = Utils.backImgMargine();
-
-            toolbarContactUs.Margin = th;
+            toolbarContactUs.Margin = Utils.backImgMargine();
 
             if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
@@ -58,9 +56,7 @@ namespace ElnoLin
                 }
             }
 
-            string strRef = GlobalVariables.GetReferenceString();
-
-            htmlContentRef.Text = strRef;
+            htmlContentRef.Text = GlobalVariables.GetReferenceString();
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ public partial class ForgotPassword : ContentPage
         }
         catch (Exception ex)
         {                
-            string getMsg = ex.Message.ToString();
+            string getMsg = ex.Message;
             stk_Loader.IsVisible = false;
             // Failures are sorted by substring of the exception text, so these checks depend on
             // the wording of platform exception messages; anything unmatched is shown verbatim.

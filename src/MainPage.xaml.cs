@@ -25,8 +25,6 @@ namespace ElnoLin
             // phones keep the XAML sizes except as set below.
             if (Microsoft.Maui.Devices.DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
-                var mainDisplayInfo = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo;
-
                 btnSignUp.WidthRequest = 500;
                 btnSignUp.HeightRequest = 80;
                 btnSignUp.CornerRadius = 40;

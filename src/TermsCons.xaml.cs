@@ -30,8 +30,7 @@ public partial class TermsCons : ContentPage
         InitializeComponent();
 
         pageTypecls = pageType;
-        Thickness thick = Utils.backImgMargine();
-        toolbarTermOfUse.Margin = thick;
+        toolbarTermOfUse.Margin = Utils.backImgMargine();
 
         Console.WriteLine("page type {0}",  pageTypecls);
 
@@ -68,7 +67,7 @@ public partial class TermsCons : ContentPage
 
         // ContainsKey comes first, so Get only reads a value that was actually stored. A logged-in
         // user sees a read-only page with no check marks and no submit button.
-        if (Preferences.ContainsKey("loginStatus") && Preferences.Get("loginStatus", null).ToString() == "1")
+        if (Preferences.ContainsKey("loginStatus") && Preferences.Get("loginStatus", null) == "1")
         {
            
             // On iOS this replaces any spacing set above, including the tablet value of 20.
@@ -186,7 +185,7 @@ public partial class TermsCons : ContentPage
         try
         {
 
-            var emailId = Preferences.Get("emailId", string.Empty).ToString();
+            var emailId = Preferences.Get("emailId", string.Empty);
 
             _client = new HttpClient();
 
@@ -230,8 +229,7 @@ public partial class TermsCons : ContentPage
         }
         else
         {
-            var trmRed = new TermsReadMore(1, this);
-            Application.Current.MainPage.Navigation.PushModalAsync(trmRed);
+            Application.Current.MainPage.Navigation.PushModalAsync(new TermsReadMore(1, this));
         }
     }
 
@@ -244,8 +242,7 @@ public partial class TermsCons : ContentPage
         }
         else
         {
-            var trmRed = new TermsReadMore(2, this);
-            Application.Current.MainPage.Navigation.PushModalAsync(trmRed);
+            Application.Current.MainPage.Navigation.PushModalAsync(new TermsReadMore(2, this));
         }
     }
 
@@ -259,8 +256,7 @@ public partial class TermsCons : ContentPage
         }
         else
         {
-            var trmRed = new TermsReadMore(3, this);
-            Application.Current.MainPage.Navigation.PushModalAsync(trmRed);
+            Application.Current.MainPage.Navigation.PushModalAsync(new TermsReadMore(3, this));
         }
     }
 
@@ -305,19 +301,16 @@ public partial class TermsCons : ContentPage
 
     private void BtnReadMoreTerms_Clicked(object sender, EventArgs e)
     {
-        var trmRed = new TermsReadMore(1,this);
-        Application.Current.MainPage.Navigation.PushModalAsync(trmRed);
+        Application.Current.MainPage.Navigation.PushModalAsync(new TermsReadMore(1,this));
     }
 
     private void BtnReadMorePolicy_Clicked(object sender, EventArgs e)
     {
-        var trmRed = new TermsReadMore(2, this);
-        Application.Current.MainPage.Navigation.PushModalAsync(trmRed);
+        Application.Current.MainPage.Navigation.PushModalAsync(new TermsReadMore(2, this));
     }
 
     private void BtnReadMoreHipaa_Clicked(object sender, EventArgs e)
     {
-        var trmRed = new TermsReadMore(3, this);
-        Application.Current.MainPage.Navigation.PushModalAsync(trmRed);
+        Application.Current.MainPage.Navigation.PushModalAsync(new TermsReadMore(3, this));
     }
 }

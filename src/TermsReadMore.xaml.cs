@@ -32,8 +32,7 @@ public partial class TermsReadMore : ContentPage
     {
         InitializeComponent();
 
-        Thickness thick = Utils.backImgMargine(); 
-        toolbarTermReadMore.Margin = thick;
+        toolbarTermReadMore.Margin = Utils.backImgMargine();
 
         this.docType = docType;
 
@@ -49,10 +48,6 @@ public partial class TermsReadMore : ContentPage
         }
 
       
-        FormattedString formattedString1 = new();
-        FormattedString formattedString2 = new();
-        FormattedString formattedString3 = new();
-
         btnSubmit.IsEnabled = false;
 
         string termsContent = "";
@@ -133,7 +128,7 @@ public partial class TermsReadMore : ContentPage
         trmMain = tmMain;
 
         // Logged-in users only read the document, so the agree button is hidden.
-        if (Preferences.ContainsKey("loginStatus") && Preferences.Get("loginStatus", null).ToString() == "1")
+        if (Preferences.ContainsKey("loginStatus") && Preferences.Get("loginStatus", null) == "1")
         {
             btnSubmit.IsVisible = false;
         }
