@@ -62,7 +62,6 @@ namespace ElnoLin
             {
                 var mainDisplayInfo = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo;
                 var height = mainDisplayInfo.Height;
-                var width = mainDisplayInfo.Width;
                 var density = mainDisplayInfo.Density;
                 // Height in device-independent units, e.g. 1600 pixels at density 2 gives 800,
                 // which still counts as a small screen.
