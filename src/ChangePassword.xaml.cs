@@ -65,9 +65,9 @@ public partial class ChangePassword : ContentPage
         // non-alphanumeric character, 8 to 30 characters in all. Because IgnoreCase is passed, any
         // letter satisfies both letter lookaheads, so "abcdefg1!" matches. The 250 ms timeout
         // throws RegexMatchTimeoutException instead of hanging the UI thread.
-        bool ckeckEmail = Regex.IsMatch(e.NewTextValue, passwordRegex, RegexOptions.IgnoreCase,
+        bool isValidPassword = Regex.IsMatch(e.NewTextValue, passwordRegex, RegexOptions.IgnoreCase,
                                            TimeSpan.FromMilliseconds(250));
-        ((Entry)sender).TextColor = ckeckEmail ? Colors.Black : Colors.Red;
+        ((Entry)sender).TextColor = isValidPassword ? Colors.Black : Colors.Red;
 
     }
     private void btnSave_Clicked(object sender, EventArgs e)
@@ -114,11 +114,11 @@ public partial class ChangePassword : ContentPage
         try
         {
             stk_Loader.IsVisible = true;
-            var verifyID = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("id"), string.Empty).ToString());
+            var verifyID = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("id"), string.Empty));
             _client = new HttpClient();
             // changePswdURL holds no format placeholder, so Format returns it unchanged.
             Uri uri = new Uri(string.Format(changePswdURL, string.Empty));
-            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken").ToString(), string.Empty));
+            var checkAccessToken = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), string.Empty));
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", checkAccessToken);
             var json = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
@@ -132,23 +132,22 @@ public partial class ChangePassword : ContentPage
             // The body is parsed twice, first to an object and then back through its string into a
             // JObject. A non-JSON body throws here, before the status code is checked, and the
             // catch block reports it.
-            var json1 = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
-            JObject json2 = JObject.Parse(json1.ToString());
+            var replyJson = JsonConvert.DeserializeObject(result.Content.ReadAsStringAsync().Result);
+            JObject reply = JObject.Parse(replyJson.ToString());
             if (result.IsSuccessStatusCode)
             {
                 stk_Loader.IsVisible = false;
                 // The success path expects a "user" object holding both token fields; if either is
                 // absent, the dereference throws and the catch shows the exception message.
-                var adminUserData = (JObject)json2["user"];
+                var user = (JObject)reply["user"];
                 // Keys and values are both passed through Encryption, so readers must look up the
                 // encrypted key and decrypt the value.
-                Preferences.Set(Cryptography.Encryption("passwordResetToken"), Cryptography.Encryption((adminUserData["passwordResetToken"]).ToString()));
-                Preferences.Set(Cryptography.Encryption("passwordResetTokenExpiryTime"), Cryptography.Encryption((adminUserData["passwordResetTokenExpiryTime"]).ToString()));
+                Preferences.Set(Cryptography.Encryption("passwordResetToken"), Cryptography.Encryption((user["passwordResetToken"]).ToString()));
+                Preferences.Set(Cryptography.Encryption("passwordResetTokenExpiryTime"), Cryptography.Encryption((user["passwordResetTokenExpiryTime"]).ToString()));
                 txtOldPass.Text = "";
                 txtNewPass.Text = "";
                 txtConfirmPass.Text = "";
-                string x = "Password changed successfully";
-                await DisplayAlert(GlobalVariables.ElnoLin, x, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, "Password changed successfully", "OK");
                 // Runs only after the alert is dismissed, so the user sees the message before
                 // being signed out.
                 logout();
@@ -157,36 +156,36 @@ public partial class ChangePassword : ContentPage
             {
                 // A failure body may carry either an "errors" array of objects with "message" or a
                 // single top-level "message"; one alert is shown per error, in order.
-                var dataValidation = (JArray)json2["errors"];
+                var dataValidation = (JArray)reply["errors"];
                 if (dataValidation != null)
                 {
-                    if (json1.ToString().Contains("data"))
+                    if (replyJson.ToString().Contains("data"))
                     {
                         stk_Loader.IsVisible = false;
-                        foreach (JObject obj1 in dataValidation)
+                        foreach (JObject error in dataValidation)
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, (obj1["message"]).ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, (error["message"]).ToString(), "OK");
                         }
                     }
                     else
                     {
                         stk_Loader.IsVisible = false;
-                        foreach (JObject obj1 in dataValidation)
+                        foreach (JObject error in dataValidation)
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, (obj1["message"]).ToString(), "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, (error["message"]).ToString(), "OK");
                         }
                     }
                 }
                 else
                 {
                     stk_Loader.IsVisible = false;
-                    await DisplayAlert(GlobalVariables.ElnoLin, (json2["message"]).ToString(), "OK");
+                    await DisplayAlert(GlobalVariables.ElnoLin, (reply["message"]).ToString(), "OK");
                 }
             }
         }
         catch (Exception ex)
         {
-            string msg = ex.Message.ToString();
+            string msg = ex.Message;
             stk_Loader.IsVisible = false;
             // Errors are sorted by matching text in the exception message, so changed wording in
             // the platform message falls through to showing the raw text.

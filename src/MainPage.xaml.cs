@@ -25,8 +25,6 @@ namespace ElnoLin
             // phones keep the XAML sizes except as set below.
             if (Microsoft.Maui.Devices.DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
-                var mainDisplayInfo = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo;
-
                 btnSignUp.WidthRequest = 500;
                 btnSignUp.HeightRequest = 80;
                 btnSignUp.CornerRadius = 40;
@@ -64,13 +62,12 @@ namespace ElnoLin
             {
                 var mainDisplayInfo = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo;
                 var height = mainDisplayInfo.Height;
-                var width = mainDisplayInfo.Width;
                 var density = mainDisplayInfo.Density;
                 // Height in device-independent units, e.g. 1600 pixels at density 2 gives 800,
                 // which still counts as a small screen.
-                var tol = height / density;
+                var heightInDips = height / density;
 
-                if (tol <= 800)
+                if (heightInDips <= 800)
                 {
                     BoxFirst.HeightRequest = 80;
                 }

@@ -74,26 +74,26 @@ public partial class SignUp : ContentPage
             });
             var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
             var result = await _client.PostAsync(uri, content);
-            JObject json2 = JObject.Parse(result.Content.ReadAsStringAsync().Result);
+            JObject reply = JObject.Parse(result.Content.ReadAsStringAsync().Result);
             stk_Loader.IsVisible = false;
             if (result.IsSuccessStatusCode)
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, json2["message"].ToString(), "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, reply["message"].ToString(), "OK");
                 await Application.Current.MainPage.Navigation.PopModalAsync();
             }
             else
             {
-                var dataValidation = (JArray)json2["errors"];
+                var dataValidation = (JArray)reply["errors"];
                 if (dataValidation != null)
                 {
-                    foreach (JObject obj1 in dataValidation)
+                    foreach (JObject error in dataValidation)
                     {
-                        await DisplayAlert(GlobalVariables.ElnoLin, (obj1["message"]).ToString(), "OK");
+                        await DisplayAlert(GlobalVariables.ElnoLin, (error["message"]).ToString(), "OK");
                     }
                 }
                 else
                 {
-                    await DisplayAlert(GlobalVariables.ElnoLin, (json2["message"]).ToString(), "OK");
+                    await DisplayAlert(GlobalVariables.ElnoLin, (reply["message"]).ToString(), "OK");
                 }
             }
         }
