@@ -32,7 +32,7 @@ public partial class DoseLog : ContentPage
             stk_DoseList.HorizontalOptions = LayoutOptions.CenterAndExpand;
         }
         selectedRadioButton = 0;
-        int loopcnt = 0;
+        int groupDoseNumber = 0;
         var footerblankbox = new BoxView();
         footerblankbox.HorizontalOptions = LayoutOptions.StartAndExpand;
         footerblankbox.VerticalOptions = LayoutOptions.StartAndExpand;
@@ -52,7 +52,7 @@ public partial class DoseLog : ContentPage
         drugnameframe.VerticalOptions = LayoutOptions.StartAndExpand;
         drugnamestackv.HorizontalOptions = LayoutOptions.FillAndExpand;
         drugnamestackv.VerticalOptions = LayoutOptions.StartAndExpand;
-        int num = 1;
+        int itemNumber = 1;
         RadioButtonGroupView radioButtonGroup = new RadioButtonGroupView();
         radioButtonGroup.Orientation = StackOrientation.Vertical;
         radioButtonGroup.Padding = new Thickness(5);
@@ -64,9 +64,9 @@ public partial class DoseLog : ContentPage
             string drugname = item.doseFormulation + " - " + item.quantity + " " + item.doseUnit;
             int currentnumb = Convert.ToInt16(item.doseNumber);
             // A change of dose number closes the current group: the frame gets its labels, the row
-            // goes into the list, and fresh containers are made for the next group. loopcnt is
+            // goes into the list, and fresh containers are made for the next group. groupDoseNumber is
             // reset to 0 so the branch below opens the new group.
-            if (loopcnt != 0 && loopcnt != currentnumb)
+            if (groupDoseNumber != 0 && groupDoseNumber != currentnumb)
             {
                 drugnameframe.Content = drugnamestackv;
                 drugnamestackh.Children.Add(drugnameframe);
@@ -90,13 +90,13 @@ public partial class DoseLog : ContentPage
                 drugnameframe.VerticalOptions = LayoutOptions.StartAndExpand;
                 drugnamestackv.HorizontalOptions = LayoutOptions.FillAndExpand;
                 drugnamestackv.VerticalOptions = LayoutOptions.StartAndExpand;
-                loopcnt = 0;
+                groupDoseNumber = 0;
             }
             // The first item of a group adds the "Dose N" header and one radio button; later items
             // with the same number only add a formulation label to the same frame.
-            if (loopcnt == 0)
+            if (groupDoseNumber == 0)
             {
-                loopcnt = currentnumb;
+                groupDoseNumber = currentnumb;
                 var label1 = new Label();
                 label1.Text = "Dose " + currentnumb.ToString();
                 label1.FontAttributes = FontAttributes.Bold;
@@ -105,31 +105,31 @@ public partial class DoseLog : ContentPage
                 label1.HorizontalOptions = LayoutOptions.StartAndExpand;
                 label1.VerticalOptions = LayoutOptions.CenterAndExpand;
                 stk_DoseList.Children.Add(label1);
-                var googleonline = new RadioButton();
-                googleonline.TextColor = Color.FromArgb("#358a9f");
-                googleonline.Color = Colors.Gray;
-                googleonline.CircleColor = Colors.Gray;
-                googleonline.HorizontalOptions = LayoutOptions.Start;
+                var doseRadioButton = new RadioButton();
+                doseRadioButton.TextColor = Color.FromArgb("#358a9f");
+                doseRadioButton.Color = Colors.Gray;
+                doseRadioButton.CircleColor = Colors.Gray;
+                doseRadioButton.HorizontalOptions = LayoutOptions.Start;
                 // The handler captures this group's currentnumb, so checking the button records
                 // its dose number in selectedRadioButton. Unchecking never clears it.
-                googleonline.Checked += delegate (object s, EventArgs e)
+                doseRadioButton.Checked += delegate (object s, EventArgs e)
                 {
                     if ((s as RadioButton).IsChecked)
                     {
                         selectedRadioButton = currentnumb;
                     }
                 };
-                googleonline.HeightRequest = 30;
-                googleonline.HorizontalOptions = LayoutOptions.StartAndExpand;
-                googleonline.VerticalOptions = LayoutOptions.CenterAndExpand;
+                doseRadioButton.HeightRequest = 30;
+                doseRadioButton.HorizontalOptions = LayoutOptions.StartAndExpand;
+                doseRadioButton.VerticalOptions = LayoutOptions.CenterAndExpand;
                 // The recent dose is shown checked but disabled, so it cannot be picked again;
                 // btnSelectDoseConfirm_Clicked also rejects it as a choice.
                 if (RecentDoseNo == currentnumb)
                 {
-                    googleonline.IsEnabled = false;
-                    googleonline.IsChecked = true;
+                    doseRadioButton.IsEnabled = false;
+                    doseRadioButton.IsChecked = true;
                 }
-                drugnamestackh.Children.Add(googleonline);
+                drugnamestackh.Children.Add(doseRadioButton);
                 // The row is added to radioButtonGroup, which is never placed on the page; the
                 // same row is later added to stk_DoseList.
                 radioButtonGroup.Children.Add(drugnamestackh);
@@ -145,7 +145,7 @@ public partial class DoseLog : ContentPage
                 }
                 drugnamestackv.Children.Add(label2);
             }
-            else if (loopcnt == currentnumb)
+            else if (groupDoseNumber == currentnumb)
             {
                 var label2 = new Label();
                 label2.Text = drugname;
@@ -158,7 +158,7 @@ public partial class DoseLog : ContentPage
             }
             // The last item has no following number change to close its group, so the final group
             // is closed here. An empty list adds only the top spacer.
-            if (num == patientDosageList.Count)
+            if (itemNumber == patientDosageList.Count)
             {
                 drugnameframe.Content = drugnamestackv;
                 drugnamestackh.Children.Add(drugnameframe);
@@ -171,9 +171,9 @@ public partial class DoseLog : ContentPage
                 var lastblankbox = new BoxView();
                 lastblankbox.HeightRequest = 10;
                 stk_DoseList.Children.Add(lastblankbox);
-                loopcnt = 0;
+                groupDoseNumber = 0;
             }
-            num++;
+            itemNumber++;
         }
         // The spacer at the top and the spacers after each group are BoxViews, so only the
         // HorizontalStackLayout rows are searched below.
@@ -314,12 +314,11 @@ public partial class DoseLog : ContentPage
             // "Select Protocol" text, but the recent dose is still reloaded.
             if (item.SelectedItem.GetType() == typeof(PatientProtocol))
             {
-                PatientProtocol containers = new PatientProtocol();
-                containers = (PatientProtocol)item.SelectedItem;
-                patientProtocol = containers;
-                lblProtocolName.Text = containers.name.ToString();
+                PatientProtocol selectedProtocol = (PatientProtocol)item.SelectedItem;
+                patientProtocol = selectedProtocol;
+                lblProtocolName.Text = selectedProtocol.name.ToString();
                 // Convert.ToInt16 throws if iCount is out of the Int16 range or is not a number.
-                selectedProtocolButton = Convert.ToInt16(containers.iCount);
+                selectedProtocolButton = Convert.ToInt16(selectedProtocol.iCount);
             }
             else
             {
