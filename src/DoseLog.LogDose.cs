@@ -176,13 +176,13 @@ namespace ElnoLin
             }
             catch (Exception ex)
             {
-                var timeOurErrror = ex.Message.ToString();
+                var exceptionMessage = ex.Message;
 
 
                 stk_Loader.IsVisible = false;
                 // The alert is chosen by matching text in the exception message: timeouts get the
                 // generic message, and DNS failures get the internet message.
-                if (timeOurErrror.Contains("Endpoint") || timeOurErrror.Contains("timed out"))
+                if (exceptionMessage.Contains("Endpoint") || exceptionMessage.Contains("timed out"))
                 {
 
                     await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
@@ -190,13 +190,13 @@ namespace ElnoLin
                 }
                 else
                 {
-                    if (timeOurErrror.Contains("resolve host"))
+                    if (exceptionMessage.Contains("resolve host"))
                     {
                         await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
 
                     }
                     else
-                        await DisplayAlert(GlobalVariables.ElnoLin, timeOurErrror, "OK");
+                        await DisplayAlert(GlobalVariables.ElnoLin, exceptionMessage, "OK");
 
 
                 }
@@ -253,10 +253,10 @@ namespace ElnoLin
                     return;
                 }
             }
-            DateTime value1 = (DateTime)calender.SelectedDate;
+            DateTime selectedDate = (DateTime)calender.SelectedDate;
             // The local picked moment is cast to DateTimeOffset with the device offset before it
             // becomes Unix milliseconds.
-            long unixTimestampDOB = ((DateTimeOffset)(value1.Date + dtPicker.Time)).ToUnixTimeMilliseconds();
+            long dosingTime = ((DateTimeOffset)(selectedDate.Date + dtPicker.Time)).ToUnixTimeMilliseconds();
             if (!string.IsNullOrEmpty(ObservTime))
             {
                 // A changedDoseNo of zero means no dose number was chosen on this screen, so the
@@ -266,11 +266,11 @@ namespace ElnoLin
                 {
                     // The save is awaited, so the thank-you popup appears only once the server
                     // has saved the dose.
-                    saved = await SetDoseAPI(RecentDoseNo.ToString(), unixTimestampDOB);
+                    saved = await SetDoseAPI(RecentDoseNo.ToString(), dosingTime);
                 }
                 else
                 {
-                    saved = await SetDoseAPI(changedDoseNo.ToString(), unixTimestampDOB);
+                    saved = await SetDoseAPI(changedDoseNo.ToString(), dosingTime);
                 }
                 if (saved)
                     await Mopups.Services.MopupService.Instance.PushAsync(new CustomeAlertBox("Thanks for logging your dose.", "Don't forget to check-in when your timer goes off!", "OK", "Log another dose", patientSelected));
