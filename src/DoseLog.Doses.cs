@@ -69,7 +69,7 @@ public partial class DoseLog : ContentPage
         {
             // Any failure, including a missing stored token, is handled like a rejected refresh
             // and signs the user out.
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             //Delete Data On Log Out
             var refreshToken_ = new LocalStorage.refreshToken();
             refreshToken_.saveKeyValues_Reset();
@@ -108,28 +108,26 @@ public partial class DoseLog : ContentPage
     private void OnTimePickerPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
     {
         //disabled future hours
-        DateTime timePickerSelectedDate = DateTime.Now; //this is a localTime
+        DateTime now = DateTime.Now; //this is a localTime
         var changedDateTime = calender.SelectedDate;
 
         if (changedDateTime != null)
         {
             // Example: calendar today, picker 11:00 and now 10:15 gives 11:00 today, which is not
             // in the past, so the picker is reset to 10:15. A past calendar day accepts any time.
-            DateTime SelectedDateTimeEpoch = new DateTime(changedDateTime.Value.Year, changedDateTime.Value.Month, changedDateTime.Value.Day).Add(dtPicker.Time.Value);
-            if (timePickerSelectedDate > SelectedDateTimeEpoch)
+            DateTime selectedDateTime = new DateTime(changedDateTime.Value.Year, changedDateTime.Value.Month, changedDateTime.Value.Day).Add(dtPicker.Time.Value);
+            if (now > selectedDateTime)
             {
                 // The format is 12-hour with AM/PM and carries a leading space from the format
                 // string.
-                var time2 = String.Format("{0: hh:mm tt}", SelectedDateTimeEpoch);
-                ObservationTime.Text = time2 + " ";
+                ObservationTime.Text = String.Format("{0: hh:mm tt}", selectedDateTime) + " ";
             }
             else
             {
                 DisplayAlert(GlobalVariables.ElnoLin, "DateTime cannot be more than current DateTime.", "OK");
                 // Setting Time raises this handler again, this time with the current time of day.
-                dtPicker.Time = timePickerSelectedDate.TimeOfDay;
-                var time1 = String.Format("{0: hh:mm tt}", timePickerSelectedDate);
-                ObservationTime.Text = time1 + " ";
+                dtPicker.Time = now.TimeOfDay;
+                ObservationTime.Text = String.Format("{0: hh:mm tt}", now) + " ";
             }
         }
     }
@@ -264,7 +262,7 @@ public partial class DoseLog : ContentPage
         }
         catch (Exception ex)
         {
-            Messager = ex.Message.ToString();
+            Messager = ex.Message;
             stk_Loader.IsVisible = false;
             // Exceptions are sorted by matching text in their messages: timeouts map to the
             // general error, host-lookup failures map to the no-internet message, and any other
@@ -326,17 +324,17 @@ public partial class DoseLog : ContentPage
                     }
                     else
                     {
-                        JArray joResponse3 = (JArray)joResponseLastLoggedDose["protocolDose"];
-                        List<ProtocolDosage> patientDosageListTemp2 = new List<ProtocolDosage>();
+                        JArray protocolDose = (JArray)joResponseLastLoggedDose["protocolDose"];
+                        List<ProtocolDosage> lastLoggedDosages = new List<ProtocolDosage>();
                         int count = 0;
-                        foreach (var dosageObj in joResponse3) //patientDosageList RefereshedData
+                        foreach (var dosageObj in protocolDose) //patientDosageList RefereshedData
                         {
                             // Every field is read with ToString, so a missing field throws and the
                             // error text is shown. iCount records the position within this list.
-                            patientDosageListTemp2.Add(new ProtocolDosage { iCount = count.ToString(), id = dosageObj["id"].ToString(), protocolId = dosageObj["protocolId"].ToString(), doseNumber = dosageObj["doseNumber"].ToString(), doseIdentifier = dosageObj["doseIdentifier"].ToString(), doseFormulation = dosageObj["doseFormulation"].ToString(), quantity = dosageObj["quantity"].ToString(), doseUnit = dosageObj["doseUnit"].ToString(), isActive = dosageObj["isActive"].ToString(), createdBy = dosageObj["createdBy"].ToString(), createdAt = dosageObj["createdAt"].ToString(), updatedAt = dosageObj["updatedAt"].ToString() });
+                            lastLoggedDosages.Add(new ProtocolDosage { iCount = count.ToString(), id = dosageObj["id"].ToString(), protocolId = dosageObj["protocolId"].ToString(), doseNumber = dosageObj["doseNumber"].ToString(), doseIdentifier = dosageObj["doseIdentifier"].ToString(), doseFormulation = dosageObj["doseFormulation"].ToString(), quantity = dosageObj["quantity"].ToString(), doseUnit = dosageObj["doseUnit"].ToString(), isActive = dosageObj["isActive"].ToString(), createdBy = dosageObj["createdBy"].ToString(), createdAt = dosageObj["createdAt"].ToString(), updatedAt = dosageObj["updatedAt"].ToString() });
                             count++;
                         }
-                        patientProtocolLastLoggedTemp.selectedDosage = patientDosageListTemp2;
+                        patientProtocolLastLoggedTemp.selectedDosage = lastLoggedDosages;
                     }
                     if (patientProtocolLastLoggedTemp.selectedDosage.Count > 0)
                     {
@@ -419,7 +417,7 @@ public partial class DoseLog : ContentPage
         }
         catch (Exception ex)
         {
-            var Messager = ex.Message.ToString();
+            var Messager = ex.Message;
             stk_Loader.IsVisible = false;
             if (Messager.Contains("Endpoint") || Messager.Contains("timed out"))
             {

@@ -113,7 +113,7 @@ public partial class DoseLog : ContentPage
 	/// </summary>
 	private async Task ShowExceptionAlert(Exception exception)
 	{
-		string message = exception.Message.ToString();
+		string message = exception.Message;
 		stk_Loader.IsVisible = false;
 		if (message.Contains("Endpoint") || message.Contains("timed out"))
 		{
