@@ -351,11 +351,11 @@ public partial class PreDoseQuestions : ContentPage
             stk.Padding = new Thickness(6, 1, 3, 2);
             var lb = new Label();
             var bt = new Button();
-            var FoodLogImg = new Image();
-            FoodLogImg.Source = "uncheck.png";
-            FoodLogImg.HeightRequest = 20;
-            FoodLogImg.WidthRequest = 20;
-            FoodLogImg.HorizontalOptions = LayoutOptions.Start;
+            var checkImage = new Image();
+            checkImage.Source = "uncheck.png";
+            checkImage.HeightRequest = 20;
+            checkImage.WidthRequest = 20;
+            checkImage.HorizontalOptions = LayoutOptions.Start;
             lb.Text = item.title;
             lb.LineBreakMode = LineBreakMode.WordWrap;
             lb.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -365,7 +365,7 @@ public partial class PreDoseQuestions : ContentPage
             lb.TextColor = Colors.White;
             lb.FontAttributes = FontAttributes.Bold;
             lb.Padding = new Thickness(10, 2, 10, 2);
-            stk.Children.Add(FoodLogImg);
+            stk.Children.Add(checkImage);
             stk.Children.Add(lb);
             PreDoseStack_BadHealth.Children.Add(stk);
 
@@ -380,7 +380,7 @@ public partial class PreDoseQuestions : ContentPage
                 }
                 else
                 {
-                    image = FoodLogImg;
+                    image = checkImage;
                 }
 
                 // The checked state is read back from the image file name, so the image source and
@@ -423,13 +423,13 @@ public partial class PreDoseQuestions : ContentPage
 
                 try
                 {
-                    var preDoseModel1 = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
-                    Console.WriteLine("preDoseModel1=" + preDoseModel1.Count());
+                    var checkedBadHealth = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
+                    Console.WriteLine("checkedBadHealth=" + checkedBadHealth.Count());
                 }
                 catch (Exception ex) { }
 
             };
-            FoodLogImg.GestureRecognizers.Add(tapGestureRecognizer);
+            checkImage.GestureRecognizers.Add(tapGestureRecognizer);
             lb.GestureRecognizers.Add(tapGestureRecognizer);
         }
 
@@ -451,12 +451,12 @@ public partial class PreDoseQuestions : ContentPage
             stk.Padding = new Thickness(6, 2, 3, 2);
             var lb = new Label();
             var bt = new Button();
-            var FoodLogImg = new Image();
-            FoodLogImg.Source = "uncheck.png";
-            FoodLogImg.HeightRequest = 20;
-            FoodLogImg.WidthRequest = 20;
-            FoodLogImg.HorizontalOptions = LayoutOptions.Start;
-            FoodLogImg.VerticalOptions = LayoutOptions.Start;
+            var checkImage = new Image();
+            checkImage.Source = "uncheck.png";
+            checkImage.HeightRequest = 20;
+            checkImage.WidthRequest = 20;
+            checkImage.HorizontalOptions = LayoutOptions.Start;
+            checkImage.VerticalOptions = LayoutOptions.Start;
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += (s, e) =>
             {
@@ -467,7 +467,7 @@ public partial class PreDoseQuestions : ContentPage
                 }
                 else
                 {
-                    image = FoodLogImg;
+                    image = checkImage;
                 }
 
                 if (((Microsoft.Maui.Controls.FileImageSource)image.Source).File == "check.png")
@@ -498,13 +498,13 @@ public partial class PreDoseQuestions : ContentPage
                 }
                 try
                 {
-                    var preDoseMode_GoodHealth = preDoseModel_GoodHealth.Where(ss => ss.isCheck == "check.png");
-                    Console.WriteLine("preDoseMode_GoodHealth=" + preDoseMode_GoodHealth.Count());
+                    var checkedGoodHealth = preDoseModel_GoodHealth.Where(ss => ss.isCheck == "check.png");
+                    Console.WriteLine("checkedGoodHealth=" + checkedGoodHealth.Count());
 
                     // The ready button is enabled only when all readiness items are checked.
                     // Example: with 3 items, 2 checked gives 3 != 2, so the grey button stays
                     // visible.
-                    if (preDoseModel_GoodHealth.Count ==  preDoseMode_GoodHealth.Count())
+                    if (preDoseModel_GoodHealth.Count ==  checkedGoodHealth.Count())
                     {
                         // The dark and light buttons overlap in the same grid cell, so exactly one
                         // border is shown at a time. Only the dark one has a click handler.
@@ -525,7 +525,7 @@ public partial class PreDoseQuestions : ContentPage
                 catch (Exception ex) { }
 
             };
-            FoodLogImg.GestureRecognizers.Add(tapGestureRecognizer);
+            checkImage.GestureRecognizers.Add(tapGestureRecognizer);
 
             lb.Text = item.title;
             lb.TextColor = Color.FromArgb("#3b3c3d");
@@ -538,7 +538,7 @@ public partial class PreDoseQuestions : ContentPage
             lb.HorizontalTextAlignment = TextAlignment.Start;
             lb.Padding = new Thickness(10, 5, 10, 0);
             lb.GestureRecognizers.Add(tapGestureRecognizer);
-            stk.Children.Add(FoodLogImg);
+            stk.Children.Add(checkImage);
             stk.Children.Add(lb);
             PreDoseStack_GoodHealth.Children.Add(stk);
 
@@ -562,7 +562,7 @@ public partial class PreDoseQuestions : ContentPage
         // Default text used only if no checked item is found; it is replaced by the rule
         // description of each checked condition.
         string message = "It may not be safe for you to dose today. Dosing while ill, or after certain procedures, can increase your risk of experiencing an allergic reaction. Reach out to your allergist's office for guidance before proceeding. I have checked with my allergist";
-        string btn2 = "OK";
+        string buttonText = "OK";
         bool isallowed = true;
         foreach (var item in preDoseModel_BadHealth)
         {
@@ -576,11 +576,11 @@ public partial class PreDoseQuestions : ContentPage
                 // rule falls back to a plain OK alert.
                 if (item.ruleNumber == "6")
                 {
-                    btn2 = "I have checked with my allergist";
+                    buttonText = "I have checked with my allergist";
                 }
                 else
                 {
-                    btn2 = "OK";
+                    buttonText = "OK";
                 }
 
                 if (item.ruleNumber != "1" && item.ruleNumber != "2")
@@ -593,9 +593,9 @@ public partial class PreDoseQuestions : ContentPage
 
         // The confirmation path opens a popup and never navigates from here, so any continuation
         // to dosing depends on the popup itself.
-        if (btn2 == "I have checked with my allergist")
+        if (buttonText == "I have checked with my allergist")
         {
-            await MopupService.Instance.PushAsync(new CustomeAlertBox("Alert", message, btn2, "",null),true);
+            await MopupService.Instance.PushAsync(new CustomeAlertBox("Alert", message, buttonText, "",null),true);
         }
         else
         {
@@ -620,11 +620,11 @@ public partial class PreDoseQuestions : ContentPage
    /// </summary>
    async void IAmGoodBtn_Clicked(object sender, EventArgs e)
     {
-        var preDoseMode_BadHealth = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
-        Console.WriteLine("preDoseModel1=" + preDoseMode_BadHealth.Count());
+        var checkedBadHealth = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
+        Console.WriteLine("checkedBadHealth=" + checkedBadHealth.Count());
 
         List<PreDoseQuestionModel> preDoseQuestionModel = new List<PreDoseQuestionModel>();
-        foreach (var item in preDoseMode_BadHealth)
+        foreach (var item in checkedBadHealth)
         {
             preDoseQuestionModel.Add(new PreDoseQuestionModel
             {
@@ -641,7 +641,7 @@ public partial class PreDoseQuestions : ContentPage
 
                 // With no illness checked, dosing proceeds directly; any checked condition routes
                 // through the rule-based alert.
-                if (preDoseMode_BadHealth.Count() > 0)
+                if (checkedBadHealth.Count() > 0)
                 {
                     CanIdose_Clicked(new object(), new EventArgs());
                 }
