@@ -22,16 +22,14 @@ public partial class PreDoseQuestions : ContentPage
 	{
 		InitializeComponent();
 		
-        var margins = Utils.backImgMargine();
-        toolbarPredoseQues.Margin = margins;
+        toolbarPredoseQues.Margin = Utils.backImgMargine();
         
         patientSelected = patientSelect;
         lbl.Text = "For " + patientSelect.Name;
         var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
         // Converts pixels to device-independent units so the overlay covers the full screen
         // height.
-        double height = mainDisplayInfo.Height / mainDisplayInfo.Density;
-        stk_Loader.HeightRequest = height;
+        stk_Loader.HeightRequest = mainDisplayInfo.Height / mainDisplayInfo.Density;
 
         // Tablets use a 25/50/25 split, so the content takes half the width instead of 90 percent.
         if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
@@ -70,21 +68,21 @@ public partial class PreDoseQuestions : ContentPage
             var getPracticeobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
             Console.WriteLine(getPracticeobj);
 
-            var json1 = JObject.Parse(getPracticeobj.ToString());
+            var json = JObject.Parse(getPracticeobj.ToString());
             if (response.IsSuccessStatusCode)
             {
                 stk_Loader.IsVisible = false;
 
-                if (json1.ContainsKey("patientPracticeInfo"))
+                if (json.ContainsKey("patientPracticeInfo"))
                 {
-                    JObject patientPracticeInfo = (JObject)json1["patientPracticeInfo"];
+                    JObject patientPracticeInfo = (JObject)json["patientPracticeInfo"];
                     practiceId = patientPracticeInfo["practiceId"].ToString();
                 }
             }
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
         }
         stk_Loader.IsVisible = false;
 
@@ -108,22 +106,22 @@ public partial class PreDoseQuestions : ContentPage
             string mytoken = Cryptography.Decryption(encrypt);
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", mytoken);
 
-            var aud = new Dictionary<string, string>()
+            var body = new Dictionary<string, string>()
             {
                 { "refreshToken", Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"),null).ToString() )}
 
             };
-            var contents = new StringContent(JsonConvert.SerializeObject(aud), Encoding.UTF8, "application/json");
+            var contents = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
             var response = await _client.PostAsync(uri, contents);
             var getAccessTokenobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
 
-            var json1 = JObject.Parse(getAccessTokenobj.ToString());
+            var json = JObject.Parse(getAccessTokenobj.ToString());
 
             if (response.IsSuccessStatusCode)
             {
-                Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(json1["accessToken"].ToString()));
-                Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(json1["refreshToken"].ToString()));
+                Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(json["accessToken"].ToString()));
+                Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(json["refreshToken"].ToString()));
             }
             else
             {
@@ -146,7 +144,7 @@ public partial class PreDoseQuestions : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             refreshToken reft = new refreshToken();
             reft.saveKeyValues_Reset();
             if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -210,12 +208,12 @@ public partial class PreDoseQuestions : ContentPage
                 var response = await _client.GetAsync(uri);
 
 
-                var loginobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
-                Console.WriteLine(loginobj);
+                var getDoseRuleobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
+                Console.WriteLine(getDoseRuleobj);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    JArray jarray = JArray.Parse(loginobj.ToString());
+                    JArray jarray = JArray.Parse(getDoseRuleobj.ToString());
                     int ccCount = 0;
                     preDoseModel_BadHealth = new List<PreDoseModel>();
 
@@ -266,7 +264,7 @@ public partial class PreDoseQuestions : ContentPage
                 {
                     stk_Loader.IsVisible = false;
                     nxtpage = "";
-                    var jsn = JObject.Parse(loginobj.ToString());
+                    var jsn = JObject.Parse(getDoseRuleobj.ToString());
                     JArray errArry = (JArray)jsn["errors"];
                     if (errArry != null)
                     {
@@ -286,8 +284,8 @@ public partial class PreDoseQuestions : ContentPage
                     }
                     else
                     {
-                        var error2 = jsn["message"].ToString();
-                        if (error2.Contains("Unauthorized"))
+                        var errorMessage = jsn["message"].ToString();
+                        if (errorMessage.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
                             // The loader stays until the refresh is done; then the rules are
@@ -300,7 +298,7 @@ public partial class PreDoseQuestions : ContentPage
                         else
                         {
                             stk_Loader.IsVisible = false;
-                            await DisplayAlert(GlobalVariables.ElnoLin, error2, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, errorMessage, "OK");
                         }
                     }
                 }
@@ -316,20 +314,20 @@ public partial class PreDoseQuestions : ContentPage
         }
         catch (Exception ex)
         {
-            var ss = ex.Message.ToString();
+            var exceptionMessage = ex.Message;
             stk_Loader.IsVisible = false;
             nxtpage = "";
-            if (ss.Contains("Endpoint") || ss.Contains("timed out"))
+            if (exceptionMessage.Contains("Endpoint") || exceptionMessage.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (ss.Contains("resolve host"))
+            else if (exceptionMessage.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, ss, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, exceptionMessage, "OK");
             }
         }
 
