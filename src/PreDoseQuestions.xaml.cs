@@ -22,16 +22,14 @@ public partial class PreDoseQuestions : ContentPage
 	{
 		InitializeComponent();
 		
-        var margins = Utils.backImgMargine();
-        toolbarPredoseQues.Margin = margins;
+        toolbarPredoseQues.Margin = Utils.backImgMargine();
         
         patientSelected = patientSelect;
         lbl.Text = "For " + patientSelect.Name;
         var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
         // Converts pixels to device-independent units so the overlay covers the full screen
         // height.
-        double height = mainDisplayInfo.Height / mainDisplayInfo.Density;
-        stk_Loader.HeightRequest = height;
+        stk_Loader.HeightRequest = mainDisplayInfo.Height / mainDisplayInfo.Density;
 
         // Tablets use a 25/50/25 split, so the content takes half the width instead of 90 percent.
         if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
@@ -70,21 +68,21 @@ public partial class PreDoseQuestions : ContentPage
             var getPracticeobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
             Console.WriteLine(getPracticeobj);
 
-            var json1 = JObject.Parse(getPracticeobj.ToString());
+            var json = JObject.Parse(getPracticeobj.ToString());
             if (response.IsSuccessStatusCode)
             {
                 stk_Loader.IsVisible = false;
 
-                if (json1.ContainsKey("patientPracticeInfo"))
+                if (json.ContainsKey("patientPracticeInfo"))
                 {
-                    JObject patientPracticeInfo = (JObject)json1["patientPracticeInfo"];
+                    JObject patientPracticeInfo = (JObject)json["patientPracticeInfo"];
                     practiceId = patientPracticeInfo["practiceId"].ToString();
                 }
             }
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
         }
         stk_Loader.IsVisible = false;
 
@@ -108,22 +106,22 @@ public partial class PreDoseQuestions : ContentPage
             string mytoken = Cryptography.Decryption(encrypt);
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", mytoken);
 
-            var aud = new Dictionary<string, string>()
+            var body = new Dictionary<string, string>()
             {
                 { "refreshToken", Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"),null).ToString() )}
 
             };
-            var contents = new StringContent(JsonConvert.SerializeObject(aud), Encoding.UTF8, "application/json");
+            var contents = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
             var response = await _client.PostAsync(uri, contents);
             var getAccessTokenobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
 
-            var json1 = JObject.Parse(getAccessTokenobj.ToString());
+            var json = JObject.Parse(getAccessTokenobj.ToString());
 
             if (response.IsSuccessStatusCode)
             {
-                Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(json1["accessToken"].ToString()));
-                Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(json1["refreshToken"].ToString()));
+                Preferences.Set(Cryptography.Encryption("accessToken"), Cryptography.Encryption(json["accessToken"].ToString()));
+                Preferences.Set(Cryptography.Encryption("refreshToken"), Cryptography.Encryption(json["refreshToken"].ToString()));
             }
             else
             {
@@ -146,7 +144,7 @@ public partial class PreDoseQuestions : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             refreshToken reft = new refreshToken();
             reft.saveKeyValues_Reset();
             if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -210,12 +208,12 @@ public partial class PreDoseQuestions : ContentPage
                 var response = await _client.GetAsync(uri);
 
 
-                var loginobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
-                Console.WriteLine(loginobj);
+                var getDoseRuleobj = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
+                Console.WriteLine(getDoseRuleobj);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    JArray jarray = JArray.Parse(loginobj.ToString());
+                    JArray jarray = JArray.Parse(getDoseRuleobj.ToString());
                     int ccCount = 0;
                     preDoseModel_BadHealth = new List<PreDoseModel>();
 
@@ -266,7 +264,7 @@ public partial class PreDoseQuestions : ContentPage
                 {
                     stk_Loader.IsVisible = false;
                     nxtpage = "";
-                    var jsn = JObject.Parse(loginobj.ToString());
+                    var jsn = JObject.Parse(getDoseRuleobj.ToString());
                     JArray errArry = (JArray)jsn["errors"];
                     if (errArry != null)
                     {
@@ -286,8 +284,8 @@ public partial class PreDoseQuestions : ContentPage
                     }
                     else
                     {
-                        var error2 = jsn["message"].ToString();
-                        if (error2.Contains("Unauthorized"))
+                        var errorMessage = jsn["message"].ToString();
+                        if (errorMessage.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
                             // The loader stays until the refresh is done; then the rules are
@@ -300,7 +298,7 @@ public partial class PreDoseQuestions : ContentPage
                         else
                         {
                             stk_Loader.IsVisible = false;
-                            await DisplayAlert(GlobalVariables.ElnoLin, error2, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, errorMessage, "OK");
                         }
                     }
                 }
@@ -316,20 +314,20 @@ public partial class PreDoseQuestions : ContentPage
         }
         catch (Exception ex)
         {
-            var ss = ex.Message.ToString();
+            var exceptionMessage = ex.Message;
             stk_Loader.IsVisible = false;
             nxtpage = "";
-            if (ss.Contains("Endpoint") || ss.Contains("timed out"))
+            if (exceptionMessage.Contains("Endpoint") || exceptionMessage.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (ss.Contains("resolve host"))
+            else if (exceptionMessage.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, ss, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, exceptionMessage, "OK");
             }
         }
 
@@ -351,11 +349,11 @@ public partial class PreDoseQuestions : ContentPage
             stk.Padding = new Thickness(6, 1, 3, 2);
             var lb = new Label();
             var bt = new Button();
-            var FoodLogImg = new Image();
-            FoodLogImg.Source = "uncheck.png";
-            FoodLogImg.HeightRequest = 20;
-            FoodLogImg.WidthRequest = 20;
-            FoodLogImg.HorizontalOptions = LayoutOptions.Start;
+            var checkImage = new Image();
+            checkImage.Source = "uncheck.png";
+            checkImage.HeightRequest = 20;
+            checkImage.WidthRequest = 20;
+            checkImage.HorizontalOptions = LayoutOptions.Start;
             lb.Text = item.title;
             lb.LineBreakMode = LineBreakMode.WordWrap;
             lb.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -365,7 +363,7 @@ public partial class PreDoseQuestions : ContentPage
             lb.TextColor = Colors.White;
             lb.FontAttributes = FontAttributes.Bold;
             lb.Padding = new Thickness(10, 2, 10, 2);
-            stk.Children.Add(FoodLogImg);
+            stk.Children.Add(checkImage);
             stk.Children.Add(lb);
             PreDoseStack_BadHealth.Children.Add(stk);
 
@@ -380,7 +378,7 @@ public partial class PreDoseQuestions : ContentPage
                 }
                 else
                 {
-                    image = FoodLogImg;
+                    image = checkImage;
                 }
 
                 // The checked state is read back from the image file name, so the image source and
@@ -423,13 +421,13 @@ public partial class PreDoseQuestions : ContentPage
 
                 try
                 {
-                    var preDoseModel1 = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
-                    Console.WriteLine("preDoseModel1=" + preDoseModel1.Count());
+                    var checkedBadHealth = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
+                    Console.WriteLine("checkedBadHealth=" + checkedBadHealth.Count());
                 }
                 catch (Exception ex) { }
 
             };
-            FoodLogImg.GestureRecognizers.Add(tapGestureRecognizer);
+            checkImage.GestureRecognizers.Add(tapGestureRecognizer);
             lb.GestureRecognizers.Add(tapGestureRecognizer);
         }
 
@@ -451,12 +449,12 @@ public partial class PreDoseQuestions : ContentPage
             stk.Padding = new Thickness(6, 2, 3, 2);
             var lb = new Label();
             var bt = new Button();
-            var FoodLogImg = new Image();
-            FoodLogImg.Source = "uncheck.png";
-            FoodLogImg.HeightRequest = 20;
-            FoodLogImg.WidthRequest = 20;
-            FoodLogImg.HorizontalOptions = LayoutOptions.Start;
-            FoodLogImg.VerticalOptions = LayoutOptions.Start;
+            var checkImage = new Image();
+            checkImage.Source = "uncheck.png";
+            checkImage.HeightRequest = 20;
+            checkImage.WidthRequest = 20;
+            checkImage.HorizontalOptions = LayoutOptions.Start;
+            checkImage.VerticalOptions = LayoutOptions.Start;
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += (s, e) =>
             {
@@ -467,7 +465,7 @@ public partial class PreDoseQuestions : ContentPage
                 }
                 else
                 {
-                    image = FoodLogImg;
+                    image = checkImage;
                 }
 
                 if (((Microsoft.Maui.Controls.FileImageSource)image.Source).File == "check.png")
@@ -498,13 +496,13 @@ public partial class PreDoseQuestions : ContentPage
                 }
                 try
                 {
-                    var preDoseMode_GoodHealth = preDoseModel_GoodHealth.Where(ss => ss.isCheck == "check.png");
-                    Console.WriteLine("preDoseMode_GoodHealth=" + preDoseMode_GoodHealth.Count());
+                    var checkedGoodHealth = preDoseModel_GoodHealth.Where(ss => ss.isCheck == "check.png");
+                    Console.WriteLine("checkedGoodHealth=" + checkedGoodHealth.Count());
 
                     // The ready button is enabled only when all readiness items are checked.
                     // Example: with 3 items, 2 checked gives 3 != 2, so the grey button stays
                     // visible.
-                    if (preDoseModel_GoodHealth.Count ==  preDoseMode_GoodHealth.Count())
+                    if (preDoseModel_GoodHealth.Count ==  checkedGoodHealth.Count())
                     {
                         // The dark and light buttons overlap in the same grid cell, so exactly one
                         // border is shown at a time. Only the dark one has a click handler.
@@ -525,7 +523,7 @@ public partial class PreDoseQuestions : ContentPage
                 catch (Exception ex) { }
 
             };
-            FoodLogImg.GestureRecognizers.Add(tapGestureRecognizer);
+            checkImage.GestureRecognizers.Add(tapGestureRecognizer);
 
             lb.Text = item.title;
             lb.TextColor = Color.FromArgb("#3b3c3d");
@@ -538,7 +536,7 @@ public partial class PreDoseQuestions : ContentPage
             lb.HorizontalTextAlignment = TextAlignment.Start;
             lb.Padding = new Thickness(10, 5, 10, 0);
             lb.GestureRecognizers.Add(tapGestureRecognizer);
-            stk.Children.Add(FoodLogImg);
+            stk.Children.Add(checkImage);
             stk.Children.Add(lb);
             PreDoseStack_GoodHealth.Children.Add(stk);
 
@@ -562,7 +560,7 @@ public partial class PreDoseQuestions : ContentPage
         // Default text used only if no checked item is found; it is replaced by the rule
         // description of each checked condition.
         string message = "It may not be safe for you to dose today. Dosing while ill, or after certain procedures, can increase your risk of experiencing an allergic reaction. Reach out to your allergist's office for guidance before proceeding. I have checked with my allergist";
-        string btn2 = "OK";
+        string buttonText = "OK";
         bool isallowed = true;
         foreach (var item in preDoseModel_BadHealth)
         {
@@ -576,11 +574,11 @@ public partial class PreDoseQuestions : ContentPage
                 // rule falls back to a plain OK alert.
                 if (item.ruleNumber == "6")
                 {
-                    btn2 = "I have checked with my allergist";
+                    buttonText = "I have checked with my allergist";
                 }
                 else
                 {
-                    btn2 = "OK";
+                    buttonText = "OK";
                 }
 
                 if (item.ruleNumber != "1" && item.ruleNumber != "2")
@@ -593,9 +591,9 @@ public partial class PreDoseQuestions : ContentPage
 
         // The confirmation path opens a popup and never navigates from here, so any continuation
         // to dosing depends on the popup itself.
-        if (btn2 == "I have checked with my allergist")
+        if (buttonText == "I have checked with my allergist")
         {
-            await MopupService.Instance.PushAsync(new CustomeAlertBox("Alert", message, btn2, "",null),true);
+            await MopupService.Instance.PushAsync(new CustomeAlertBox("Alert", message, buttonText, "",null),true);
         }
         else
         {
@@ -620,11 +618,11 @@ public partial class PreDoseQuestions : ContentPage
    /// </summary>
    async void IAmGoodBtn_Clicked(object sender, EventArgs e)
     {
-        var preDoseMode_BadHealth = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
-        Console.WriteLine("preDoseModel1=" + preDoseMode_BadHealth.Count());
+        var checkedBadHealth = preDoseModel_BadHealth.Where(ss => ss.isCheck == "check.png");
+        Console.WriteLine("checkedBadHealth=" + checkedBadHealth.Count());
 
         List<PreDoseQuestionModel> preDoseQuestionModel = new List<PreDoseQuestionModel>();
-        foreach (var item in preDoseMode_BadHealth)
+        foreach (var item in checkedBadHealth)
         {
             preDoseQuestionModel.Add(new PreDoseQuestionModel
             {
@@ -641,7 +639,7 @@ public partial class PreDoseQuestions : ContentPage
 
                 // With no illness checked, dosing proceeds directly; any checked condition routes
                 // through the rule-based alert.
-                if (preDoseMode_BadHealth.Count() > 0)
+                if (checkedBadHealth.Count() > 0)
                 {
                     CanIdose_Clicked(new object(), new EventArgs());
                 }
