@@ -96,8 +96,7 @@ public partial class ProtocolsPage : ContentPage
         for (int c = 0; c < protocolList.Count; c++)
         {
             //-------------------
-            PatientProtocol pProtocol = new PatientProtocol();
-            pProtocol = protocolList[c];
+            PatientProtocol pProtocol = protocolList[c];
             // pProtocol is the list element itself, so this overwrites its 0-based iCount from the
             // parse with a 1-based position. The details header then reads "Protocol 2 of 3".
             pProtocol.iCount = (c + 1).ToString();
@@ -200,7 +199,7 @@ public partial class ProtocolsPage : ContentPage
             Uri uri = new Uri(string.Format(GetPracticeURL + patient1.id, string.Empty));
             // The stored key and the stored value are both encrypted, so the key is encrypted to
             // look it up and the value is decrypted.
-            string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString().ToString());
+            string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                                                ("Bearer", accessTokenn);
             var response = await _client.GetAsync(uri);
@@ -235,7 +234,7 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             BindProtocolList();
         }
         stk_Loader.IsVisible = false;
@@ -254,7 +253,7 @@ public partial class ProtocolsPage : ContentPage
                 _client = new HttpClient();
                 //------
                 Uri uri = new Uri(string.Format(ListProtocolURL + patient1.id, string.Empty));
-                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString().ToString());
+                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                     ("Bearer", accessTokenn);
                 var response = await _client.GetAsync(uri);
@@ -268,13 +267,13 @@ public partial class ProtocolsPage : ContentPage
                 {
                     // Every entry needs a "protocol" object and a "selectedDosage" array. A
                     // missing key throws and lands in the catch.
-                    JArray patientProtocol = (JArray)resultsdata["patientProtocols"];
+                    JArray patientProtocols = (JArray)resultsdata["patientProtocols"];
                     int j = 0;
-                    foreach (JObject ddddd in patientProtocol)
+                    foreach (JObject entry in patientProtocols)
                     {
 
-                        JObject p_info = (JObject)ddddd["protocol"];
-                        JArray selectedDosageArray = (JArray)ddddd["selectedDosage"];
+                        JObject p_info = (JObject)entry["protocol"];
+                        JArray selectedDosageArray = (JArray)entry["selectedDosage"];
                         List<ProtocolDosage> selectedDosageList = new List<ProtocolDosage>();
                         foreach (JObject a in selectedDosageArray)
                         {
@@ -301,16 +300,16 @@ public partial class ProtocolsPage : ContentPage
                             id = p_info["id"].ToString(),
                             name = p_info["name"].ToString(),
                             practiceId = p_info["practiceId"].ToString(),
-                            patientId = ddddd["patientId"].ToString(),
-                            protocolDoseNumber = ddddd["protocolDoseNumber"].ToString(),
+                            patientId = entry["patientId"].ToString(),
+                            protocolDoseNumber = entry["protocolDoseNumber"].ToString(),
                             isActive = p_info["isActive"].ToString(),
-                            Frequency = ddddd["doseFrequencyId"].ToString(),
-                            ObTime = ddddd["observationTimeInMins"].ToString(),
-                            DoseUnit = ddddd["protocolDoseNumber"].ToString(),
+                            Frequency = entry["doseFrequencyId"].ToString(),
+                            ObTime = entry["observationTimeInMins"].ToString(),
+                            DoseUnit = entry["protocolDoseNumber"].ToString(),
                             createdBy = p_info["createdBy"].ToString(),
                             allowEdit = p_info["allowEdit"].ToString(),
                             type = p_info["type"].ToString(),
-                            isConfirmedByPatient = ddddd["isConfirmedByPatient"].ToString(),
+                            isConfirmedByPatient = entry["isConfirmedByPatient"].ToString(),
                             selectedDosage = selectedDosageList,
 
                         });
@@ -334,15 +333,15 @@ public partial class ProtocolsPage : ContentPage
                     }
                     else
                     {
-                        var aa1 = resultsdata["message"].ToString();
+                        var message = resultsdata["message"].ToString();
                         // Only an error whose message contains "Unauthorized" triggers a token
                         // refresh. Other messages are shown as they are.
-                        if (aa1.Contains("Unauthorized"))
+                        if (message.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
-                            // refreshTokenApi is async void and is not awaited. It returns at its
-                            // first await, so the loader is hidden on the next line before the
-                            // refresh finishes.
+                            // refreshTokenApi is not awaited here. It returns at its first await,
+                            // so the loader is hidden on the next line before the refresh
+                            // finishes.
                             refreshTokenApi();
                             stk_Loader.IsVisible = false;
                             // The page stays open, as the refresh reloads the list into it.
@@ -350,7 +349,7 @@ public partial class ProtocolsPage : ContentPage
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, aa1, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
 
                     }
@@ -370,22 +369,22 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            var abc = ex.Message.ToString();
+            var errorText = ex.Message;
             stk_Loader.IsVisible = false;
             nxtpage = "";
             // Failures are classified by the text of the exception message. Matching text shows
             // the generic or no-internet message, and anything else shows the raw message.
-            if (abc.Contains("Endpoint") || abc.Contains("timed out"))
+            if (errorText.Contains("Endpoint") || errorText.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (abc.Contains("resolve host"))
+            else if (errorText.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, abc, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, errorText, "OK");
             }
             loadProtocolList();
         }
@@ -408,11 +407,11 @@ public partial class ProtocolsPage : ContentPage
             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                                                ("Bearer", accessTokenn);
             //---------------
-            Dictionary<string, string> ooo = new Dictionary<string, string>
+            Dictionary<string, string> body = new Dictionary<string, string>
                 {
                     { "refreshToken",Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("refreshToken"), null).ToString())},
                 };
-            var jsoninput_submit = JsonConvert.SerializeObject(ooo);
+            var jsoninput_submit = JsonConvert.SerializeObject(body);
             //---------------
             StringContent content = new StringContent(jsoninput_submit, Encoding.UTF8, "application/json");
             HttpResponseMessage response = await _client.PostAsync(uri, content);
@@ -452,7 +451,7 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             //------
             refreshToken previousData = new refreshToken();
             previousData.saveKeyValues_Reset();
@@ -514,8 +513,7 @@ public partial class ProtocolsPage : ContentPage
             foreach (ProtocolDosage p in patientProtocol.selectedDosage)
             {
                 Label txtDose1 = new Label();
-                var text = "•  " + p.doseFormulation + " - " + p.quantity + " " + p.doseUnit;
-                txtDose1.Text = text;
+                txtDose1.Text = "•  " + p.doseFormulation + " - " + p.quantity + " " + p.doseUnit;
                 txtDose1.Padding = new Thickness(10, 5, 0, 5);
                 txtDose1.FontSize = 15;
                 txtDose1.LineBreakMode = LineBreakMode.WordWrap;
@@ -614,7 +612,7 @@ public partial class ProtocolsPage : ContentPage
                 _client = new HttpClient();
                 //------
                 Uri uri = new Uri(string.Format(GetFreqURL, string.Empty));
-                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString().ToString());
+                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                                                    ("Bearer", accessTokenn);
                 var response = await _client.GetAsync(uri);
@@ -626,16 +624,16 @@ public partial class ProtocolsPage : ContentPage
                 //-----------
                 if (response.IsSuccessStatusCode)
                 {
-                    JArray patientProtocol = (JArray)resultsdata["dosingFrequencies"];
+                    JArray dosingFrequencies = (JArray)resultsdata["dosingFrequencies"];
                     int j = 0;
                     FrequencyList = new List<OtherItemList>();
-                    foreach (JObject ddddd in patientProtocol)
+                    foreach (JObject frequency in dosingFrequencies)
                     {
                         FrequencyList.Add(new OtherItemList
                         {
                             iCount = j.ToString(),
-                            id = ddddd["id"].ToString(),
-                            Name = (getNumberTimes(ddddd["frequency"].ToString()) + " " + ddddd["timeUnit"].ToString()),
+                            id = frequency["id"].ToString(),
+                            Name = (getNumberTimes(frequency["frequency"].ToString()) + " " + frequency["timeUnit"].ToString()),
                         });
                         j++;
                     }
@@ -655,19 +653,19 @@ public partial class ProtocolsPage : ContentPage
                     }
                     else
                     {
-                        var aa1 = resultsdata["message"].ToString();
-                        if (aa1.Contains("Unauthorized"))
+                        var message = resultsdata["message"].ToString();
+                        if (message.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
                             refreshTokenApi();
                             stk_Loader.IsVisible = false;
                             // The refresh is not awaited, so this alert can show while the refresh
                             // is still running.
-                            await DisplayAlert(GlobalVariables.ElnoLin, aa1, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, aa1, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
 
                     }
@@ -687,19 +685,19 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            var abc = ex.Message.ToString();
+            var errorText = ex.Message;
             stk_Loader.IsVisible = false;
-            if (abc.Contains("Endpoint") || abc.Contains("timed out"))
+            if (errorText.Contains("Endpoint") || errorText.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (abc.Contains("resolve host"))
+            else if (errorText.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, abc, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, errorText, "OK");
             }
         }
     }
@@ -714,7 +712,7 @@ public partial class ProtocolsPage : ContentPage
                 _client = new HttpClient();
                 //------
                 Uri uri = new Uri(string.Format(GetObTimeURL, string.Empty));
-                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString().ToString());
+                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                                                    ("Bearer", accessTokenn);
                 var response = await _client.GetAsync(uri);
@@ -729,14 +727,13 @@ public partial class ProtocolsPage : ContentPage
                     JArray ObTimeArray = (JArray)resultsdata["observationTimeInMins"];
                     int j = 0;
                     ObTimeList = new List<OtherItemList>();
-                    foreach (JToken ddddd in ObTimeArray)
+                    foreach (JToken obTime in ObTimeArray)
                     {
 
-                        var a = (string)ddddd;
                         ObTimeList.Add(new OtherItemList
                         {
                             iCount = j.ToString(),
-                            Name = (a + " Minutes"),
+                            Name = ((string)obTime + " Minutes"),
                         });
                         j++;
                     }
@@ -756,17 +753,17 @@ public partial class ProtocolsPage : ContentPage
                     }
                     else
                     {
-                        var aa1 = resultsdata["message"].ToString();
-                        if (aa1.Contains("Unauthorized"))
+                        var message = resultsdata["message"].ToString();
+                        if (message.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
                             refreshTokenApi();
                             stk_Loader.IsVisible = false;
-                            await DisplayAlert(GlobalVariables.ElnoLin, aa1, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, aa1, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
 
                     }
@@ -784,19 +781,19 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            var abc = ex.Message.ToString();
+            var errorText = ex.Message;
             stk_Loader.IsVisible = false;
-            if (abc.Contains("Endpoint") || abc.Contains("timed out"))
+            if (errorText.Contains("Endpoint") || errorText.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (abc.Contains("resolve host"))
+            else if (errorText.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, abc, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, errorText, "OK");
             }
         }
     }
@@ -842,7 +839,7 @@ public partial class ProtocolsPage : ContentPage
                 _client = new HttpClient();
                 //------
                 Uri uri = new Uri(string.Format(GetProtocolDosageURL + patientProtocol.id, string.Empty));
-                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString().ToString());
+                string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
                 _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                                                    ("Bearer", accessTokenn);
                 var response = await _client.GetAsync(uri);
@@ -895,8 +892,8 @@ public partial class ProtocolsPage : ContentPage
                     }
                     else
                     {
-                        var aa1 = resultsdata["message"].ToString();
-                        if (aa1.Contains("Unauthorized"))
+                        var message = resultsdata["message"].ToString();
+                        if (message.Contains("Unauthorized"))
                         {
                             stk_Loader.IsVisible = true;
                             refreshTokenApi();
@@ -904,7 +901,7 @@ public partial class ProtocolsPage : ContentPage
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, aa1, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, message, "OK");
                         }
                     }
                 }
@@ -919,19 +916,19 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            var abc = ex.Message.ToString();
+            var errorText = ex.Message;
             stk_Loader.IsVisible = false;
-            if (abc.Contains("Endpoint") || abc.Contains("timed out"))
+            if (errorText.Contains("Endpoint") || errorText.Contains("timed out"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (abc.Contains("resolve host"))
+            else if (errorText.Contains("resolve host"))
             {
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, abc, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, errorText, "OK");
             }
 
         }
@@ -973,12 +970,12 @@ public partial class ProtocolsPage : ContentPage
             _client = new HttpClient();
             //------
             Uri uri = new Uri(string.Format(SetProtocolURL + patient1.id, string.Empty));
-            string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString().ToString());
+            string accessTokenn = Cryptography.Decryption(Preferences.Get(Cryptography.Encryption("accessToken"), null).ToString());
             _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue
                                                ("Bearer", accessTokenn);
             //---------------
 
-            Dictionary<string, string> ooo = new Dictionary<string, string>
+            Dictionary<string, string> body = new Dictionary<string, string>
                 {
                     { "practiceId", practiceId },
                     { "protocolId", protocolId },
@@ -987,7 +984,7 @@ public partial class ProtocolsPage : ContentPage
                     { "observationTimeInMins", observationTimeInMins },
                     { "isConfirmedByPatient","true" }
                 };
-            var jsoninput_submit = JsonConvert.SerializeObject(ooo);
+            var jsoninput_submit = JsonConvert.SerializeObject(body);
             //---------------
             StringContent content = new StringContent(jsoninput_submit, Encoding.UTF8, "application/json");
             HttpResponseMessage response = await _client.PostAsync(uri, content);
@@ -1000,8 +997,7 @@ public partial class ProtocolsPage : ContentPage
             if (response.IsSuccessStatusCode)
             {
                 JObject userinfo = (JObject)resultsdata["patientEmergencyPlan"];
-                var mesageresult = resultsdata["message"].ToString();
-                await DisplayAlert(GlobalVariables.ElnoLin, mesageresult, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, resultsdata["message"].ToString(), "OK");
                 stk_Loader.IsVisible = false;
 
                 // After a successful confirm, the next protocol in protocolList is opened.
@@ -1076,9 +1072,9 @@ public partial class ProtocolsPage : ContentPage
                 }
                 else
                 {
-                    var aa1 = resultsdata["message"].ToString();
-                    resultmsg = aa1;
-                    if (aa1.Contains("Unauthorized"))
+                    var message = resultsdata["message"].ToString();
+                    resultmsg = message;
+                    if (message.Contains("Unauthorized"))
                     {
                         resultmsg = "Unauthorized";
                         stk_Loader.IsVisible = true;
@@ -1103,7 +1099,7 @@ public partial class ProtocolsPage : ContentPage
         }
         catch (Exception ex)
         {
-            resultmsg = ex.Message.ToString();
+            resultmsg = ex.Message;
             stk_Loader.IsVisible = false;
             if (resultmsg.Contains("Endpoint") || resultmsg.Contains("timed out"))
             {
@@ -1411,12 +1407,11 @@ public partial class ProtocolsPage : ContentPage
                 // keeps a non-item selection from being cast.
                 if (lv.SelectedItem.GetType() == typeof(OtherItemList))
                 {
-                    OtherItemList getplan = new OtherItemList();
-                    getplan = (OtherItemList)lv.SelectedItem;
-                    ddlBtn_freq.Text = getplan.Name.ToString();
+                    OtherItemList selected = (OtherItemList)lv.SelectedItem;
+                    ddlBtn_freq.Text = selected.Name;
                     // Frequency holds the frequency id, not its text. That id is what the confirm
                     // request sends as doseFrequencyId.
-                    patientProtocol.Frequency = getplan.id;
+                    patientProtocol.Frequency = selected.id;
                 }
                 else
                 {
@@ -1572,12 +1567,11 @@ public partial class ProtocolsPage : ContentPage
             {
                 if (lv.SelectedItem.GetType() == typeof(OtherItemList))
                 {
-                    OtherItemList getplan = new OtherItemList();
-                    getplan = (OtherItemList)lv.SelectedItem;
-                    ddlBtn.Text = getplan.Name.ToString();
+                    OtherItemList selected = (OtherItemList)lv.SelectedItem;
+                    ddlBtn.Text = selected.Name;
                     // ObTime keeps the bare minutes, as the server sends them, without the
                     // display suffix.
-                    patientProtocol.ObTime = getplan.Name.Replace(" Minutes", "");
+                    patientProtocol.ObTime = selected.Name.Replace(" Minutes", "");
                 }
                 else
                 {
@@ -1640,9 +1634,9 @@ public partial class ProtocolsPage : ContentPage
         ///-------
         innerStackLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
         innerStackLayout.VerticalOptions = LayoutOptions.StartAndExpand;
-        // kkk is compared with patientDosageList.Count to detect the last row. It starts at 1 so
-        // that a list of 3 rows closes on the 3rd.
-        int kkk = 1;
+        // rowNumber is compared with patientDosageList.Count to detect the last row. It starts at 1
+        // so that a list of 3 rows closes on the 3rd.
+        int rowNumber = 1;
         RadioButtonGroupView radiogroupingg = new RadioButtonGroupView();
         radiogroupingg.Orientation = StackOrientation.Vertical;
         radiogroupingg.Padding = new Thickness(5);
@@ -1762,7 +1756,7 @@ public partial class ProtocolsPage : ContentPage
                 innerStackLayout.Children.Add(label);
             }
             //--
-            if (kkk == patientDosageList.Count)
+            if (rowNumber == patientDosageList.Count)
             {
                 customFrame.Content = innerStackLayout;
                 stackLayout.Children.Add(customFrame);
@@ -1780,7 +1774,7 @@ public partial class ProtocolsPage : ContentPage
                 //-------------
                 steps = 0;
             }
-            kkk++;
+            rowNumber++;
         }
         stk_Loader.IsVisible = false;
     }
