@@ -39,8 +39,7 @@ public partial class EmergencyPlan : ContentPage
     public EmergencyPlan(Patient patientSelect, bool OpenPopup1)
     {
         InitializeComponent();
-        var stat1 = Utils.backImgMargine();
-        toolbarEmergencyPlan.Margin = stat1;
+        toolbarEmergencyPlan.Margin = Utils.backImgMargine();
         OpenPopup = OpenPopup1;
         stk_Loader.IsVisible = false;
         patientSelected = patientSelect;
@@ -107,7 +106,6 @@ public partial class EmergencyPlan : ContentPage
                 var result = JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
                 Console.WriteLine(result);
                 JObject joResponse = JObject.Parse(result.ToString());
-                var ojObject = result.ToString();
                 if (response.IsSuccessStatusCode)
                 {
                     // These paging fields are read but not used. Only the "data" array builds the
@@ -123,34 +121,34 @@ public partial class EmergencyPlan : ContentPage
                     Int32 ucount = 0;
                     // icount holds the zero-based position as a string, for both categories and
                     // doses. For example, the third dose of a category gets "2".
-                    foreach (JObject allEmergPlanString in resultArray)
+                    foreach (JObject category in resultArray)
                     {
                         List<EmergencyDosage> EmergencyDosageList = new List<EmergencyDosage>();
-                        JArray resArpatDocrray = (JArray)allEmergPlanString["dosage"];
+                        JArray dosageArray = (JArray)category["dosage"];
                         Int32 inecount = 0;
-                        foreach (JObject appDoctorString in resArpatDocrray)
+                        foreach (JObject dose in dosageArray)
                         {
                             EmergencyDosageList.Add(new EmergencyDosage
                             {
                                 icount = inecount.ToString(),
-                                Name = appDoctorString["name"].ToString(),
-                                id = appDoctorString["id"].ToString(),
-                                isActive = appDoctorString["isActive"].ToString(),
-                                emergencyPlanId = appDoctorString["emergencyPlanId"].ToString(),
-                                createdAt = appDoctorString["createdAt"].ToString(),
-                                updatedAt = appDoctorString["updatedAt"].ToString(),
+                                Name = dose["name"].ToString(),
+                                id = dose["id"].ToString(),
+                                isActive = dose["isActive"].ToString(),
+                                emergencyPlanId = dose["emergencyPlanId"].ToString(),
+                                createdAt = dose["createdAt"].ToString(),
+                                updatedAt = dose["updatedAt"].ToString(),
                             });
                             inecount++;
                         }
                         AllEmergPlanList.Add(new EmergencyMedMain
                         {
                             icount = ucount.ToString(),
-                            Name = allEmergPlanString["name"].ToString(),
-                            id = allEmergPlanString["id"].ToString(),
-                            isActive = allEmergPlanString["isActive"].ToString(),
+                            Name = category["name"].ToString(),
+                            id = category["id"].ToString(),
+                            isActive = category["isActive"].ToString(),
                             dosage = EmergencyDosageList,
-                            createdAt = allEmergPlanString["createdAt"].ToString(),
-                            updatedAt = allEmergPlanString["updatedAt"].ToString(),
+                            createdAt = category["createdAt"].ToString(),
+                            updatedAt = category["updatedAt"].ToString(),
                         });
                         ucount++;
 
@@ -202,7 +200,7 @@ public partial class EmergencyPlan : ContentPage
         }
         catch (Exception ex)
         {
-            var eroormssg = ex.Message.ToString();
+            var eroormssg = ex.Message;
             stk_Loader.IsVisible = false;
             if (eroormssg.Contains("Endpoint") || eroormssg.Contains("timed out"))
             {
@@ -267,7 +265,7 @@ public partial class EmergencyPlan : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
 
             refreshToken refreshToken1 = new refreshToken();
             refreshToken1.saveKeyValues_Reset();
@@ -295,14 +293,13 @@ public partial class EmergencyPlan : ContentPage
 
         for (int i = 0; i < AllEmergPlanList.Count; i++)
         {
-            EmergencyMedMain LoadingMedMainList = new EmergencyMedMain();
             // Each iteration captures its own category, so the handlers below act on the category
             // they were built for.
-            LoadingMedMainList = AllEmergPlanList[i];
+            EmergencyMedMain category = AllEmergPlanList[i];
 
             #region Main
             Label titleLbl = new Label();
-            titleLbl.Text = LoadingMedMainList.Name;
+            titleLbl.Text = category.Name;
             titleLbl.HeightRequest = 20;
             titleLbl.FontAttributes = FontAttributes.Bold;
             titleLbl.Margin = new Thickness(0, 5, 0, 4);
@@ -312,7 +309,7 @@ public partial class EmergencyPlan : ContentPage
 
             CustomFrame OutBorder = new CustomFrame();
 
-            OutBorder.CornerRadius = Convert.ToSingle(10);
+            OutBorder.CornerRadius = 10;
             OutBorder.Padding = 3;
             OutBorder.BackgroundColor = Colors.White;
 
@@ -349,7 +346,7 @@ public partial class EmergencyPlan : ContentPage
             Scroll_lstView.IsVisible = false;
             CustomFrame frameList = new CustomFrame();
 
-            frameList.CornerRadius = Convert.ToSingle(10);
+            frameList.CornerRadius = 10;
             frameList.Padding = 5;
             frameList.BackgroundColor = Colors.White;
 
@@ -357,7 +354,7 @@ public partial class EmergencyPlan : ContentPage
             ListView listView = new ListView();
             listView.HeightRequest = 100;
             // Each list shows only the doses of its own category, bound by Name.
-            listView.ItemsSource = LoadingMedMainList.dosage;
+            listView.ItemsSource = category.dosage;
             listView.SelectedItem = new Binding("id");
             listView.IsVisible = false;
             listView.BackgroundColor = Colors.White;
@@ -374,9 +371,9 @@ public partial class EmergencyPlan : ContentPage
                     TextColor = Colors.Black,
                 };
                 lblName.SetBinding(Label.TextProperty, "Name");
-                Grid productBadgeGrid = new Grid();
-                productBadgeGrid.Children.Add(lblName);
-                return new ViewCell { View = productBadgeGrid };
+                Grid cellGrid = new Grid();
+                cellGrid.Children.Add(lblName);
+                return new ViewCell { View = cellGrid };
             });
             listView.ItemTemplate = dataTemplate;
 
@@ -385,7 +382,7 @@ public partial class EmergencyPlan : ContentPage
             EmergSlt_Ger.Tapped += (s, e) =>
             {
                 // A category with no doses never opens.
-                if (LoadingMedMainList.dosage.Count > 0)
+                if (category.dosage.Count > 0)
                 {
                     if (listView.IsVisible)
                     {
@@ -401,7 +398,7 @@ public partial class EmergencyPlan : ContentPage
                         imgArrow.Source = "drop_down_up.png";
                         // The open list is 150 tall when there are two or more doses and 100 for a
                         // single dose. It shrinks back to 50 when closed.
-                        if (LoadingMedMainList.dosage.Count > 1)
+                        if (category.dosage.Count > 1)
                         {
                             frameList.HeightRequest = 150;
                         }
@@ -435,14 +432,13 @@ public partial class EmergencyPlan : ContentPage
                     // the label to "Select One".
                     if (item.SelectedItem.GetType() == typeof(EmergencyDosage))
                     {
-                        EmergencyDosage listMedSlt = new EmergencyDosage();
-                        listMedSlt = (EmergencyDosage)item.SelectedItem;
+                        EmergencyDosage listMedSlt = (EmergencyDosage)item.SelectedItem;
                         // Records the choice under this category's id and replaces any earlier
                         // choice for the same category.
-                        EmergPlan_ItemSelected(listMedSlt.id.ToString(), LoadingMedMainList.id);
+                        EmergPlan_ItemSelected(listMedSlt.id, category.id);
                         btnSave.IsEnabled = true;
 
-                        ddlBtn.Text = listMedSlt.Name.ToString();
+                        ddlBtn.Text = listMedSlt.Name;
 
 
                     }
@@ -477,17 +473,15 @@ public partial class EmergencyPlan : ContentPage
             {
                 for (int j = 0; j < SetLst.Count; j++)
                 {
-                    var setEmerg = new EmergencySelected();
-                    setEmerg = SetLst[j];
-                    if (setEmerg.emergencyPlanId == LoadingMedMainList.id)
+                    var setEmerg = SetLst[j];
+                    if (setEmerg.emergencyPlanId == category.id)
                     {
-                        for (int k = 0; k < LoadingMedMainList.dosage.Count; k++)
+                        for (int k = 0; k < category.dosage.Count; k++)
                         {
-                            var emergDoage = new EmergencyDosage();
-                            emergDoage = LoadingMedMainList.dosage[k];
+                            var emergDoage = category.dosage[k];
                             if (emergDoage.id == setEmerg.doseid)
                             {
-                                ddlBtn.Text = emergDoage.Name.ToString();
+                                ddlBtn.Text = emergDoage.Name;
                                 // Setting SelectedItem raises ItemSelected, which records the
                                 // choice again and enables the save button. The assignment after
                                 // this loop runs later and disables it again.
@@ -606,7 +600,7 @@ public partial class EmergencyPlan : ContentPage
         }
         catch (Exception ex)
         {
-            var eroormssg = ex.Message.ToString();
+            var eroormssg = ex.Message;
             stk_Loader.IsVisible = false;
             if (eroormssg.Contains("Endpoint"))
             {
@@ -673,7 +667,7 @@ public partial class EmergencyPlan : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             AllEmergPlanList = new List<EmergencyMedMain>();
             BindEmergencyList();
         }
@@ -695,7 +689,6 @@ public partial class EmergencyPlan : ContentPage
         Boolean isdouble = false;
         for (int k = 0; k < SetLst.Count; k++)
         {
-            var setEmerg = new EmergencySelected();
             if (SetLst[k].emergencyPlanId == emergencyPlanId)
             {
                 isdouble = true;
@@ -804,8 +797,7 @@ public partial class EmergencyPlan : ContentPage
                     int ucount = i + 1;
                     if (SetLst.Count == ucount)
                     {
-                        var setEmerg = new EmergencySelected();
-                        setEmerg = SetLst[i];
+                        var setEmerg = SetLst[i];
                         eId = setEmerg.emergencyPlanId;
                         dId = setEmerg.doseid;
                         var dict = new Dictionary<string, string>();
@@ -818,8 +810,7 @@ public partial class EmergencyPlan : ContentPage
                     }
                     else
                     {
-                        var setEmerg = new EmergencySelected();
-                        setEmerg = SetLst[i];
+                        var setEmerg = SetLst[i];
                         eId = setEmerg.emergencyPlanId;
                         dId = setEmerg.doseid;
                         var dict = new Dictionary<string, string>();
@@ -955,7 +946,7 @@ public partial class EmergencyPlan : ContentPage
         }
         catch (Exception ex)
         {
-            str = ex.Message.ToString();
+            str = ex.Message;
             stk_Loader.IsVisible = false;
             if (str.Contains("Endpoint") || str.Contains("timed out"))
             {
