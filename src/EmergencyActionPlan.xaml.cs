@@ -40,8 +40,7 @@ public partial class EmergencyActionPlan : ContentPage
         }
         else
         {
-            var x = "+#-###-###-####";
-            PracticeEmergencyNo = Convert.ToInt64(PracticeEmergencyNo).ToString(x);
+            PracticeEmergencyNo = Convert.ToInt64(PracticeEmergencyNo).ToString("+#-###-###-####");
             lblemergencyNo.Text = PracticeEmergencyNo;
         }
 
@@ -62,7 +61,7 @@ public partial class EmergencyActionPlan : ContentPage
         LoadActionData();
 
         var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-        var drp = mainDisplayInfo.Height / mainDisplayInfo.Density;
+        var height = mainDisplayInfo.Height / mainDisplayInfo.Density;
         if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
         {
             //Tablet
@@ -78,7 +77,7 @@ public partial class EmergencyActionPlan : ContentPage
             else if (DeviceInfo.Platform == DevicePlatform.iOS)
             {
                 //Iphone X&XS = 812,Iphone XR&11 = 896
-                if (drp < 800)
+                if (height < 800)
                 {
                     //below iphone x
                     BoxFirst.HeightRequest = 20;
@@ -209,7 +208,7 @@ public partial class EmergencyActionPlan : ContentPage
     {
         foreach (var item in actionInfos)
         {
-            Label blogtitle = new Label
+            Label titleLabel = new Label
             {
                 Text = item.title,
                 TextColor = Colors.White,
@@ -222,7 +221,7 @@ public partial class EmergencyActionPlan : ContentPage
             };
 
 
-            emergencyActionPlanStack.Children.Add(blogtitle);
+            emergencyActionPlanStack.Children.Add(titleLabel);
 
             emergencyActionPlanStack.Children.Add(new BoxView
             {
@@ -232,7 +231,7 @@ public partial class EmergencyActionPlan : ContentPage
 
         foreach (var item in actionPlans)
         {
-            Label blogtitle = new Label
+            Label titleLabel = new Label
             {
                 Text = item.title,
                 LineBreakMode = LineBreakMode.WordWrap,
@@ -245,7 +244,7 @@ public partial class EmergencyActionPlan : ContentPage
             };
 
 
-            emergencyActionPlanStack2.Children.Add(blogtitle);
+            emergencyActionPlanStack2.Children.Add(titleLabel);
 
             emergencyActionPlanStack2.Children.Add(new BoxView
             {
@@ -275,7 +274,7 @@ public partial class EmergencyActionPlan : ContentPage
 
     private async System.Threading.Tasks.Task<bool> SetDoseAPI(List<SymptomsModel> selectedSympList, bool retry = true)
     {
-        var gotoSignIn = "";
+        var resultmsg = "";
         try
         {
             stk_Loader.IsVisible = true;
@@ -308,13 +307,13 @@ public partial class EmergencyActionPlan : ContentPage
                         treatment1.emergencyPlanDoseId = null;
                     }
 
-                    var treatments = new Dictionary<string, object>
+                    var treatmentEntry = new Dictionary<string, object>
                                          {
                                             { "treatmentId", treatment1.treatmentId},
                                             { "emergencyPlanId", treatment1.emergencyPlanId },
                                             {"emergencyPlanDoseId", treatment1.emergencyPlanDoseId }
                                          };
-                    treatmentsGivenList.Add(treatments);
+                    treatmentsGivenList.Add(treatmentEntry);
 
                 }
                 if(string.IsNullOrEmpty(symptoms1.reactionType))
@@ -330,7 +329,7 @@ public partial class EmergencyActionPlan : ContentPage
                 treatmentArray.Add(treatmentGiven);
             }
 
-            var st = "";
+            var treatmentTime = "";
 
             try
             {
@@ -339,33 +338,31 @@ public partial class EmergencyActionPlan : ContentPage
                     var dtO = new DateTime(dateObjFrmCalendar.Year, dateObjFrmCalendar.Month, dateObjFrmCalendar.Day);
                     var dtObj = dtO.Add(dtPicker.Time ?? TimeSpan.Zero);
 
-                    DateTime dt = dtObj;
-                    var ts = new DateTimeOffset(dt);
+                    var ts = new DateTimeOffset(dtObj);
                     var milliseconds = ts.ToUnixTimeMilliseconds();
-                    st = milliseconds.ToString();
+                    treatmentTime = milliseconds.ToString();
                 }
                 else
                 {
-                    st = timeStampValueChanged;
+                    treatmentTime = timeStampValueChanged;
                 }
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
 
-            if (string.IsNullOrEmpty(st))
+            if (string.IsNullOrEmpty(treatmentTime))
             {
                 var dtO = new DateTime(dateObjFrmCalendar.Year, dateObjFrmCalendar.Month, dateObjFrmCalendar.Day);
-                var f = dtO.Add(dtPicker.Time ?? TimeSpan.Zero);
+                var pickedTime = dtO.Add(dtPicker.Time ?? TimeSpan.Zero);
 
-                var ss = System.DateTime.Now - f;
-                if (ss.TotalHours < 12)
+                var sincePicked = System.DateTime.Now - pickedTime;
+                if (sincePicked.TotalHours < 12)
                 {
-                    DateTime dt = System.DateTime.Now;
-                    var ts = new DateTimeOffset(dt);
+                    var ts = new DateTimeOffset(System.DateTime.Now);
                     var milliseconds = ts.ToUnixTimeMilliseconds();
-                    st = milliseconds.ToString();
+                    treatmentTime = milliseconds.ToString();
                 }
                 else
                 {
@@ -377,7 +374,7 @@ public partial class EmergencyActionPlan : ContentPage
             var stringPayload = JsonConvert.SerializeObject(new Dictionary<string, object>
                                                                   {
                                                                        { "doseLogId",doseLogObjectId },
-                                                                       { "treatmentTime", st },
+                                                                       { "treatmentTime", treatmentTime },
                                                                        { "treatmentArray", treatmentArray}
                                                                         });
 
@@ -398,30 +395,30 @@ public partial class EmergencyActionPlan : ContentPage
             else
             {
                 stk_Loader.IsVisible = false;
-                gotoSignIn = "Error";
+                resultmsg = "Error";
                 var jArray = (Newtonsoft.Json.Linq.JArray)jObject["errors"];
                 if (jArray != null)
                 {
                     foreach (Newtonsoft.Json.Linq.JObject root in jArray)
                     {
-                        gotoSignIn = root["message"].ToString();
-                        if (gotoSignIn.Contains("Endpoint") || gotoSignIn.Contains("timed out"))
+                        resultmsg = root["message"].ToString();
+                        if (resultmsg.Contains("Endpoint") || resultmsg.Contains("timed out"))
                         {
-                            gotoSignIn = "Endpoint";
+                            resultmsg = "Endpoint";
                             await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
                         }
                         else
                         {
-                            await DisplayAlert(GlobalVariables.ElnoLin, gotoSignIn, "OK");
+                            await DisplayAlert(GlobalVariables.ElnoLin, resultmsg, "OK");
                         }
                     }
                 }
                 else
                 {
-                    gotoSignIn = jObject["message"].ToString();
-                    if (gotoSignIn.Contains("Unauthorized"))
+                    resultmsg = jObject["message"].ToString();
+                    if (resultmsg.Contains("Unauthorized"))
                     {
-                        gotoSignIn = "Unauthorized";
+                        resultmsg = "Unauthorized";
                         stk_Loader.IsVisible = true;
                         // Once the token is renewed, the treatment is sent once more.
                         bool renewed = retry && await refreshTokenApi();
@@ -434,7 +431,7 @@ public partial class EmergencyActionPlan : ContentPage
                     else
                     {
                         stk_Loader.IsVisible = false;
-                        await DisplayAlert(GlobalVariables.ElnoLin, gotoSignIn, "OK");
+                        await DisplayAlert(GlobalVariables.ElnoLin, resultmsg, "OK");
                     }
                 }
                 return false;
@@ -442,21 +439,21 @@ public partial class EmergencyActionPlan : ContentPage
         }
         catch (Exception ex)
         {
-            gotoSignIn = ex.Message.ToString();
+            resultmsg = ex.Message;
             stk_Loader.IsVisible = false;
-            if (gotoSignIn.Contains("Endpoint") || gotoSignIn.Contains("timed out"))
+            if (resultmsg.Contains("Endpoint") || resultmsg.Contains("timed out"))
             {
-                gotoSignIn = "Endpoint";
+                resultmsg = "Endpoint";
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.ErrorMsg, "OK");
             }
-            else if (gotoSignIn.Contains("resolve host"))
+            else if (resultmsg.Contains("resolve host"))
             {
-                gotoSignIn = "resolve host";
+                resultmsg = "resolve host";
                 await DisplayAlert(GlobalVariables.ElnoLin, GlobalVariables.InternetErrorMsg, "OK");
             }
             else
             {
-                await DisplayAlert(GlobalVariables.ElnoLin, gotoSignIn, "OK");
+                await DisplayAlert(GlobalVariables.ElnoLin, resultmsg, "OK");
             }
             return false;
         }
@@ -511,7 +508,7 @@ public partial class EmergencyActionPlan : ContentPage
         }
         catch (Exception ex)
         {
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
             refreshToken mainObj = new refreshToken();
             mainObj.saveKeyValues_Reset();
 
@@ -535,8 +532,8 @@ public partial class EmergencyActionPlan : ContentPage
     string SetTreatmentLogURL = GlobalVariables.basicURL + "dosing-treatments/add-given-treatment";
     private void calender_SelectionChanged(object sender, EventArgs e)
     {
-        var txtDate = (sender as CalendarView.MAUI.CalendarView).SelectedDate.Value;
-        dateObjFrmCalendar = txtDate.Add(dtPicker.Time ?? TimeSpan.Zero);
+        var pickedDate = (sender as CalendarView.MAUI.CalendarView).SelectedDate.Value;
+        dateObjFrmCalendar = pickedDate.Add(dtPicker.Time ?? TimeSpan.Zero);
       
     }
 
@@ -614,8 +611,7 @@ public partial class EmergencyActionPlan : ContentPage
                         dtPicker.Time = classReacTime.TimeOfDay;
                         return;
                     }
-                    DateTime dt = dateObjFrmCalendar;
-                    var ts = new DateTimeOffset(dt);
+                    var ts = new DateTimeOffset(dateObjFrmCalendar);
                     var milliseconds = ts.ToUnixTimeMilliseconds();
                     timeStampValueChanged = milliseconds.ToString();
                 }
