@@ -382,7 +382,7 @@ public partial class PatientDashboard : ContentPage
                     {
                         if (string.IsNullOrEmpty(type1))
                         {
-                            Patient isActivePatient = new Patient();
+                            Patient selectedPatient = new Patient();
                             ddlBtn.Text = "Select Patient";
                             lstView.SelectedItem = 0;
                             lstView.IsVisible = false;
@@ -393,19 +393,18 @@ public partial class PatientDashboard : ContentPage
                             // active patient is selected.
                             if (AllPatientList.Count > 0)
                             {
-                                isActivePatient = AllPatientList[0];
+                                selectedPatient = AllPatientList[0];
                                 for (int i1 = 0; i1 < AllPatientList.Count; i1++)
                                 {
-                                    Patient? isActivePatient2 = new Patient();
-                                    isActivePatient2 = AllPatientList[i1];
-                                    if (isActivePatient2.id == PatientId1)
+                                    Patient patient = AllPatientList[i1];
+                                    if (patient.id == PatientId1)
                                     {
-                                        isActivePatient = isActivePatient2;
+                                        selectedPatient = patient;
                                         break;
                                     }
                                 }
-                                lstView.SelectedItem = isActivePatient;
-                                ddlBtn.Text = isActivePatient.Name.ToString();
+                                lstView.SelectedItem = selectedPatient;
+                                ddlBtn.Text = selectedPatient.Name.ToString();
                             }
                         }
                         else
@@ -523,21 +522,21 @@ public partial class PatientDashboard : ContentPage
                         Scroll_lstView.HeightRequest = 300;
                     }
                 }
-                Patient isActivePatient = new Patient();
-                isActivePatient = AllPatientList[0];
+                Patient selectedPatient = new Patient();
+                selectedPatient = AllPatientList[0];
                 // A PatientId1 of "0" or null is treated as no stored choice, so the first patient
                 // stays selected.
                 if (!(PatientId1 == "0") && (PatientId1 != null))
                 {
                     for (int i1 = 0; i1 < AllPatientList.Count; i1++)
                     {
-                        Patient isActivePatient2 = new Patient();
+                        Patient patient = new Patient();
                         if (AllPatientList.Count > i1)
                         {
-                            isActivePatient2 = AllPatientList[i1];
-                            if (isActivePatient2.id == PatientId1)
+                            patient = AllPatientList[i1];
+                            if (patient.id == PatientId1)
                             {
-                                isActivePatient = isActivePatient2;
+                                selectedPatient = patient;
                                 break;
                             }
                         }
@@ -548,8 +547,8 @@ public partial class PatientDashboard : ContentPage
                 // During a notification-driven load, the selection is left for openFromNotifi.
                 if (string.IsNullOrEmpty(type1))
                 {
-                    lstView.SelectedItem = isActivePatient;
-                    ddlBtn.Text = isActivePatient.Name.ToString();
+                    lstView.SelectedItem = selectedPatient;
+                    ddlBtn.Text = selectedPatient.Name.ToString();
                 }
             }
             else
@@ -752,15 +751,15 @@ public partial class PatientDashboard : ContentPage
     {
         if (AllPatientList.Count > 0)
         {
-            Patient isActivePatient = new Patient();
+            Patient selectedPatient = new Patient();
             // A non-null SelectedItem can still be the placeholder 0, so the type is checked as
             // well.
             if ((lstView.SelectedItem != null))
             {
                 if ((lstView.SelectedItem.GetType() == typeof(Patient)))
                 {
-                    isActivePatient = (Patient)lstView.SelectedItem;
-                    Application.Current.MainPage.Navigation.PushModalAsync(new PracticeInfo(isActivePatient));
+                    selectedPatient = (Patient)lstView.SelectedItem;
+                    Application.Current.MainPage.Navigation.PushModalAsync(new PracticeInfo(selectedPatient));
                 }
                 else
                 {
@@ -785,17 +784,17 @@ public partial class PatientDashboard : ContentPage
     {
         if (AllPatientList.Count > 0)
         {
-            Patient isActivePatient = new Patient();
+            Patient selectedPatient = new Patient();
             if ((lstView.SelectedItem != null))
             {
                 if ((lstView.SelectedItem.GetType() == typeof(Patient)))
                 {
-                    isActivePatient = (Patient)lstView.SelectedItem;
+                    selectedPatient = (Patient)lstView.SelectedItem;
                     // The value is compared with "True" because the JSON boolean was stored via
                     // ToString, which capitalises it.
-                    if (isActivePatient.isVerifiedByPractice == "True")
+                    if (selectedPatient.isVerifiedByPractice == "True")
                     {
-                        Application.Current.MainPage.Navigation.PushModalAsync(new EmergencyPlan(isActivePatient, false));
+                        Application.Current.MainPage.Navigation.PushModalAsync(new EmergencyPlan(selectedPatient, false));
                     }
                     else
                     {
@@ -826,13 +825,13 @@ public partial class PatientDashboard : ContentPage
     {
         if (AllPatientList.Count > 0)
         {
-            Patient isActivePatient = new Patient();
+            Patient selectedPatient = new Patient();
             if (lstView.SelectedItem != null)
             {
                 if ((lstView.SelectedItem.GetType() == typeof(Patient)))
                 {
-                    isActivePatient = (Patient)lstView.SelectedItem;
-                    Application.Current.MainPage.Navigation.PushModalAsync(new ProtocolsPage(isActivePatient));
+                    selectedPatient = (Patient)lstView.SelectedItem;
+                    Application.Current.MainPage.Navigation.PushModalAsync(new ProtocolsPage(selectedPatient));
 
                 }
                 else

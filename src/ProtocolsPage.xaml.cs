@@ -118,7 +118,7 @@ public partial class ProtocolsPage : ContentPage
                 }
             };
             //-------------------
-            Label lblMorning_YN = new Label()
+            Label protocolNameLabel = new Label()
             {
                 Text = pProtocol.iCount + ". " + pProtocol.name.Replace("Default", "Peanut"),
                 FontSize = 14,
@@ -153,7 +153,7 @@ public partial class ProtocolsPage : ContentPage
             tap.CommandParameter = c; //send the list item index as parameter
             txtViewDetails.GestureRecognizers.Add(tap);
             //-------------------
-            gridRight.Add(lblMorning_YN, 0, 0);
+            gridRight.Add(protocolNameLabel, 0, 0);
             gridRight.Add(txtViewDetails, 1, 0);
             //------------
             customFrame.Content = gridRight;
@@ -574,7 +574,7 @@ public partial class ProtocolsPage : ContentPage
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand,
             };
-            Label lblMorning_YN = new Label()
+            Label noDoseLabel = new Label()
             {
                 Text = "No dose selected",
                 Padding = new Thickness(0, 5, 0, 5),
@@ -583,7 +583,7 @@ public partial class ProtocolsPage : ContentPage
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
             };
-            stkCustom.Children.Add(lblMorning_YN);
+            stkCustom.Children.Add(noDoseLabel);
             stk_doseList.Children.Add(stkCustom);
         }
         //--------------
@@ -1234,7 +1234,7 @@ public partial class ProtocolsPage : ContentPage
                     VerticalOptions = LayoutOptions.StartAndExpand,
 
                 };
-                Label lblMorning_YN = new Label()
+                Label dosageLabel = new Label()
                 {
                     Text = "",
                     Padding = new Thickness(10, 5, 0, 5),
@@ -1250,8 +1250,8 @@ public partial class ProtocolsPage : ContentPage
                 {
                     text = "•  " + p.doseFormulation + " - " + System.Environment.NewLine + " " + p.quantity + " " + p.doseUnit;
                 }
-                lblMorning_YN.Text = text;
-                stkCustom.Children.Add(lblMorning_YN);
+                dosageLabel.Text = text;
+                stkCustom.Children.Add(dosageLabel);
                 stkQuantityUnit.Children.Add(stkCustom);
             }
         }
@@ -1265,7 +1265,7 @@ public partial class ProtocolsPage : ContentPage
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand,
             };
-            Label lblMorning_YN = new Label()
+            Label noDoseLabel = new Label()
             {
                 Text = "No dose selected",
                 Padding = new Thickness(0, 5, 0, 5),
@@ -1274,7 +1274,7 @@ public partial class ProtocolsPage : ContentPage
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
             };
-            stkCustom.Children.Add(lblMorning_YN);
+            stkCustom.Children.Add(noDoseLabel);
             stkQuantityUnit.Children.Add(stkCustom);
         }
         //-----
@@ -1692,7 +1692,7 @@ public partial class ProtocolsPage : ContentPage
             {
                 steps = currentnumb;
                 //--
-                Label lblMorning_YN = new Label()
+                Label doseNumberLabel = new Label()
                 {
                     Text = "Dose " + currentnumb.ToString(),
                     FontAttributes = FontAttributes.Bold,
@@ -1701,7 +1701,7 @@ public partial class ProtocolsPage : ContentPage
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                 };
-                stk_DoseList.Children.Add(lblMorning_YN);
+                stk_DoseList.Children.Add(doseNumberLabel);
                 //-----
                 RadioButton rdBullet = new RadioButton();
                 rdBullet.TextColor = Color.FromArgb("#358a9f");
